@@ -1,0 +1,11 @@
+namespace _Project.Develop.Runtime.Configs.Gameplay.Characters
+{
+    /// <summary>
+    /// How a character turns toward its direction.
+    /// </summary>
+    public enum CharacterRotationType
+    {
+        Instant,
+        Smooth
+    }
+}

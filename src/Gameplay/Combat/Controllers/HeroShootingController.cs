@@ -1,0 +1,28 @@
+using System;
+using _Project.Develop.Runtime.Gameplay.Combat.Contracts;
+using _Project.Develop.Runtime.Utilities.Controllers;
+using _Project.Develop.Runtime.Utilities.Input.Combat;
+
+namespace _Project.Develop.Runtime.Gameplay.Combat.Controllers
+{
+    /// <summary>
+    /// Fires once per frame in which the combat input reports fire pressed.
+    /// </summary>
+    public class HeroShootingController : Controller
+    {
+        private readonly IShootable _shootable;
+        private readonly ICombatInput _input;
+
+        public HeroShootingController(IShootable shootable, ICombatInput input)
+        {
+            _shootable = shootable ?? throw new ArgumentNullException(nameof(shootable));
+            _input = input ?? throw new ArgumentNullException(nameof(input));
+        }
+        
+        protected override void UpdateLogic(float deltaTime)
+        {
+            if (_input.FirePressed)
+                _shootable.TryShoot();
+        }
+    }
+}
