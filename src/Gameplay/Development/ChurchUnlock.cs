@@ -1,6 +1,5 @@
 using System; using UnityEngine; using _Project.Develop.Runtime.Gameplay.Interaction.Actions; using _Project.Develop.Runtime.Gameplay.PneumaticMail;
 namespace _Project.Develop.Runtime.Gameplay.Development {
-public enum ChurchProductKind { Furniture, Decor, Service, Sermon, Offering, Donation }
 /// <summary>Purchasable church item that toggles its scene objects when bought.</summary>
 public sealed class ChurchUnlock : MonoBehaviour {
     public string Id;

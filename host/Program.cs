@@ -1,0 +1,155 @@
+// The start: stands in for the Unity player. It boots the entry scene, gives the stand-in engine
+// the minimal scenes, runs frames and turns typed commands into keyboard and mouse input.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using _Project.Develop.Runtime.Infrastructure.EntryPoint;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace Host
+{
+    public static class Program
+    {
+        public const float FrameTime = 1f / 60f;
+
+        public static int Main(string[] args)
+        {
+            TextReader commands = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+
+            Start();
+
+            string line;
+            while (!Application.QuitRequested && (line = commands.ReadLine()) != null)
+            {
+                if (!Run(line.Trim()))
+                    break;
+            }
+
+            Console.WriteLine("Host: the game has ended.");
+            return 0;
+        }
+
+        /// <summary>
+        /// Registers the scenes and creates the entry scene's only object, as the first scene would.
+        /// </summary>
+        public static void Start()
+        {
+            RegisterScenes();
+            Engine.Boot();
+            new GameObject("GameEntryPoint").AddComponent<GameEntryPoint>();
+        }
+
+        /// <summary>
+        /// Each scene holds only the objects without which its bootstrap cannot start; they ship as
+        /// prefab files under Resources/Scenes.
+        /// </summary>
+        public static void RegisterScenes()
+        {
+            foreach (string scene in new[] { "MainScene" })
+                SceneManager.RegisterScene(scene, () => Instantiate(scene));
+        }
+
+        public static void Wait(float seconds)
+        {
+            for (float elapsed = 0f; elapsed < seconds && !Application.QuitRequested; elapsed += FrameTime)
+                Engine.Step(FrameTime);
+        }
+
+        private static void Instantiate(string scene)
+        {
+            GameObject root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/" + scene));
+            root.name = scene;
+        }
+
+        private static bool Run(string line)
+        {
+            string[] parts = line.Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+            if (parts.Length == 0 || parts[0].StartsWith("#"))
+                return true;
+
+            string argument = parts.Length > 1 ? parts[1] : "";
+            switch (parts[0])
+            {
+                case "wait": Wait(float.Parse(argument, CultureInfo.InvariantCulture)); break;
+                case "press": InputDriver.Press(Control(argument)); break;
+                case "release": InputDriver.Release(Control(argument)); break;
+                case "tap": InputDriver.Tap(Control(argument)); break;
+                case "look":
+                    float[] delta = argument.Split(' ').Select(v => float.Parse(v, CultureInfo.InvariantCulture)).ToArray();
+                    InputDriver.MoveMouse(new Vector2(delta[0], delta[1]));
+                    Engine.Step(FrameTime);
+                    break;
+                case "click": Click(argument); break;
+                case "screen": Console.Write(Screen()); break;
+                case "quit": return false;
+                default: Console.WriteLine($"Host: unknown command '{line}'."); break;
+            }
+
+            return true;
+        }
+
+        private static string Control(string key) => key == "mouse" ? "leftButton" : key;
+
+        private static void Click(string label)
+        {
+            Button button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
+                .FirstOrDefault(b => b.isActiveAndEnabled && b.IsInteractable() && Label(b) == label);
+
+            if (button == null)
+            {
+                Console.WriteLine($"Host: no active button '{label}'.");
+                return;
+            }
+
+            PointerDriver.Click(button.gameObject);
+            Engine.Step(FrameTime);
+        }
+
+        /// <summary>
+        /// Every active, visible text and button label in hierarchy order, and the main camera.
+        /// </summary>
+        public static string Screen()
+        {
+            var output = new System.Text.StringBuilder("--- screen ---\n");
+            foreach (GameObject root in Roots())
+                foreach (TMP_Text text in root.GetComponentsInChildren<TMP_Text>())
+                    if (Visible(text.transform) && !string.IsNullOrWhiteSpace(text.text))
+                        output.AppendLine(text.GetComponentInParent<Button>() != null ? $"[{text.text}]" : text.text);
+
+            Camera camera = Camera.main;
+            if (camera != null)
+                output.AppendLine($"camera at {camera.transform.position} facing {camera.transform.forward}");
+
+            return output.Append("--------------\n").ToString();
+        }
+
+        private static string Label(Button button)
+        {
+            TMP_Text text = button.GetComponentInChildren<TMP_Text>();
+            return text != null ? text.text : button.name;
+        }
+
+        private static bool Visible(Transform transform)
+        {
+            for (Transform t = transform; t != null; t = t.parent)
+                if (t.TryGetComponent(out CanvasGroup group) && group.alpha <= 0f)
+                    return false;
+
+            return true;
+        }
+
+        private static GameObject[] Roots()
+        {
+            return UnityEngine.Object.FindObjectsByType<Transform>(FindObjectsSortMode.InstanceID)
+                .Where(t => t.parent == null && t.gameObject.activeInHierarchy)
+                .Select(t => t.gameObject)
+                .ToArray();
+        }
+    }
+}
