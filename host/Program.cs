@@ -18,9 +18,15 @@ namespace Host
     {
         public const float FrameTime = 1f / 60f;
 
+        /// <summary>
+        /// The player runs frames in real time; tests run them as fast as they can.
+        /// </summary>
+        private static bool _realTime;
+
         public static int Main(string[] args)
         {
             TextReader commands = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+            _realTime = true;
 
             Start();
 
@@ -57,8 +63,13 @@ namespace Host
 
         public static void Wait(float seconds)
         {
+            var clock = System.Diagnostics.Stopwatch.StartNew();
             for (float elapsed = 0f; elapsed < seconds && !Application.QuitRequested; elapsed += FrameTime)
+            {
                 Engine.Step(FrameTime);
+                if (_realTime && clock.Elapsed.TotalSeconds < elapsed)
+                    System.Threading.Thread.Sleep(TimeSpan.FromSeconds(elapsed - clock.Elapsed.TotalSeconds));
+            }
         }
 
         private static void Instantiate(string scene)
@@ -118,9 +129,9 @@ namespace Host
         {
             var output = new System.Text.StringBuilder("--- screen ---\n");
             foreach (GameObject root in Roots())
-                foreach (TMP_Text text in root.GetComponentsInChildren<TMP_Text>())
-                    if (Visible(text.transform) && !string.IsNullOrWhiteSpace(text.text))
-                        output.AppendLine(text.GetComponentInParent<Button>() != null ? $"[{text.text}]" : text.text);
+                foreach (Component item in root.GetComponentsInChildren<Component>())
+                    if (Visible(item.transform) && Describe(item) is string line)
+                        output.AppendLine(line);
 
             Camera camera = Camera.main;
             if (camera != null)
@@ -128,6 +139,18 @@ namespace Host
 
             return output.Append("--------------\n").ToString();
         }
+
+        /// <summary>
+        /// A text as the player reads it (a button's label in brackets), or a slider's or toggle's state.
+        /// </summary>
+        private static string Describe(Component item) => item switch
+        {
+            TMP_Text text when text.isActiveAndEnabled && !string.IsNullOrWhiteSpace(text.text) =>
+                text.GetComponentInParent<Button>() != null ? $"[{text.text}]" : text.text,
+            Slider slider when slider.isActiveAndEnabled => $"{slider.name}: {slider.value.ToString("0.##", CultureInfo.InvariantCulture)}",
+            Toggle toggle when toggle.isActiveAndEnabled => $"{toggle.name}: {(toggle.isOn ? "on" : "off")}",
+            _ => null
+        };
 
         private static string Label(Button button)
         {

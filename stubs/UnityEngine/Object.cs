@@ -93,7 +93,14 @@ namespace UnityEngine
             if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
             if (original is ScriptableObject so) return so.CloneAsset();
             GameObject srcGo = original as GameObject ?? (original as Component)?.gameObject;
-            if (srcGo == null) throw new ArgumentException("Cannot instantiate " + original.GetType().Name);
+            if (srcGo == null)
+            {
+                // Another asset (a Mesh, a Material): a new instance with its serialized fields.
+                var copy = (Object)Activator.CreateInstance(original.GetType(), true);
+                Serializer.CopyFields(original, copy, new Dictionary<Object, Object> { [original] = copy });
+                copy.name = original.name + "(Clone)";
+                return copy;
+            }
 
             var clone = Instantiation.CloneTree(srcGo, parent, worldStays, position, rotation);
             if (original is GameObject) return clone;

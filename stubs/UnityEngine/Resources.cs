@@ -1,7 +1,7 @@
 // Stand-in for UnityEngine (core module): Resources — builds assets from JSON files under <AppContext.BaseDirectory>/Resources.
 //
 // Asset file format: Resources.Load("Some/Path") reads Resources/Some/Path.json.
-// - A ScriptableObject: { "$type": "Full.Type.Name", "<field>": value, ... } — only the fields that differ from the code's defaults.
+// - A ScriptableObject (or another asset: AudioMixer, Material, ...): { "$type": "Full.Type.Name", "<field>": value, ... } — only the fields that differ from the code's defaults.
 // - A prefab: { "name": "Root", "active": true, "layer": 0, "tag": "Untagged",
 //               "components": [ { "$type": "Full.Type.Name", "enabled": true, "<field>": value, ... } ],
 //               "children": [ <same shape> ] }
@@ -124,17 +124,18 @@ namespace UnityEngine
                 if (json["components"] == null && json["children"] == null && json["$type"] != null)
                 {
                     Type type = ResolveType((string)json["$type"]);
-                    if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type))
+                    if (type == null || !typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type))
                     {
-                        Debug.LogError($"Resources '{m_Path}': unknown ScriptableObject type '{json["$type"]}'.");
+                        Debug.LogError($"Resources '{m_Path}': unknown asset type '{json["$type"]}'.");
                         return null;
                     }
-                    ScriptableObject so = ScriptableObject.CreateRaw(type);
-                    so.name = DefaultName;
-                    Cache(m_Path, so);
-                    Apply(so, json);
-                    so.RunCreatedMessages();
-                    return so;
+                    // A ScriptableObject, or another asset such as an AudioMixer or a Material.
+                    var asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateRaw(type) : (Object)Activator.CreateInstance(type, true);
+                    asset.name = DefaultName;
+                    Cache(m_Path, asset);
+                    Apply(asset, json);
+                    (asset as ScriptableObject)?.RunCreatedMessages();
+                    return asset;
                 }
                 m_Root = BuildGameObject(json, null);
                 if (json["name"] == null) m_Root.name = DefaultName;

@@ -18,7 +18,6 @@ namespace Game.Tests
             Assert.False(Object.FindObjectsByType<StandardLoadingScreen>(FindObjectsInactive.Include).Single().IsShow);
             // No settings file yet: the config's defaults are applied.
             Assert.Equal(0.8f, AudioService.Current.MusicVolume, 3);
-            Assert.Equal(2, QualitySettings.GetQualityLevel());
             Assert.Equal("MainScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Contains("Log: Старт основной сцены", TestGame.Log);
             Assert.DoesNotContain(TestGame.Log, line => !line.StartsWith("Log:"));

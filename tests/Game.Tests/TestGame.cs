@@ -24,7 +24,6 @@ namespace Game.Tests
         {
             Environment.SetEnvironmentVariable("GAME_DATA_DIR", Directory.CreateTempSubdirectory().FullName);
             Engine.Reset();
-            Log.Clear();
         }
 
         /// <summary>
@@ -33,9 +32,45 @@ namespace Game.Tests
         public static void Boot()
         {
             Reset();
-            Host.Program.Start();
-            Host.Program.Wait(3f);
+            Restart();
         }
+
+        /// <summary>
+        /// A new start of the game on the same save folder.
+        /// </summary>
+        public static void Restart()
+        {
+            Engine.Reset();
+            Log.Clear();
+            Host.Program.Start();
+            WaitUntil(() => Log.Contains("Log: Старт основной сцены"));
+        }
+
+        /// <summary>
+        /// Runs frames until the condition holds. Frames here take no real time, so each one also
+        /// gives awaited file work (settings load and save) a moment to finish, as a real frame would.
+        /// </summary>
+        public static void WaitUntil(Func<bool> condition)
+        {
+            for (int frame = 0; frame < 3000 && !condition(); frame++)
+            {
+                Engine.Step(Host.Program.FrameTime);
+                System.Threading.Thread.Sleep(1);
+            }
+
+            Xunit.Assert.True(condition(), "The game did not reach the expected state.");
+        }
+
+        public static void Press(string key)
+        {
+            UnityEngine.InputSystem.InputDriver.Tap(key);
+            Host.Program.Wait(0.1f);
+        }
+
+        public static T Find<T>(string name) where T : Component
+            => UnityEngine.Object.FindObjectsByType<T>(FindObjectsInactive.Include).Single(item => item.name == name);
+
+        public static string SavePath(string file) => Path.Combine(Environment.GetEnvironmentVariable("GAME_DATA_DIR"), file);
 
         /// <summary>
         /// A pointer click on the active button with this label, then a few frames.
@@ -50,9 +85,7 @@ namespace Game.Tests
 
         public static T Await<T>(Task<T> task)
         {
-            for (int frame = 0; !task.IsCompleted && frame < 600; frame++)
-                Engine.Step(Host.Program.FrameTime);
-
+            WaitUntil(() => task.IsCompleted);
             return task.GetAwaiter().GetResult();
         }
     }
