@@ -57,7 +57,7 @@ namespace Host
         /// </summary>
         public static void RegisterScenes()
         {
-            foreach (string scene in new[] { "MainScene" })
+            foreach (string scene in new[] { "MainScene", "GameplayScene" })
                 SceneManager.RegisterScene(scene, () => Instantiate(scene));
         }
 

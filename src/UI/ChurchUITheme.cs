@@ -57,7 +57,7 @@ namespace _Project.Develop.Runtime.UI
             return result;
         }
 
-        public static void Surface(Image image, int sprite, bool sliced = true)
+        public static void Surface(Image image, int sprite = 40, bool sliced = true)
         {
             image.sprite = Sprite(sprite);
             image.color = Color.white;
@@ -125,10 +125,13 @@ namespace _Project.Develop.Runtime.UI
             int size,
             Vector2 dimensions,
             Vector2 position,
-            bool heading = false)
+            bool heading = false,
+            bool anchorTopLeft = false)
         {
             var text = Rect(parent, name, dimensions, position)
                 .gameObject.AddComponent<TextMeshProUGUI>();
+            if (anchorTopLeft)
+                text.rectTransform.anchorMin = text.rectTransform.anchorMax = text.rectTransform.pivot = new Vector2(0f, 1f);
             text.font = heading ? Current.HeadingTMP : Current.BodyTMP;
             text.fontSize = size;
             text.color = Ink;

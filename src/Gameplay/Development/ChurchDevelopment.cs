@@ -94,7 +94,7 @@ public sealed class ChurchDevelopment : MonoBehaviour {
     public void Checkpoint() {
         // Writes only in the Ready phase and outside a transition, so a half-finished day is never
         // saved.
-        if (!Enabled || _day == null || _day.Phase != DayCyclePhase.Ready || _day.IsTransitioning) return;
+        if (!Enabled || _day == null || _day.Phase != DayPhase.Preparation || _day.IsTransitioning) return;
         Save.Day = _day.DayNumber; Save.Budget = _day.ChurchBudget; Save.FailedQuotas = _day.FailedQuotas;
         PlayerPrefs.SetString(SaveKey, JsonUtility.ToJson(Save));
         PlayerPrefs.Save();

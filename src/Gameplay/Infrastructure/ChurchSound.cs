@@ -13,6 +13,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
         ShiftStart = 26, ShiftEnd = 27,
         UIHover = 28, UIClick = 29, ButtonPress = 30, LeverSwitch = 31,
         StampPress = 32, PaperHandling = 33, TubeDispatch = 34,
-        TrashDrop = 35, OfferingSubmit = 36, ShopPurchase = 37
+        TrashDrop = 35, OfferingSubmit = 36, ShopPurchase = 37,
+        ButtonRoom = ButtonPress, ButtonReject = Denied, UiUnavailable = Denied
     }
 }

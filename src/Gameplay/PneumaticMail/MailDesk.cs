@@ -62,7 +62,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             // Accepts a tube only while its order is still Requested and the desk holds fewer than
             // MaxDocuments live forms; destroyed forms are pruned first so they do not count
             // toward the limit.
-            if(Machine==null||tube==null||tube.Machine!=Machine||_documents.Count>=_config.MaxDocuments||!Machine.TryGetOrderStatus(tube.OrderId,out CandleOrderStatus status)||status!=CandleOrderStatus.Requested)return false;
+            if(Machine==null||tube==null||tube.Machine!=Machine||_documents.Count>=_config.MaxDocuments||!Machine.TryGetOrderStatus(tube.OrderId,out CandleOrderStatus status)||status!=CandleOrderStatus.Issued)return false;
             Vector3 placement=IncomingPaperPosition();
             OrderDocument doc=new GameObject("Order form "+tube.OrderId).AddComponent<OrderDocument>();
             doc.transform.SetParent(_surface,true); doc.transform.SetPositionAndRotation(placement, _surface.rotation);

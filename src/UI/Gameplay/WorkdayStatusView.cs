@@ -66,7 +66,7 @@ namespace _Project.Develop.Runtime.UI.Gameplay
 			// becomes 126, shown as 02:06.
 			string shift = _day.IsShiftRunning
 			    ? $" · {Mathf.CeilToInt(_day.RemainingTime) / 60:00}:{Mathf.CeilToInt(_day.RemainingTime) % 60:00}"
-			    : _day.Phase == DayPhase.Preshift ? " · подготовка" : " · смена завершена";
+			    : _day.Phase == DayPhase.Preparation ? " · подготовка" : " · смена завершена";
 			// One combined key covers both labels, so a change to either one rewrites both.
 			string next = $"День {_day.DayNumber}{shift}\nДеньги: ${_day.ChurchBudget}";
 			if (next == _previous)

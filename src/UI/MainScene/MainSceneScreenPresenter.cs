@@ -82,7 +82,7 @@ namespace _Project.Develop.Runtime.UI.MainScene
             if (_disposed || _popupOpen || _appState.Current != AppState.MainMenu) return;
             // With no save key there is nothing to lose, so a new game starts with no
             // confirmation.
-            if (!PlayerPrefs.HasKey("HellGuns.ChurchExpansion.v1"))
+            if (!PlayerPrefs.HasKey(_Project.Develop.Runtime.Gameplay.Development.ChurchDevelopment.SaveKey))
             {
                 StartNewGame();
                 return;
@@ -101,7 +101,7 @@ namespace _Project.Develop.Runtime.UI.MainScene
         /// </summary>
         private void StartNewGame()
         {
-            PlayerPrefs.DeleteKey("HellGuns.ChurchExpansion.v1");
+            PlayerPrefs.DeleteKey(_Project.Develop.Runtime.Gameplay.Development.ChurchDevelopment.SaveKey);
             PlayerPrefs.Save();
             _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo("GameplayScene"));
         }

@@ -40,7 +40,7 @@ namespace _Project.Develop.Runtime.UI.MainScene
         {
             _canvasGroup = GetComponent<CanvasGroup>();
 
-            if (PlayerPrefs.HasKey("HellGuns.ChurchExpansion.v1"))
+            if (PlayerPrefs.HasKey(_Project.Develop.Runtime.Gameplay.Development.ChurchDevelopment.SaveKey))
             {
                 // A copy of Play keeps its look and layout; its own listeners are removed so it
                 // cannot raise PlayClicked.

@@ -32,8 +32,8 @@ namespace _Project.Develop.Runtime.Gameplay.Characters.Controllers
 
         protected override void UpdateLogic(float deltaTime)
         {
-            // Look is applied in every mode except None and Ui.
-            if (_characterInput.CurrentMode is CommonInputMode.None or CommonInputMode.Ui)
+            // Look is applied in every mode except Disabled and UI.
+            if (_characterInput.CurrentMode is CommonInputMode.Disabled or CommonInputMode.UI)
                 return;
 
             Vector2 look = _characterInput.Look;

@@ -8,6 +8,7 @@ namespace _Project.Develop.Runtime.Gameplay.Guests.Activities
         Rest,
         Confession,
         Donation,
-        Offering
+        Offering,
+        Sitting = Rest
     }
 }

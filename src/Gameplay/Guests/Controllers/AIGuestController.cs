@@ -5,7 +5,6 @@ using _Project.Develop.Runtime.Gameplay.Guests.Activities;
 using _Project.Develop.Runtime.Gameplay.Guests.Routing;
 using _Project.Develop.Runtime.Gameplay.Interaction.Contracts;
 using _Project.Develop.Runtime.Gameplay.Interaction.Core;
-using _Project.Develop.Runtime.Gameplay.Rooms;
 using _Project.Develop.Runtime.Utilities.Controllers;
 using UnityEngine;
 using UnityEngine.AI;

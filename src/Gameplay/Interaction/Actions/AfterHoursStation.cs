@@ -5,7 +5,6 @@ using _Project.Develop.Runtime.Gameplay.Hero;
 using _Project.Develop.Runtime.Gameplay.Interaction.Contracts;
 using _Project.Develop.Runtime.Gameplay.Infrastructure;
 using _Project.Develop.Runtime.Gameplay.Carrying.Contracts;
-using _Project.Develop.Runtime.Gameplay.Carrying.Core;
 using _Project.Develop.Runtime.Gameplay.Interaction.Core;
 using _Project.Develop.Runtime.UI;
 using TMPro;

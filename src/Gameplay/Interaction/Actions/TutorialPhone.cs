@@ -43,7 +43,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
         private bool CanAnswer => _day != null
                                   && _day.IsInitialized
                                   && !_day.IsTransitioning
-                                  && _day.Phase == DayCycleController.DayPhase.Active
+                                  && _day.Phase == DayPhase.Preparation
                                   && _appState.Current == AppState.Gameplay
                                   && (_day.Development != null
                                       ? _day.Development.Save.QuotaWarningPending

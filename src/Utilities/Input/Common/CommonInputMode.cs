@@ -7,6 +7,7 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
     {
         Disabled,
         UI,
-        Gameplay
+        Gameplay,
+        Menu = 3
     }
 }
