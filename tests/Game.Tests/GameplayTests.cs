@@ -13,13 +13,6 @@ namespace Game.Tests
     {
         private static Transform Eyes => Camera.main.transform;
 
-        private static void Play()
-        {
-            TestGame.Boot();
-            TestGame.Click("Играть");
-            TestGame.WaitUntil(() => TestGame.Log.Contains("Log: Игровая сцена запущена"));
-        }
-
         private static void Hold(string key, float seconds)
         {
             InputDriver.Press(key);
@@ -37,7 +30,7 @@ namespace Game.Tests
         [Fact]
         public void PlayWithoutASaveStartsANewRunWithTheHeroAndTheWorkdayHud()
         {
-            Play();
+            TestGame.Play();
 
             Assert.Equal("GameplayScene", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
             Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
@@ -69,7 +62,7 @@ namespace Game.Tests
         [Fact]
         public void HeroWalksTurnsAndJumpsBackToTheGround()
         {
-            Play();
+            TestGame.Play();
 
             Hold("w", 1f);
             Assert.InRange(Eyes.position.z, 4.5f, 5.5f);
@@ -87,7 +80,7 @@ namespace Game.Tests
         [Fact]
         public void JumpNeedsGroundAndPitchStaysWithinItsLimits()
         {
-            Play();
+            TestGame.Play();
 
             float highest = 0f;
             InputDriver.Tap("space");
@@ -107,7 +100,7 @@ namespace Game.Tests
         [Fact]
         public void PauseStopsTimeAndInputUntilResumed()
         {
-            Play();
+            TestGame.Play();
 
             TestGame.Press("escape");
             Assert.Equal(0f, Time.timeScale);
@@ -128,7 +121,7 @@ namespace Game.Tests
         [Fact]
         public void LookSensitivityFollowsTheSetting()
         {
-            Play();
+            TestGame.Play();
             TestGame.Press("escape");
             TestGame.Click("Настройки");
             TestGame.Click("Управление");
@@ -146,7 +139,7 @@ namespace Game.Tests
         [Fact]
         public void MainMenuFromPauseLeavesTheSceneAndDisposesItsObjects()
         {
-            Play();
+            TestGame.Play();
             TestGame.Press("escape");
 
             TestGame.Click("Главное меню");

@@ -61,6 +61,16 @@ namespace Game.Tests
             Xunit.Assert.True(condition(), "The game did not reach the expected state.");
         }
 
+        /// <summary>
+        /// Boots and starts a new run from the menu's Play, up to the gameplay scene's start.
+        /// </summary>
+        public static void Play()
+        {
+            Boot();
+            Click("Играть");
+            WaitUntil(() => Log.Contains("Log: Игровая сцена запущена"));
+        }
+
         public static void Press(string key)
         {
             UnityEngine.InputSystem.InputDriver.Tap(key);
