@@ -17,6 +17,7 @@ namespace _Project.Develop.Runtime.Gameplay.Carrying
         private Rigidbody _body;
         private ICarryCondition[] _carryConditions;
         private bool _usedGravity;
+        private float _linearDamping;
         private RigidbodyInterpolation _previousInterpolation;
         private CollisionDetectionMode _previousCollisionMode;
 
@@ -53,6 +54,8 @@ namespace _Project.Develop.Runtime.Gameplay.Carrying
             // While carried, interpolation smooths the rendered motion and continuous detection
             // keeps a fast carried item from passing through walls.
             _usedGravity = body.useGravity;
+            // A throw zeroes the damping for its flight; each carry brings the authored value back.
+            body.linearDamping = _linearDamping;
             _previousInterpolation = body.interpolation;
             _previousCollisionMode = body.collisionDetectionMode;
             body.useGravity = false;
@@ -78,7 +81,11 @@ namespace _Project.Develop.Runtime.Gameplay.Carrying
             _body.WakeUp();
         }
 
-        private void Awake() => _carryConditions = GetComponents<ICarryCondition>();
+        private void Awake()
+        {
+            _carryConditions = GetComponents<ICarryCondition>();
+            _linearDamping = Body.linearDamping;
+        }
 
         /// <summary>
         /// Disabling the item ends its carry, which ItemCarrier notices as no longer carried.

@@ -11,9 +11,12 @@ using _Project.Develop.Runtime.Gameplay.Cameras;
 using _Project.Develop.Runtime.Gameplay.Characters.Core;
 using _Project.Develop.Runtime.Gameplay.Characters.Factories;
 using _Project.Develop.Runtime.Gameplay.Characters.Movements.Rotate;
+using _Project.Develop.Runtime.Gameplay.Combat.Controllers;
+using _Project.Develop.Runtime.Gameplay.Combat.Factories;
 using _Project.Develop.Runtime.Gameplay.Features.Health;
 using _Project.Develop.Runtime.Gameplay.Interaction.Factories;
 using _Project.Develop.Runtime.Utilities.Controllers;
+using _Project.Develop.Runtime.Utilities.Input.Combat;
 using _Project.Develop.Runtime.Utilities.Settings;
 using UnityEngine;
 using _Project.Develop.Runtime.Gameplay.Features.LifeCycle;
@@ -28,10 +31,13 @@ namespace _Project.Develop.Runtime.Gameplay.Hero
         private readonly ControllersUpdateService _controllersUpdate;
         private readonly InteractionFactory _interactionFactory;
         private readonly ILookSensitivity _settings;
+        private readonly ICombatInput _combatInput;
+        private readonly ShooterFactory _shooterFactory;
 
         public HeroFactory(CameraFactory cameraFactory, CharacterFactory characterFactory,
             CharacterControllerFactory controllersFactory, ControllersUpdateService controllersUpdate,
-            ILookSensitivity settings, InteractionFactory interactionFactory)
+            ILookSensitivity settings, InteractionFactory interactionFactory,
+            ICombatInput combatInput, ShooterFactory shooterFactory)
         {
             _cameraFactory = cameraFactory ?? throw new ArgumentNullException(nameof(cameraFactory));
             _characterFactory = characterFactory ?? throw new ArgumentNullException(nameof(characterFactory));
@@ -39,6 +45,8 @@ namespace _Project.Develop.Runtime.Gameplay.Hero
             _controllersUpdate = controllersUpdate ?? throw new ArgumentNullException(nameof(controllersUpdate));
             _settings = settings ?? throw new ArgumentNullException(nameof(settings));
             _interactionFactory = interactionFactory ?? throw new ArgumentNullException(nameof(interactionFactory));
+            _combatInput = combatInput ?? throw new ArgumentNullException(nameof(combatInput));
+            _shooterFactory = shooterFactory ?? throw new ArgumentNullException(nameof(shooterFactory));
         }
 
         /// <summary>
@@ -100,9 +108,13 @@ namespace _Project.Develop.Runtime.Gameplay.Hero
 
                 heroController = movementController;
                 var carryController = new CarryUpdateController(carrier);
-                // Movement runs first, then carrying, inside one composite that the result owns
-                // and disables.
-                heroController = new CompositeController(movementController, carryController);
+                // The hero shoots from its camera, so a shot goes through the crosshair.
+                Transform shootPoint = character.GetComponentInChildren<Camera>().transform;
+                var shootingController = new HeroShootingController(
+                    _shooterFactory.CreateRaycast(shootPoint, config.ShootRange, config.ShootHitMask), _combatInput);
+                // Movement runs first, then carrying and shooting, inside one composite that the
+                // result owns and disables.
+                heroController = new CompositeController(movementController, carryController, shootingController);
                 var result = new HeroCreationResult(hero, heroController);
                 Character createdCharacter = character;
                 // The update service drops the controller once the result is disposed or the

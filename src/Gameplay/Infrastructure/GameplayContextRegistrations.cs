@@ -3,6 +3,7 @@ using _Project.Develop.Runtime.Configs.Gameplay.Placement;
 using _Project.Develop.Runtime.Configs.UI;
 using _Project.Develop.Runtime.Gameplay.Cameras;
 using _Project.Develop.Runtime.Gameplay.Characters.Factories;
+using _Project.Develop.Runtime.Gameplay.Combat.Factories;
 using _Project.Develop.Runtime.Gameplay.Hero;
 using _Project.Develop.Runtime.Gameplay.Guests.Activities;
 using _Project.Develop.Runtime.Gameplay.Guests.Factories;
@@ -19,6 +20,7 @@ using _Project.Develop.Runtime.Utilities.ConfigsManagement;
 using _Project.Develop.Runtime.UI;
 using _Project.Develop.Runtime.Utilities.Controllers;
 using _Project.Develop.Runtime.Utilities.CoroutinesManagement;
+using _Project.Develop.Runtime.Utilities.Input.Combat;
 using _Project.Develop.Runtime.Utilities.Input.Common;
 using _Project.Develop.Runtime.Utilities.Input.Contracts;
 using _Project.Develop.Runtime.Utilities.Input.Interaction;
@@ -52,6 +54,8 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
 
             container.RegisterAsSingle<IInteractionInput>(CreateInteractionInputReader).NonLazy();
             container.RegisterAsSingle(CreateInteractionFactory);
+            container.RegisterAsSingle<ICombatInput>(c => new CombatInputReader(c.Resolve<ICommonInput>())).NonLazy();
+            container.RegisterAsSingle(_ => new ShooterFactory());
 
             container.RegisterAsSingle(CreateGuestFactory);
             container.RegisterAsSingle(CreateGuestSpawner);
@@ -82,7 +86,8 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             var settings = container.Resolve<SettingsService>();
             var interactionFactory = container.Resolve<InteractionFactory>();
 
-            return new HeroFactory(cameraFactory, characterFactory, controllerFactory, updateService, settings, interactionFactory);
+            return new HeroFactory(cameraFactory, characterFactory, controllerFactory, updateService, settings, interactionFactory,
+                container.Resolve<ICombatInput>(), container.Resolve<ShooterFactory>());
         }
 
         private static CharacterControllerFactory CreateCharacterControllerFactory(DIContainer container)

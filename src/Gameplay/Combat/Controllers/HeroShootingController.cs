@@ -10,10 +10,10 @@ namespace _Project.Develop.Runtime.Gameplay.Combat.Controllers
     /// </summary>
     public class HeroShootingController : Controller
     {
-        private readonly IShootable _shootable;
+        private readonly IShooter _shootable;
         private readonly ICombatInput _input;
 
-        public HeroShootingController(IShootable shootable, ICombatInput input)
+        public HeroShootingController(IShooter shootable, ICombatInput input)
         {
             _shootable = shootable ?? throw new ArgumentNullException(nameof(shootable));
             _input = input ?? throw new ArgumentNullException(nameof(input));
