@@ -31,6 +31,10 @@ namespace Yarn.Unity
         public List<ActionMarkupHandler> eventHandlers = new List<ActionMarkupHandler>();
         public float lettersPerSecond = 60f;   // 0: the whole line at once
 
+        // The line on show. A line left by a stopped dialogue finishes its waits a frame later; by then a new dialogue may
+        // show its own line here, which the old one must not touch.
+        private LocalizedLine _shownLine;
+
         private void Start() => SetVisible(false);
 
         public override YarnTask OnDialogueStartedAsync()
@@ -53,6 +57,7 @@ namespace Yarn.Unity
             var shown = characterNameText != null ? line.TextWithoutCharacterName : line.Text;
             if (characterNameText != null)
                 characterNameText.text = line.CharacterName ?? "";
+            _shownLine = line;
             lineText.text = shown.Text;
             lineText.maxVisibleCharacters = 0;
             lineText.ForceMeshUpdate();
@@ -83,6 +88,8 @@ namespace Yarn.Unity
                         {
                         }
                     }
+                    if (_shownLine != line)
+                        return;
                     if (YarnFrames.Clock > due + 0.1)
                         due = YarnFrames.Clock;   // a handler paused: the rhythm restarts from now
                     lineText.maxVisibleCharacters = i + 1;
@@ -91,6 +98,8 @@ namespace Yarn.Unity
                         await YarnFrames.NextFrame();
                 }
             }
+            if (_shownLine != line)
+                return;
             lineText.maxVisibleCharacters = count;
             foreach (var handler in handlers)
                 handler.OnLineDisplayComplete();
@@ -99,7 +108,8 @@ namespace Yarn.Unity
 
             foreach (var handler in handlers)
                 handler.OnLineWillDismiss();
-            SetVisible(false);
+            if (_shownLine == line)
+                SetVisible(false);
         }
 
         private void SetVisible(bool visible)

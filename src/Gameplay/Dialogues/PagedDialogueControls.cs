@@ -108,18 +108,21 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
                 return;
 
             // E must be released once before it counts, so the press that opened the dialogue does
-            // not also advance or skip it.
+            // not also advance or skip it. Releasing it also ends a skip: a call may start its next
+            // dialogue on the frame after the skip, with no frame between them to reset it.
             if (!keyboard.eKey.isPressed)
             {
                 _armed = true;
                 _held = 0f;
+                _skipping = false;
             }
 
             if (_armed && keyboard.eKey.isPressed)
             {
                 _held += Time.unscaledDeltaTime;
 
-                // Holding E for 0.65 s skips once. _skipping blocks taps until the dialogue ends.
+                // Holding E for 0.65 s skips once. _skipping blocks taps until E is released or the
+                // dialogue ends.
                 if (_held >= .65f && !_skipping)
                 {
                     _skipping = true;
