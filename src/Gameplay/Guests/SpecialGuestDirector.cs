@@ -211,12 +211,21 @@ namespace _Project.Develop.Runtime.Gameplay.Guests
             GuestConfig config = dancer ? _config.Dancer : _config.Observer;
 
             if (config == null)
+            {
+                // An observer that cannot come is given up for the day, so the dancer's turn
+                // still comes.
+                if (!dancer)
+                    _observerVisited = true;
                 return;
+            }
 
             Transform observerDestination = dancer ? null : ChooseObserverPoint();
 
             if (!dancer && observerDestination == null)
+            {
+                _observerVisited = true;
                 return;
+            }
 
             Guest guest = null;
 

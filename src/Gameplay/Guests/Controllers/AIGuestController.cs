@@ -161,8 +161,8 @@ namespace _Project.Develop.Runtime.Gameplay.Guests.Controllers
                 }
             }
 
-            // A guest that is queueing or walking to donate loses 3 patience per second. Here it
-            // leaves without releasing _destinationPoint; BeginExit only leaves the queue.
+            // A guest that is queueing or walking to donate loses 3 patience per second. The slot it
+            // was walking to is released before it leaves, so the next guest in the queue can take it.
             if (_part == VisitPart.Donation && (_phase == Phase.WaitingInDonationQueue || _phase == Phase.Moving))
             {
                 _guest.SpendPatienceOverTime(3f, deltaTime);
@@ -170,6 +170,11 @@ namespace _Project.Develop.Runtime.Gameplay.Guests.Controllers
                 if (!_needs.HasPatience)
                 {
                     ClearActiveController();
+
+                    if (_destinationPoint != null)
+                        _destinationPoint.Release(_guest);
+
+                    _destinationPoint = null;
                     LeaveUnsatisfied("Не дождался пожертвования.");
                     return;
                 }
