@@ -285,5 +285,370 @@ namespace Game.Tests
             TestGame.WaitUntil(() => !guest.IsSeated);
             Assert.Contains(GuestActivityType.Rest, guest.Needs.Completed);
         }
+
+        [Fact]
+        public void TheOfferingLeftOnTheCounterIsPickedUpOpenedByHoldingAndSoldAfterClosing()
+        {
+            OfferingReception counter = null;
+            Play(() =>
+            {
+                Shift(30f);
+                counter = Add("Counter", 0f, 2f).GetComponent<OfferingReception>();
+                Add("Chair", 3f, 8f);
+                Set(Add("Station", 1.7f, -0.35f).GetComponent<AfterHoursStation>(), "_day", Day);
+            });
+            OpenDoors();
+            Guest guest = NextGuest();
+            TestGame.WaitUntil(() => counter.IsOccupied);
+            Assert.False(guest.HasOffering);
+            OfferingBox box = UnityEngine.Object.FindObjectsByType<OfferingBox>(FindObjectsSortMode.None).Single();
+            Host.Program.Wait(0.5f);
+
+            TestGame.Press("leftButton");
+            Assert.False(counter.IsOccupied);
+            InputDriver.MoveMouse(new Vector2(0f, -450f));
+            TestGame.Press("q");
+            Host.Program.Wait(1f);
+            LookAt(box.transform.position);
+            Hold("e", 1.5f);
+            Assert.False(box.IsOpened);
+            Hold("e", 2.2f);
+            Assert.True(box == null);
+            OpenedOffering offering = UnityEngine.Object.FindObjectsByType<OpenedOffering>(FindObjectsSortMode.None).Single();
+
+            LookAt(offering.transform.position);
+            TestGame.Press("leftButton");
+            Assert.True(offering.GetComponent<Carryable>().IsCarried);
+            // Into the station's tube: it takes offerings only once the church is closed.
+            LookAt(new Vector3(5f, 1.6f, -0.35f));
+            Host.Program.Wait(1f);
+            TestGame.Press("q");
+            Host.Program.Wait(1f);
+            Assert.True(offering != null);
+            Assert.Equal(0, Day.ChurchBudget);
+            TestGame.WaitUntil(() => Day.Phase == DayPhase.Closed);
+            Host.Program.Wait(0.1f);
+            Assert.True(offering == null);
+            Assert.Equal(3, Day.ChurchBudget);
+        }
+
+        [Fact]
+        public void AGuestWaitingAtTheBoothConfessesThroughItsYarnNode()
+        {
+            GameObject chair = null;
+            ConfessionBooth booth = null;
+            Play(() =>
+            {
+                Add("Counter", 3f, 8f);
+                chair = Add("Chair", -3f, 9f);
+                booth = Add("Booth", 0f, 2f).GetComponent<ConfessionBooth>();
+                Set(booth, "_dialogues", TestGame.Find<YarnDialogueService>("Dialogue"));
+                // This guest comes to confess.
+                Set(Resources.Load<GuestConfig>("Configs/Gameplay/Guests/GuestConfig").OptionalNeeds[0], "_probability", 1f);
+            });
+            OpenDoors();
+            Guest guest = NextGuest();
+            // The seat is carried off: after its offering the guest can only confess.
+            chair.SetActive(false);
+            TestGame.WaitUntil(() => booth.IsWaitingForPlayer);
+
+            LookAt(booth.transform.Find("Window").position);
+            TestGame.Press("e");
+            Host.Program.Wait(1f);
+            Assert.Contains("Прихожанин: Простите, батюшка, ибо я согрешил.", Host.Program.Screen());
+            TestGame.Press("e");
+            TestGame.WaitUntil(() => guest.Needs.Completed.Contains(GuestActivityType.Confession));
+            Assert.Contains("Log: [Confession] Потребность в исповеди выполнена.", TestGame.Log);
+            Assert.False(booth.IsOccupied);
+        }
+
+        [Fact]
+        public void SatisfiedGuestsQueueAtTheDonationSpotAndPayByTheirPatience()
+        {
+            GuestActivity spot = null;
+            PlayExpansion(config =>
+            {
+                config.Levels = new[] { new ChurchProgressionConfig.PrestigeLevel { GuestInterval = 2f, ConcurrentGuests = 2 } };
+                spot = Add("DonationSpot", -1f, 9f).GetComponent<GuestActivity>();
+            }, ChurchProductKind.Donation);
+            GuestPoint waiting = spot.transform.Find("Wait").GetComponent<GuestPoint>();
+            OpenDoors();
+            Guest first = NextGuest();
+            Guest second = NextGuest();
+            TestGame.WaitUntil(() => waiting.IsReservedBy(second) && Vector3.Distance(second.Position, waiting.Position) < 0.2f);
+            Assert.True(spot.Point.IsReservedBy(first));
+
+            TestGame.WaitUntil(() => first.IsDestroyed);
+            Assert.Contains("Log: [Day] Пожертвование +$4. За смену: $4.", TestGame.Log);
+            TestGame.WaitUntil(() => spot.Point.IsReservedBy(second) && Vector3.Distance(second.Position, spot.Point.Position) < 0.2f);
+            float patience = second.Needs.Patience;
+            int expected = patience >= 80f ? 4 : patience >= 50f ? 2 : 1;
+            TestGame.WaitUntil(() => second.IsDestroyed);
+            Assert.Equal(4 + expected, Day.DailyDonations);
+        }
+
+        [Fact]
+        public void DonationsFollowThePatienceBrackets()
+        {
+            PlayExpansion(config =>
+            {
+                config.Levels = new[] { new ChurchProgressionConfig.PrestigeLevel { GuestInterval = 8f } };
+                Add("DonationSpot", -1f, 13f);
+            }, ChurchProductKind.Donation);
+            OpenDoors();
+            // A walk of 2 m at 3 patience a second: 100 gives 4, 55 gives 2, 30 gives 1 and 19 none.
+            foreach (float spent in new[] { 0f, 45f, 70f, 81f })
+                NextGuest().Needs.SpendPatience(spent);
+            TestGame.WaitUntil(() => Day.ActiveGuests == 0);
+            Assert.Equal(new[] { "+$4", "+$2", "+$1" }, TestGame.Log.Where(line => line.StartsWith("Log: [Day] Пожертвование"))
+                .Select(line => line.Split(' ')[3].TrimEnd('.')));
+            Assert.Equal(7, Day.DailyDonations);
+        }
+
+        [Fact]
+        public void TheDonationStickTakesACoinAtTheEighthPokeAndTheFinalSumAtTheLast()
+        {
+            PlayExpansion(_ =>
+            {
+                Set(Add("DonationSpot", 0f, 1.8f).GetComponent<GuestActivity>(), "_stayDuration", 60f);
+                Set(Add("Item", 0.4f, 0.8f, y: 0.1f).AddComponent<DonationStick>(), "_day", Day);
+            }, ChurchProductKind.Donation);
+            LookAt(TestGame.Find<DonationStick>("Item(Clone)").transform.position);
+            TestGame.Press("leftButton");
+            OpenDoors();
+            Guest guest = NextGuest();
+            TestGame.WaitUntil(() => Vector3.Distance(guest.Position, new Vector3(0f, 0f, 1.8f)) < 0.2f);
+            LookAt(guest.Position + Vector3.up * 1.6f);
+            float patience = guest.Needs.Patience;
+
+            void Poke(int times)
+            {
+                for (int i = 0; i < times; i++)
+                {
+                    InputDriver.Tap("leftButton");
+                    Host.Program.Wait(0.2f);
+                }
+            }
+
+            Poke(7);
+            Assert.Equal(0, Day.DailyForcedDonations);
+            Assert.Equal(patience - 7f, guest.Needs.Patience, 3);
+            Poke(1);
+            Assert.Equal(1, Day.DailyForcedDonations);
+            Poke(49);
+            Assert.Equal(1, Day.DailyForcedDonations);
+            Poke(1);
+            Assert.Equal(5, Day.DailyForcedDonations);
+            Assert.Equal(patience - 58f, guest.Needs.Patience, 3);
+            Host.Program.Wait(0.5f);
+            Assert.Equal("Гость обиделся и уходит после тычков.", guest.Needs.DissatisfactionReason);
+            TestGame.WaitUntil(() => guest.IsDestroyed);
+            Assert.Equal(0, Day.DailyDonations);
+            Assert.Equal(5, Day.ChurchBudget);
+        }
+
+        [Fact]
+        public void MatchesInHandLightCandlesAndTheStatueRitualCompletesWithItsChoir()
+        {
+            Candle left = null, right = null;
+            StatueCandleRitual ritual = null;
+            Play(() =>
+            {
+                left = Add("Candle", -0.3f, 1.2f, y: 1f).GetComponent<Candle>();
+                right = Add("Candle", 0.3f, 1.2f, y: 1f).GetComponent<Candle>();
+                ritual = Child("Statue").gameObject.AddComponent<StatueCandleRitual>();
+                Set(ritual, "_candles", new[] { left, right });
+                Add("Item", 0f, 0.6f, y: 0.1f).AddComponent<Matches>();
+            });
+
+            LookAt(left.transform.position);
+            TestGame.Press("e");
+            Assert.False(left.IsLit);
+            LookAt(TestGame.Find<Matches>("Item(Clone)").transform.position);
+            TestGame.Press("leftButton");
+            LookAt(left.transform.position);
+            TestGame.Press("e");
+            Assert.True(left.IsLit);
+            Assert.False(ritual.Completed);
+            LookAt(right.transform.position);
+            TestGame.Press("e");
+            Assert.True(right.IsLit);
+            Assert.True(ritual.Completed);
+            AudioClip choir = Resources.Load<ChurchSoundBank>("Audio/ChurchSoundBank").Find(ChurchSound.Choir).Clips[0];
+            Assert.Contains(UnityEngine.Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), source => source.clip == choir);
+        }
+
+        [Fact]
+        public void LitCandlesSlowPatienceLossAndAGuestOutOfPatienceLeaves()
+        {
+            Play(() => Add("Chair", 3f, 9f));
+            OpenDoors();
+            // Its offering has no counter to go to: the guest waits, losing 3 patience a second.
+            Guest guest = NextGuest();
+            Host.Program.Wait(1f);
+            float patience = guest.Needs.Patience;
+            Host.Program.Wait(5f);
+            Assert.Equal(15f, patience - guest.Needs.Patience, 0);
+
+            // Each lit candle takes 2 % off: 25 halve the loss.
+            Candle[] candles = Enumerable.Range(0, 25).Select(i => Add("Candle", i * 0.2f, -3f, y: 1f).GetComponent<Candle>()).ToArray();
+            foreach (Candle candle in candles)
+                candle.TryIgnite();
+            patience = guest.Needs.Patience;
+            Host.Program.Wait(5f);
+            Assert.Equal(7.5f, patience - guest.Needs.Patience, 0);
+            foreach (Candle candle in candles)
+                candle.Extinguish();
+
+            TestGame.WaitUntil(() => guest.Needs.IsDissatisfied);
+            Assert.Equal("У гостя закончилось терпение.", guest.Needs.DissatisfactionReason);
+            Assert.Equal(1, Day.ActiveGuests);
+            TestGame.WaitUntil(() => Day.ActiveGuests == 0);
+            Assert.Contains("Log: [Guest] Посещение завершено. Доволен: False. Причина: У гостя закончилось терпение.", TestGame.Log);
+        }
+
+        private static SpecialGuestDirector PlaySpecialGuests(Action<SpecialGuestConfig> configure)
+        {
+            Play(() =>
+            {
+                Shift(30f);
+                var config = Resources.Load<SpecialGuestConfig>("Configs/Gameplay/Guests/SpecialVisitors");
+                config.DancerChance = 1f;
+                config.DancerArrivalDelay = new Vector2(10f, 10f);
+                configure(config);
+                Child("point", -3f, 6f);
+                _root.AddComponent<SpecialGuestDirector>();
+            });
+            return _root.GetComponent<SpecialGuestDirector>();
+        }
+
+        [Fact]
+        public void TheObserverWatchesTheHeroTheDancerDancesForMoneyAndBothLeaveAfterTheShift()
+        {
+            SpecialGuestDirector director = PlaySpecialGuests(_ => { });
+            OpenDoors();
+            Host.Program.Wait(7.9f);
+            Assert.Equal(0, director.ActiveCount);
+            Host.Program.Wait(6f);
+            Assert.Equal(2, director.ActiveCount);
+            var observer = (Guest)Field(Field(director, "_observer"), "Guest");
+            Assert.True(Vector3.Distance(observer.Position, new Vector3(-3f, 0f, 6f)) < 0.2f);
+            Assert.True(Vector3.Angle(observer.Character.transform.forward, -observer.Position.normalized) < 5f);
+
+            TestGame.WaitUntil(() => UnityEngine.Object.FindObjectsByType<FloatingOrderReward>(FindObjectsSortMode.None)
+                .Any(reward => reward.name == "Dance reward"));
+            TestGame.WaitUntil(() => !Day.IsShiftRunning);
+            // A dollar every 2 s of dancing from its arrival at 10 s to the end of the shift at 30 s.
+            Assert.Equal(10, Day.ChurchBudget);
+            Assert.Equal(DayPhase.WaitingForGuestsToLeave, Day.Phase);
+            TestGame.WaitUntil(() => Day.Phase == DayPhase.Closed);
+            Assert.Equal(0, director.ActiveCount);
+            Assert.Empty(UnityEngine.Object.FindObjectsByType<GuestPokeTarget>(FindObjectsSortMode.None));
+        }
+
+        [Fact]
+        public void TheDancerStillComesWhenNoObserverCan()
+        {
+            SpecialGuestDirector director = PlaySpecialGuests(config => config.Observer = null);
+            OpenDoors();
+            Host.Program.Wait(10.5f);
+            Assert.Equal(1, director.ActiveCount);
+            Assert.Null(Field(director, "_observer"));
+        }
+
+        [Fact]
+        public void AGuestWhoseNeedsAreMetWalksOutAndClosingWaitsForIt()
+        {
+            PlayExpansion(config =>
+            {
+                config.ShiftDurations = new[] { 12f };
+                Add("DonationSpot", -1f, 9f);
+            }, ChurchProductKind.Donation);
+            OpenDoors();
+            Guest guest = NextGuest();
+            Host.Program.Wait(4.3f);
+            Assert.Equal(DayPhase.WaitingForGuestsToLeave, Day.Phase);
+            Assert.True(Day.AreDoorsOpen);
+            Assert.Equal(1, Day.ActiveGuests);
+
+            TestGame.WaitUntil(() => Day.Phase == DayPhase.Closed);
+            Assert.True(guest.IsDestroyed);
+            Assert.Contains("Log: [Guest] Посещение завершено. Доволен: True. Причина: ", TestGame.Log);
+            Assert.False(Day.AreDoorsOpen);
+            Assert.Equal(0, Day.ActiveGuests);
+        }
+
+        [Fact]
+        public void AGuestOutOfPatienceOnItsWayToDonateFreesTheSpotForTheNext()
+        {
+            GuestPoint spot = null;
+            PlayExpansion(_ => spot = Add("DonationSpot", -1f, 3f).GetComponent<GuestActivity>().Point, ChurchProductKind.Donation);
+            OpenDoors();
+            Guest guest = NextGuest();
+            Host.Program.Wait(0.2f);
+            Assert.True(spot.IsReservedBy(guest));
+            guest.Needs.SpendPatience(99f);
+            TestGame.WaitUntil(() => guest.Needs.IsDissatisfied);
+            Host.Program.Wait(0.1f);
+            Assert.Equal("Не дождался пожертвования.", guest.Needs.DissatisfactionReason);
+            Assert.False(guest.IsDestroyed);
+            Assert.True(spot.IsFree);
+        }
+
+        [Fact]
+        public void ChoicesWeighNearerPointsMoreSkipLockedTakenAndRejectedOnesAndReservationsHold()
+        {
+            GuestActivity near = null, far = null;
+            PlayExpansion(_ =>
+            {
+                near = Add("Chair", 1f, 9.4f).GetComponent<GuestActivity>();
+                far = Add("Chair", 7f, 9.4f).GetComponent<GuestActivity>();
+                // A nearer chair of a product not bought stays out of the church.
+                Product("chair", ChurchProductKind.Chair, Add("Chair", -0.5f, 9.4f));
+            }, ChurchProductKind.Sermon);
+            var container = (DIContainer)Field(TestGame.Find<GameplaySceneBootstrap>("GameplayScene"), "_container");
+            var registry = container.Resolve<GuestActivityRegistry>();
+            GuestConfig config = container.Resolve<ConfigsProviderService>().GetConfig<GuestSpawnConfig>().GuestConfigs[0];
+            Guest first = container.Resolve<GuestFactory>().Create(config, new Vector3(0f, 0f, 10f), Quaternion.identity);
+            Guest second = container.Resolve<GuestFactory>().Create(config, new Vector3(0f, 0f, 10f), Quaternion.identity);
+            var rest = new[] { new GuestActivityPreference(GuestActivityType.Rest, 1f) };
+            var none = new HashSet<GuestActivityType>();
+            var selector = new GuestActivitySelector(registry, first, 3f);
+
+            // Weight 1 / (1 + distance): 1/2 against 1/8, so the near chair four times in five.
+            int nearPicks = 0;
+            for (int i = 0; i < 1000; i++)
+            {
+                Assert.True(selector.TrySelectAndReserve(rest, none, out GuestActivity chosen));
+                Assert.True(chosen == near || chosen == far);
+                nearPicks += chosen == near ? 1 : 0;
+                chosen.Point.Release(first);
+            }
+            Assert.InRange(nearPicks, 740, 860);
+            Assert.False(selector.TrySelectAndReserve(new[] { new GuestActivityPreference(GuestActivityType.Rest, 0f) }, none, out _));
+            Assert.False(selector.TrySelectAndReserve(rest, new HashSet<GuestActivityType> { GuestActivityType.Rest }, out _));
+
+            // A point one guest holds is not offered to another, nor taken or freed by it.
+            Assert.True(near.Point.TryReserve(first));
+            var other = new GuestActivitySelector(registry, second, 3f);
+            for (int i = 0; i < 20; i++)
+            {
+                Assert.True(other.TrySelectAndReserve(rest, none, out GuestActivity chosen));
+                Assert.Same(far, chosen);
+                chosen.Point.Release(second);
+            }
+            Assert.False(near.Point.TryReserve(second));
+            near.Point.Release(second);
+            Assert.True(near.Point.IsReservedBy(first));
+            // A rejected activity waits out the retry delay.
+            other.Reject(far);
+            Assert.False(other.TrySelectAndReserve(rest, none, out _));
+            Host.Program.Wait(3.1f);
+            Assert.True(other.TrySelectAndReserve(rest, none, out _));
+            // A destroyed holder frees its point.
+            first.Character.Destroy();
+            Host.Program.Wait(0.1f);
+            Assert.True(near.Point.IsFree);
+        }
     }
 }
