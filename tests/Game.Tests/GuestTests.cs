@@ -126,8 +126,8 @@ namespace Game.Tests
             UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Church/" + prefab), new Vector3(x, y, z),
                 Quaternion.Euler(0f, yaw, 0f), _root.transform);
 
-        private static void Shift(float seconds) =>
-            Set(Resources.Load<GameDayConfig>("Configs/Gameplay/Days/Day1"), "_duration", seconds);
+        private static GameDayConfig Day1 => Resources.Load<GameDayConfig>("Configs/Gameplay/Days/Day1");
+        private static void Shift(float seconds) => Set(Day1, "_duration", seconds);
 
         private static void OpenDoors()
         {
@@ -188,8 +188,8 @@ namespace Game.Tests
 
             Play(() =>
             {
-                Set(Resources.Load<GameDayConfig>("Configs/Gameplay/Days/Day1"), "_maxGuestsPerDay", 1);
-                Set(Resources.Load<GameDayConfig>("Configs/Gameplay/Days/Day1"), "_guestInterval", 1f);
+                Set(Day1, "_maxGuestsPerDay", 1);
+                Set(Day1, "_guestInterval", 1f);
                 Add("Chair", -3f, 9f); Add("Chair", 3f, 9f);
             });
             OpenDoors();
@@ -483,9 +483,10 @@ namespace Game.Tests
         {
             Play(() => Add("Chair", 3f, 9f));
             OpenDoors();
-            // Its offering has no counter to go to: the guest waits, losing 3 patience a second.
+            // Its offering has no counter to go to: the guest waits where it came in, losing 3 patience a second.
             Guest guest = NextGuest();
             Host.Program.Wait(1f);
+            Assert.True(TestGame.Find<GuestRoute>("Route").SpawnPoint.IsReservedBy(guest));
             float patience = guest.Needs.Patience;
             Host.Program.Wait(5f);
             Assert.Equal(15f, patience - guest.Needs.Patience, 0);
