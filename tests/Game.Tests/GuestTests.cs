@@ -355,7 +355,7 @@ namespace Game.Tests
             LookAt(booth.transform.Find("Window").position);
             TestGame.Press("e");
             Host.Program.Wait(1f);
-            Assert.Contains("Прихожанин: Простите, батюшка, ибо я согрешил.", Host.Program.Screen());
+            Assert.Contains("Прихожанин: Простите меня, я опоздал на службу.", Host.Program.Screen());
             TestGame.Press("e");
             TestGame.WaitUntil(() => guest.Needs.Completed.Contains(GuestActivityType.Confession));
             Assert.Contains("Log: [Confession] Потребность в исповеди выполнена.", TestGame.Log);
