@@ -53,6 +53,20 @@ namespace UnityEngine
         }
     }
 
+    // What OnCollisionEnter receives: the other collider and the relative velocity at the impact.
+    public class Collision
+    {
+        internal Collision(Collider collider, Vector3 relativeVelocity)
+        {
+            this.collider = collider;
+            this.relativeVelocity = relativeVelocity;
+        }
+
+        public Collider collider { get; }
+        public Rigidbody rigidbody => collider != null ? collider.attachedRigidbody : null;
+        public Vector3 relativeVelocity { get; }
+    }
+
     // A collider is a box in its transform's space; queries and contacts use its world axis-aligned bounds.
     public class Collider : Component
     {
@@ -278,12 +292,13 @@ namespace UnityEngine
             foreach (Collider c in GetComponentsInChildren<Collider>())
                 if (!c.isTrigger && c.IsLive && c.attachedRigidbody == this) own.Add(c);
 
-            Vector3 motion = v * dt;
+            Vector3 motion = v * dt, impact = v;
+            CollisionFlags flags = CollisionFlags.None;
             if (own.Count > 0 && m_DetectCollisions)
             {
                 Bounds box = own[0].bounds;
                 for (int i = 1; i < own.Count; i++) box.Encapsulate(own[i].bounds);
-                CollisionFlags flags = Physics.SweepBox(box, ref motion, own, world, c => c.attachedRigidbody != this);
+                flags = Physics.SweepBox(box, ref motion, own, world, c => c.attachedRigidbody != this);
                 if ((flags & (CollisionFlags.Below | CollisionFlags.Above)) != 0) v.y = 0f;
                 if ((flags & CollisionFlags.Sides) != 0)
                 {
@@ -303,6 +318,29 @@ namespace UnityEngine
             transform.position += motion;
             _linearVelocity = v;
             _angularVelocity = w;
+            UpdateContacts(own, world, flags != CollisionFlags.None, impact);
+        }
+
+        private readonly HashSet<Collider> _contacts = new HashSet<Collider>();
+
+        // The colliders that stopped this step's motion and touch the body now; each new one gets OnCollisionEnter on both sides.
+        private void UpdateContacts(List<Collider> own, List<Collider> world, bool blocked, Vector3 velocity)
+        {
+            var touching = new HashSet<Collider>();
+            if (blocked)
+            {
+                Bounds box = own[0].bounds;
+                for (int i = 1; i < own.Count; i++) box.Encapsulate(own[i].bounds);
+                box.Expand(0.002f);
+                foreach (Collider o in world)
+                    if (!o.isTrigger && !own.Contains(o) && o.attachedRigidbody != this && Physics.Overlaps(box, o.bounds) && Physics.CanCollide(own[0], o))
+                        touching.Add(o);
+            }
+            foreach (Collider o in touching)
+                if (!_contacts.Contains(o))
+                    Physics.SendCollision(own[0], o, velocity - (o.attachedRigidbody != null ? o.attachedRigidbody.linearVelocity : Vector3.zero));
+            _contacts.Clear();
+            _contacts.UnionWith(touching);
         }
     }
 
@@ -760,8 +798,15 @@ namespace UnityEngine
             if (body != null && body.gameObject != target) Invoke(body.gameObject, message, other);
         }
 
+        // OnCollisionEnter to each side's rigidbody object (else its collider's), with the other side in the Collision.
+        internal static void SendCollision(Collider a, Collider b, Vector3 relativeVelocity)
+        {
+            Invoke(a.attachedRigidbody != null ? a.attachedRigidbody.gameObject : a.gameObject, "OnCollisionEnter", new Collision(b, relativeVelocity));
+            if (a != null && b != null) Invoke(b.attachedRigidbody != null ? b.attachedRigidbody.gameObject : b.gameObject, "OnCollisionEnter", new Collision(a, -relativeVelocity));
+        }
+
         // Sent to every MonoBehaviour on the object, enabled or not (as Unity's), through the core's message dispatch.
-        private static void Invoke(GameObject target, string message, Collider other)
+        private static void Invoke(GameObject target, string message, object other)
         {
             if (target == null || !target.activeInHierarchy) return;
             foreach (MonoBehaviour behaviour in target.GetComponents<MonoBehaviour>())

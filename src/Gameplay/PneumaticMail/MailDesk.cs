@@ -4,9 +4,10 @@ using DG.Tweening;
 using UnityEngine;
 
 using _Project.Develop.Runtime.Gameplay.Days;
+using _Project.Develop.Runtime.Gameplay.Interaction.Core;
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
 {
-    public sealed class MailDesk : MonoBehaviour
+    public sealed class MailDesk : PneumaticInteractable
     {
         [SerializeField] private _Project.Develop.Runtime.Configs.Gameplay.PneumaticMail.MailDeskConfig _config;
         [SerializeField] private Transform _surface;
@@ -50,11 +51,13 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             SetReading(false);
             Machine.OrderChanged += OnOrderChanged;
         }
+        public override string InteractionText => "Сесть за стол с бланками";
+        public override InteractionResult Perform(_Project.Develop.Runtime.Gameplay.Hero.Hero hero) => TryEnter(hero) ? InteractionResult.Success() : InteractionResult.Rejected("Стол сейчас недоступен.");
         public bool TryEnter(_Project.Develop.Runtime.Gameplay.Hero.Hero hero) => _session != null && _session.TryEnter(hero);
         public bool TryInspect(_Project.Develop.Runtime.Gameplay.Hero.Hero hero, OrderDocument document)
         { if (_session==null || !_session.TryEnter(hero)) return false; _session.Inspect(document); return true; }
         public void SetReading(bool reading)
-        { IsReading=reading; foreach(Renderer r in _deskLabels) if(r!=null)r.enabled=false; foreach(OrderDocument d in _documents) if(d!=null)d.SetReading(reading); }
+        { IsReading=reading; foreach(Renderer r in _deskLabels) if(r!=null)r.enabled=reading; foreach(OrderDocument d in _documents) if(d!=null)d.SetReading(reading); }
         // Intake
         public bool TryReceive(MailTubeOrder tube)
         {
