@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using _Project.Develop.Runtime.Gameplay.Days;
+using _Project.Develop.Runtime.Gameplay.Delivery;
 using _Project.Develop.Runtime.Gameplay.Infrastructure;
 using _Project.Develop.Runtime.Gameplay.PneumaticMail;
 using _Project.Develop.Runtime.Utilities.AudioManagement;
@@ -20,12 +21,33 @@ namespace Game.Tests
         private static Transform Eyes => Camera.main.transform;
 
         /// <summary>
+        /// Every one-shot sound the audio service placed in the world, caught before its end-of-frame removal.
+        /// </summary>
+        private static readonly HashSet<AudioSource> Sounds = new HashSet<AudioSource>();
+
+        static PneumaticMailTests()
+        {
+            Engine.EndOfFrame += () =>
+            {
+                if (AudioService.Current != null)
+                    Sounds.UnionWith(AudioService.Current.GetComponentsInChildren<AudioSource>().Where(s => s.name.StartsWith("Spatial sound")));
+            };
+        }
+
+        private static int Played(ChurchSound cue)
+        {
+            AudioClip clip = Resources.Load<ChurchSoundBank>("Audio/ChurchSoundBank").Find(cue).Clips[0];
+            return Sounds.Count(s => s.clip == clip);
+        }
+
+        /// <summary>
         /// Plays into the host's gameplay scene with the named scene parts (tests/Game.Tests/Scenes) added,
         /// and the bootstrap's references to them set, as a scene holds them.
         /// </summary>
         private static void PlayWith(params string[] parts)
         {
             TestGame.Boot();
+            Sounds.Clear();
             SceneManager.RegisterScene("GameplayScene", () =>
             {
                 GameObject scene = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Scenes/GameplayScene"));
@@ -134,14 +156,15 @@ namespace Game.Tests
         /// <summary>
         /// Takes a candle from the box, puts it on the table's first place and lights it with the matches.
         /// </summary>
-        private static OrderCandle LightCandle(string box)
+        private static OrderCandle LightCandle(string box, string place = "A")
         {
+            TestGame.Press("q");
             Use(box, "e");
             OrderCandle candle = UnityEngine.Object.FindObjectsByType<OrderCandle>(FindObjectsSortMode.None).Single(c => !c.IsLit && !c.IsSpent);
             Assert.True(candle.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
-            Use("A", "e");
+            Use(place, "e");
             Use("Matches", "leftButton");
-            Use("A", "e");
+            Use(place, "e");
             return candle;
         }
 
@@ -209,6 +232,219 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ABurntOutCandleIsRefusedByTheTableAndThrownAwayInTheBin()
+        {
+            PlayWith("MailCorner");
+            StartShift();
+            OrderCandle candle = LightCandle("RedBox");
+            Host.Program.Wait(45.5f);
+            Assert.True(candle.IsSpent);
+
+            TestGame.Press("q");
+            Use("A", "leftButton");
+            Use("A", "e");
+            Assert.Null(TestGame.Find<CandleSlot>("A").Occupant);
+            Assert.True(candle.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
+            LookAt(TestGame.Find<Transform>("Bin").position);
+            InputDriver.Press("w");
+            TestGame.WaitUntil(() => candle == null);
+            InputDriver.Release("w");
+
+            Assert.Equal(1, Played(ChurchSound.TrashDrop));
+        }
+
+        [Fact]
+        public void BoughtBoxesStackAtTheDropPointLandAudiblyAndOpenOnAHeldKey()
+        {
+            PlayWith("DeliveryCorner");
+            // The day's earnings, credited as a dispatched order credits them.
+            Assert.True(Day.TryCreditDispatchedOrder(5));
+            Use("Terminal", "e");
+            for (int i = 0; i < 4; i++)
+                TestGame.Click("Подсвечник   ·   $1");
+            string refusal = Host.Program.Screen();
+            TestGame.Click("Закрыть");
+            Host.Program.Wait(1.5f);
+
+            Assert.Contains("Над местом доставки нет свободного места.", refusal);
+            Assert.Equal(2, Day.ChurchBudget);
+            float[] heights = UnityEngine.Object.FindObjectsByType<DeliveryBox>(FindObjectsSortMode.None).Select(b => b.transform.position.y).OrderBy(y => y).ToArray();
+            Assert.Equal(new[] { 0f, 0.4f, 0.8f }, heights.Select(y => MathF.Round(y, 2)));
+            Assert.Equal(1, Played(ChurchSound.BoxFloor));
+            Assert.Equal(2, Played(ChurchSound.BoxStack));
+
+            DeliveryBox top = UnityEngine.Object.FindObjectsByType<DeliveryBox>(FindObjectsSortMode.None).OrderBy(b => b.transform.position.y).Last();
+            LookAt(top.transform.position + Vector3.up * 0.2f);
+            InputDriver.Press("e");
+            Host.Program.Wait(2.2f);
+            InputDriver.Release("e");
+            Assert.True(top == null);
+            Assert.Single(UnityEngine.Object.FindObjectsByType<MeshFilter>(FindObjectsSortMode.None), m => m.name == "Candlestick(Clone)");
+            Assert.Equal(1, Played(ChurchSound.BoxOpen));
+        }
+
+        [Fact]
+        public void TheDeskCaptionsShowWhileTheDeskIsViewed()
+        {
+            PlayWith("MailCorner");
+            Renderer caption = TestGame.Find<TextMesh>("Outgoing caption").GetComponent<Renderer>();
+            Assert.False(caption.enabled);
+
+            Use("Desk", "e");
+            Assert.True(caption.enabled);
+            TestGame.Press("q");
+            Host.Program.Wait(0.5f);
+            Assert.False(caption.enabled);
+        }
+
+        [Fact]
+        public void TheTableUpgradeBoughtMidRunAddsPlacesToAGeneratedTable()
+        {
+            PlayWith("MailCorner");
+            CandleTable table = TestGame.Find<CandleTable>("Table");
+            CandleSlot[] before = table.GetComponentsInChildren<CandleSlot>();
+            var upgrade = new GameObject("Table upgrade").AddComponent<_Project.Develop.Runtime.Gameplay.Development.ChurchUnlock>();
+            upgrade.UpgradedTable = table;
+
+            upgrade.Apply(true);
+
+            Assert.Equal(8, table.GetComponentsInChildren<CandleSlot>().Length);
+            Assert.Equal(before, table.GetComponentsInChildren<CandleSlot>().Take(4));
+            upgrade.Apply(false);
+            Assert.Equal(4, table.GetComponentsInChildren<CandleSlot>().Length);
+        }
+
+        [Fact]
+        public void TheTableTakesOnlyAnOrderCandleAndOnlyOnAFreePlace()
+        {
+            PlayWith("MailCorner");
+            OrderCandle first = LightCandle("RedBox");
+            TestGame.Press("q");
+            Use("RedBox", "e");
+            OrderCandle second = UnityEngine.Object.FindObjectsByType<OrderCandle>(FindObjectsSortMode.None).Single(c => c != first);
+
+            Use("A", "e");
+            Assert.Same(first, TestGame.Find<CandleSlot>("A").Occupant);
+            Assert.True(second.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
+            Use("B", "e");
+            Assert.Same(second, TestGame.Find<CandleSlot>("B").Occupant);
+            Use("Matches", "leftButton");
+            Use("C", "e");
+            Assert.Null(TestGame.Find<CandleSlot>("C").Occupant);
+        }
+
+        [Fact]
+        public void AWrongCandleFulfilsNothingAndAnOrderStampedBeforeClosingIsPaidAfter()
+        {
+            PlayWith("MailCorner");
+            OrderDocument form = DeliverTube();
+            Use("Lever", "e");
+            Assert.False(Machine.IsPowered);
+            bool white = form.RequestText.Contains("белую");
+            LightCandle(white ? "RedBox" : "WhiteBox");
+            Use("Desk", "e");
+            Host.Program.Wait(0.5f);
+            Transform stamp = UnityEngine.Object.FindObjectsByType<DeskStamp>(FindObjectsSortMode.None).Single().transform;
+            Drag(stamp.position + Vector3.up * 0.1f, form.transform.position);
+            Assert.Contains("Сначала поставьте и зажгите свечу нужного типа.", Host.Program.Screen());
+            Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
+            Assert.Equal(CandleOrderStatus.Opened, status);
+            TestGame.Press("q");
+            Host.Program.Wait(0.5f);
+
+            LightCandle(white ? "WhiteBox" : "RedBox", "B");
+            Host.Program.Wait(Day.RemainingTime + 0.1f);
+            Assert.Equal(DayPhase.Closed, Day.Phase);
+            Assert.False(Machine.IsPowered);
+            Use("Desk", "e");
+            Host.Program.Wait(0.5f);
+            Vector3 edge = form.transform.position + Vector3.back * 0.14f;
+            Drag(stamp.position + Vector3.up * 0.1f, form.transform.position);
+            Drag(edge, edge + Vector3.back * 1.5f);
+            TestGame.WaitUntil(() => Day.ChurchBudget == 5);
+        }
+
+        [Fact]
+        public void TheReleaseScheduleKeepsItsCadenceAndHoldsOneOrderWhileJammed()
+        {
+            var schedule = new PneumaticReleaseSchedule();
+            schedule.Reset(3, 16);
+            int released = 0;
+            bool jammed = false;
+            Func<bool> release = () => { if (jammed) return false; released++; return true; };
+
+            schedule.Tick(2.9, true, release);
+            schedule.Tick(10, false, release);
+            Assert.Equal(0, released);
+            schedule.Tick(0.2, true, release);
+            Assert.Equal(1, released);
+            // A long frame owes every interval it covers.
+            schedule.Tick(16 * 3, true, release);
+            Assert.Equal(4, released);
+
+            jammed = true;
+            schedule.Tick(40, true, release);
+            Assert.Equal(4, released);
+            jammed = false;
+            // A jam is not backlog: the one pending order comes out, then the cadence restarts.
+            schedule.Tick(0.01, true, release);
+            Assert.Equal(5, released);
+            schedule.Tick(15.9, true, release);
+            Assert.Equal(5, released);
+            Assert.Equal(5, schedule.Released);
+        }
+
+        [Fact]
+        public void AnOrderMovesThroughItsStatusesOnlyInOrder()
+        {
+            var book = new CandleOrderBook();
+            int red = book.Issue("red", 5), white = book.Issue("white", 7), third = book.Issue("red", 5), fourth = book.Issue("red", 5);
+            Assert.Throws<ArgumentException>(() => book.Issue("red", 0));
+
+            Assert.False(book.TryStamp(red));
+            Assert.False(book.TryFulfill("red", out _));
+            Assert.True(book.Read(red, 3) && book.Read(white, 3) && book.Read(third, 3));
+            Assert.False(book.Read(fourth, 3));
+            Assert.False(book.Read(red, 3));
+            Assert.True(book.TryFulfill("red", out int filled));
+            Assert.Equal(red, filled);
+            Assert.False(book.TryBeginDispatch(red));
+            Assert.True(book.TryStamp(red));
+            Assert.False(book.TryStamp(red));
+            Assert.False(book.CancelIssued(red));
+            Assert.True(book.CancelIssued(fourth));
+
+            Assert.True(book.TryBeginDispatch(red));
+            Assert.True(book.CancelDispatch(red));
+            Assert.True(book.TryBeginDispatch(red));
+            Assert.False(book.TryFinishDispatch(red, amount => false, out int reward));
+            Assert.True(book.TryGetStatus(red, out CandleOrderStatus status));
+            Assert.Equal(CandleOrderStatus.Dispatching, status);
+            Assert.True(book.TryFinishDispatch(red, amount => amount == 5, out reward));
+            Assert.Equal(5, reward);
+            Assert.True(book.TryGetStatus(red, out status));
+            Assert.Equal(CandleOrderStatus.Sent, status);
+            Assert.False(book.TryFinishDispatch(red, amount => true, out _));
+        }
+
+        [Fact]
+        public void TheDropPointRisesOverDeliveredBoxesButNotOverOtherThings()
+        {
+            PlayWith("DeliveryCorner");
+            Transform point = TestGame.Find<Transform>("DeliveryPoint");
+            BoxCollider box = Resources.Load<GameObject>("Tests/DeliveryBox").GetComponent<BoxCollider>();
+            Assert.True(DeliveryDropPoint.TryGetPosition(point, box, 0.5f, out Vector3 free));
+            Assert.Equal(point.position + Vector3.up * 0.5f, free);
+
+            UnityEngine.Object.Instantiate(box.gameObject, free, Quaternion.identity);
+            Assert.True(DeliveryDropPoint.TryGetPosition(point, box, 0.5f, out Vector3 lifted));
+            Assert.Equal(free.y + 0.45f, lifted.y, 3);
+
+            new GameObject("Crate", typeof(BoxCollider)).transform.position = lifted + Vector3.up * 0.2f;
+            Assert.False(DeliveryDropPoint.TryGetPosition(point, box, 0.5f, out _));
+        }
+
+        [Fact]
         public void TheLeverPowersTheMachineAndTubesComeOutOnSchedule()
         {
             PlayWith("MailCorner");
@@ -220,6 +456,7 @@ namespace Game.Tests
             Assert.Contains("Запустить пневмопочту", Host.Program.Screen());
             TestGame.Press("e");
             Assert.True(Machine.IsPowered);
+            Assert.Equal(1, Played(ChurchSound.LeverSwitch));
             Host.Program.Wait(3.2f);
 
             MailTubeOrder tube = UnityEngine.Object.FindObjectsByType<MailTubeOrder>(FindObjectsSortMode.None).Single();

@@ -19,12 +19,14 @@ namespace _Project.Develop.Runtime.Gameplay.Delivery
 
         /// <summary>
         /// A box landing on another box sounds as stacking; on anything else, as hitting the floor.
+        /// When two boxes meet, only the upper one sounds, so one knock plays once.
         /// </summary>
         private void OnCollisionEnter(Collision collision)
         {
             if (collision.relativeVelocity.magnitude < MinImpactSpeed) return;
-            bool stacked = collision.rigidbody != null && collision.rigidbody.TryGetComponent(out BoxImpactAudio _);
-            ChurchAudio.PlayCueAt(stacked ? ChurchSound.BoxStack : ChurchSound.BoxFloor, transform.position);
+            BoxImpactAudio other = collision.rigidbody != null ? collision.rigidbody.GetComponent<BoxImpactAudio>() : null;
+            if (other != null && other.transform.position.y > transform.position.y) return;
+            ChurchAudio.PlayCueAt(other != null ? ChurchSound.BoxStack : ChurchSound.BoxFloor, transform.position);
         }
     }
 
