@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using _Project.Develop.Runtime.Gameplay.Carrying;
 using _Project.Develop.Runtime.Gameplay.Days;
 using _Project.Develop.Runtime.Gameplay.Delivery;
+using _Project.Develop.Runtime.Gameplay.Development;
 using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using _Project.Develop.Runtime.Gameplay.Interaction.Actions;
 using _Project.Develop.Runtime.Gameplay.PneumaticMail;
 using _Project.Develop.Runtime.Utilities.AudioManagement;
 using UnityEngine;
@@ -19,6 +22,7 @@ namespace Game.Tests
         private static DayCycleController Day => TestGame.Find<DayCycleController>("DayCycle");
         private static PneumaticMailController Machine => TestGame.Find<PneumaticMailController>("Machine");
         private static Transform Eyes => Camera.main.transform;
+        private static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
 
         /// <summary>
         /// Every one-shot sound the audio service placed in the world, caught before its end-of-frame removal.
@@ -58,7 +62,7 @@ namespace Game.Tests
                     GameObject root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Tests/" + part));
                     root.name = part;
                     Refer(bootstrap, "_pneumaticMail", root.GetComponentInChildren<PneumaticMailController>());
-                    Refer(bootstrap, "_shopTerminal", root.GetComponentInChildren<_Project.Develop.Runtime.Gameplay.Interaction.Actions.ShopTerminal>());
+                    Refer(bootstrap, "_shopTerminal", root.GetComponentInChildren<ShopTerminal>());
                 }
             });
             TestGame.Click("Играть");
@@ -86,101 +90,10 @@ namespace Game.Tests
             }
         }
 
-        private static void StartShift()
-        {
-            Assert.True(Day.TryStartShift(out string reason), reason);
-        }
-
-        private static void PowerOn()
-        {
-            StartShift();
-            LookAt(TestGame.Find<Transform>("Lever").position);
-            TestGame.Press("e");
-        }
-
-        /// <summary>
-        /// Switches the machine on, waits for the first tube, picks it up and holds it over the desk,
-        /// whose intake turns it into an order form.
-        /// </summary>
-        private static OrderDocument DeliverTube()
-        {
-            PowerOn();
-            TestGame.WaitUntil(() => UnityEngine.Object.FindObjectsByType<MailTubeOrder>(FindObjectsSortMode.None).Length > 0);
-            MailTubeOrder tube = UnityEngine.Object.FindObjectsByType<MailTubeOrder>(FindObjectsSortMode.None).Single();
-            Host.Program.Wait(0.5f);
-            LookAt(tube.transform.position);
-            TestGame.Press("leftButton");
-            LookAt(TestGame.Find<Transform>("Desk").position);
-            return UnityEngine.Object.FindObjectsByType<OrderDocument>(FindObjectsSortMode.None).Single();
-        }
-
-        [Fact]
-        public void ATubeAtTheDeskOpensAnOrderWhoseFormIsReadAndDraggedInTheDeskView()
-        {
-            PlayWith("MailCorner");
-            OrderDocument form = DeliverTube();
-            Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
-            Assert.Equal(CandleOrderStatus.Opened, status);
-
-            TestGame.Press("e");
-            Host.Program.Wait(0.5f);
-            Camera view = TestGame.Find<MailDesk>("Desk").ActiveCamera;
-            Assert.Same(view, Camera.main);
-            PointAt(form.transform.position);
-            TestGame.Press("e");
-            string reading = Host.Program.Screen();
-            TestGame.Press("e");
-            Vector3 from = form.transform.position;
-            InputDriver.Press("leftButton");
-            Host.Program.Wait(0.1f);
-            PointAt(from + TestGame.Find<Transform>("Desk").forward * 0.2f);
-            Host.Program.Wait(0.5f);
-            InputDriver.Release("leftButton");
-            Host.Program.Wait(0.5f);
-            TestGame.Press("q");
-            Host.Program.Wait(0.5f);
-
-            Assert.Contains(form.RequestText, reading);
-            Assert.Contains("Оплата: $5", reading);
-            Assert.Equal(0.2f, Vector3.Distance(from, form.transform.position), 2);
-            Assert.NotSame(view, Camera.main);
-            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
-        }
-
         private static void Use(string target, string key)
         {
             LookAt(TestGame.Find<Transform>(target).position);
             TestGame.Press(key);
-        }
-
-        /// <summary>
-        /// Takes a candle from the box, puts it on the table's first place and lights it with the matches.
-        /// </summary>
-        private static OrderCandle LightCandle(string box, string place = "A")
-        {
-            TestGame.Press("q");
-            Use(box, "e");
-            OrderCandle candle = UnityEngine.Object.FindObjectsByType<OrderCandle>(FindObjectsSortMode.None).Single(c => !c.IsLit && !c.IsSpent);
-            Assert.True(candle.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
-            Use(place, "e");
-            Use("Matches", "leftButton");
-            Use(place, "e");
-            return candle;
-        }
-
-        [Fact]
-        public void ACandleOfTheOrderedTypeTakenPlacedAndLitFulfilsTheOrder()
-        {
-            PlayWith("MailCorner");
-            OrderDocument form = DeliverTube();
-
-            OrderCandle candle = LightCandle(form.RequestText.Contains("белую") ? "WhiteBox" : "RedBox");
-
-            Assert.Same(candle, TestGame.Find<CandleSlot>("A").Occupant);
-            Assert.True(candle.IsLit);
-            Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
-            Assert.Equal(CandleOrderStatus.Fulfilled, status);
-            Assert.True(form.HasCompletionStamp);
         }
 
         /// <summary>
@@ -206,6 +119,122 @@ namespace Game.Tests
             Host.Program.Wait(0.3f);
         }
 
+        private static void StartShift()
+        {
+            Assert.True(Day.TryStartShift(out string reason), reason);
+        }
+
+        private static void PowerOn()
+        {
+            StartShift();
+            Use("Lever", "e");
+        }
+
+        /// <summary>
+        /// Switches the machine on, waits for the first tube, picks it up and holds it over the desk,
+        /// whose intake turns it into an order form.
+        /// </summary>
+        private static OrderDocument DeliverTube()
+        {
+            PowerOn();
+            TestGame.WaitUntil(() => All<MailTubeOrder>().Length > 0);
+            MailTubeOrder tube = All<MailTubeOrder>().Single();
+            Host.Program.Wait(0.5f);
+            LookAt(tube.transform.position);
+            TestGame.Press("leftButton");
+            LookAt(TestGame.Find<Transform>("Desk").position);
+            return All<OrderDocument>().Single();
+        }
+
+        /// <summary>
+        /// Takes a candle from the box, puts it on a place of the table (the first by default) and lights it with the matches.
+        /// </summary>
+        private static OrderCandle LightCandle(string box, string place = "A")
+        {
+            TestGame.Press("q");
+            Use(box, "e");
+            OrderCandle candle = All<OrderCandle>().Single(c => !c.IsLit && !c.IsSpent);
+            Assert.True(candle.GetComponent<Carryable>().IsCarried);
+            Use(place, "e");
+            Use("Matches", "leftButton");
+            Use(place, "e");
+            return candle;
+        }
+
+        [Fact]
+        public void TheLeverPowersTheMachineAndTubesComeOutOnSchedule()
+        {
+            PlayWith("MailCorner");
+            LookAt(TestGame.Find<Transform>("Lever").position);
+            Assert.Contains("Запустить пневмопочту", Host.Program.Screen());
+            TestGame.Press("e");
+            Assert.False(Machine.IsPowered);
+            StartShift();
+            Host.Program.Wait(4f);
+            Assert.Empty(All<MailTubeOrder>());
+
+            TestGame.Press("e");
+            Assert.True(Machine.IsPowered);
+            Assert.Equal(1, Played(ChurchSound.LeverSwitch));
+            Host.Program.Wait(3.2f);
+
+            MailTubeOrder tube = All<MailTubeOrder>().Single();
+            Assert.True(Machine.TryGetOrderStatus(tube.OrderId, out CandleOrderStatus status));
+            Assert.Equal(CandleOrderStatus.Issued, status);
+        }
+
+        [Fact]
+        public void ATubeAtTheDeskOpensAnOrderWhoseFormIsReadAndDraggedInTheDeskView()
+        {
+            PlayWith("MailCorner");
+            OrderDocument form = DeliverTube();
+            Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
+            Assert.Equal(CandleOrderStatus.Opened, status);
+
+            // The form looked at from the room opens at the desk for reading.
+            Use(form.name, "e");
+            Host.Program.Wait(0.5f);
+            Camera view = TestGame.Find<MailDesk>("Desk").ActiveCamera;
+            Assert.Same(view, Camera.main);
+            string reading = Host.Program.Screen();
+            TestGame.Press("e");
+            Assert.DoesNotContain(form.RequestText, Host.Program.Screen());
+            PointAt(form.transform.position);
+            TestGame.Press("e");
+            Assert.Contains(form.RequestText, Host.Program.Screen());
+            TestGame.Press("e");
+            Vector3 from = form.transform.position;
+            InputDriver.Press("leftButton");
+            Host.Program.Wait(0.1f);
+            PointAt(from + TestGame.Find<Transform>("Desk").forward * 0.2f);
+            Host.Program.Wait(0.5f);
+            InputDriver.Release("leftButton");
+            Host.Program.Wait(0.5f);
+            TestGame.Press("q");
+            Host.Program.Wait(0.5f);
+
+            Assert.Contains(form.RequestText, reading);
+            Assert.Contains("Оплата: $5", reading);
+            Assert.Equal(0.2f, Vector3.Distance(from, form.transform.position), 2);
+            Assert.NotSame(view, Camera.main);
+            Assert.Equal(CursorLockMode.Locked, Cursor.lockState);
+        }
+
+        [Fact]
+        public void ACandleOfTheOrderedTypeTakenPlacedAndLitFulfilsTheOrder()
+        {
+            PlayWith("MailCorner");
+            OrderDocument form = DeliverTube();
+
+            OrderCandle candle = LightCandle(form.RequestText.Contains("белую") ? "WhiteBox" : "RedBox");
+
+            Assert.Same(candle, TestGame.Find<CandleSlot>("A").Occupant);
+            Assert.True(candle.IsLit);
+            Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
+            Assert.Equal(CandleOrderStatus.Fulfilled, status);
+            Assert.True(form.HasCompletionStamp);
+        }
+
         [Fact]
         public void TheStampedFormIsPackedAndSentAndItsRewardCreditedToTheDay()
         {
@@ -214,7 +243,7 @@ namespace Game.Tests
             LightCandle(form.RequestText.Contains("белую") ? "WhiteBox" : "RedBox");
             Use("Desk", "e");
             Host.Program.Wait(0.5f);
-            Transform stamp = UnityEngine.Object.FindObjectsByType<DeskStamp>(FindObjectsSortMode.None).Single().transform;
+            Transform stamp = All<DeskStamp>().Single().transform;
 
             Drag(stamp.position + Vector3.up * 0.1f, form.transform.position);
             Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
@@ -228,7 +257,7 @@ namespace Game.Tests
             Assert.True(form == null);
             Assert.True(Machine.TryGetOrderStatus(form.OrderId, out status));
             Assert.Equal(CandleOrderStatus.Sent, status);
-            Assert.Equal("+$5", UnityEngine.Object.FindObjectsByType<FloatingOrderReward>(FindObjectsSortMode.None).Single().GetComponent<TMPro.TMP_Text>().text);
+            Assert.Equal("+$5", All<FloatingOrderReward>().Single().GetComponent<TMPro.TMP_Text>().text);
         }
 
         [Fact]
@@ -244,7 +273,7 @@ namespace Game.Tests
             Use("A", "leftButton");
             Use("A", "e");
             Assert.Null(TestGame.Find<CandleSlot>("A").Occupant);
-            Assert.True(candle.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
+            Assert.True(candle.GetComponent<Carryable>().IsCarried);
             LookAt(TestGame.Find<Transform>("Bin").position);
             InputDriver.Press("w");
             TestGame.WaitUntil(() => candle == null);
@@ -268,18 +297,18 @@ namespace Game.Tests
 
             Assert.Contains("Над местом доставки нет свободного места.", refusal);
             Assert.Equal(2, Day.ChurchBudget);
-            float[] heights = UnityEngine.Object.FindObjectsByType<DeliveryBox>(FindObjectsSortMode.None).Select(b => b.transform.position.y).OrderBy(y => y).ToArray();
+            float[] heights = All<DeliveryBox>().Select(b => b.transform.position.y).OrderBy(y => y).ToArray();
             Assert.Equal(new[] { 0f, 0.4f, 0.8f }, heights.Select(y => MathF.Round(y, 2)));
             Assert.Equal(1, Played(ChurchSound.BoxFloor));
             Assert.Equal(2, Played(ChurchSound.BoxStack));
 
-            DeliveryBox top = UnityEngine.Object.FindObjectsByType<DeliveryBox>(FindObjectsSortMode.None).OrderBy(b => b.transform.position.y).Last();
+            DeliveryBox top = All<DeliveryBox>().OrderBy(b => b.transform.position.y).Last();
             LookAt(top.transform.position + Vector3.up * 0.2f);
             InputDriver.Press("e");
             Host.Program.Wait(2.2f);
             InputDriver.Release("e");
             Assert.True(top == null);
-            Assert.Single(UnityEngine.Object.FindObjectsByType<MeshFilter>(FindObjectsSortMode.None), m => m.name == "Candlestick(Clone)");
+            Assert.Single(All<MeshFilter>(), m => m.name == "Candlestick(Clone)");
             Assert.Equal(1, Played(ChurchSound.BoxOpen));
         }
 
@@ -303,7 +332,7 @@ namespace Game.Tests
             PlayWith("MailCorner");
             CandleTable table = TestGame.Find<CandleTable>("Table");
             CandleSlot[] before = table.GetComponentsInChildren<CandleSlot>();
-            var upgrade = new GameObject("Table upgrade").AddComponent<_Project.Develop.Runtime.Gameplay.Development.ChurchUnlock>();
+            var upgrade = new GameObject("Table upgrade").AddComponent<ChurchUnlock>();
             upgrade.UpgradedTable = table;
 
             upgrade.Apply(true);
@@ -321,11 +350,11 @@ namespace Game.Tests
             OrderCandle first = LightCandle("RedBox");
             TestGame.Press("q");
             Use("RedBox", "e");
-            OrderCandle second = UnityEngine.Object.FindObjectsByType<OrderCandle>(FindObjectsSortMode.None).Single(c => c != first);
+            OrderCandle second = All<OrderCandle>().Single(c => c != first);
 
             Use("A", "e");
             Assert.Same(first, TestGame.Find<CandleSlot>("A").Occupant);
-            Assert.True(second.GetComponent<_Project.Develop.Runtime.Gameplay.Carrying.Carryable>().IsCarried);
+            Assert.True(second.GetComponent<Carryable>().IsCarried);
             Use("B", "e");
             Assert.Same(second, TestGame.Find<CandleSlot>("B").Occupant);
             Use("Matches", "leftButton");
@@ -344,7 +373,7 @@ namespace Game.Tests
             LightCandle(white ? "RedBox" : "WhiteBox");
             Use("Desk", "e");
             Host.Program.Wait(0.5f);
-            Transform stamp = UnityEngine.Object.FindObjectsByType<DeskStamp>(FindObjectsSortMode.None).Single().transform;
+            Transform stamp = All<DeskStamp>().Single().transform;
             Drag(stamp.position + Vector3.up * 0.1f, form.transform.position);
             Assert.Contains("Сначала поставьте и зажгите свечу нужного типа.", Host.Program.Screen());
             Assert.True(Machine.TryGetOrderStatus(form.OrderId, out CandleOrderStatus status));
@@ -442,26 +471,6 @@ namespace Game.Tests
 
             new GameObject("Crate", typeof(BoxCollider)).transform.position = lifted + Vector3.up * 0.2f;
             Assert.False(DeliveryDropPoint.TryGetPosition(point, box, 0.5f, out _));
-        }
-
-        [Fact]
-        public void TheLeverPowersTheMachineAndTubesComeOutOnSchedule()
-        {
-            PlayWith("MailCorner");
-            StartShift();
-            Host.Program.Wait(4f);
-            Assert.Empty(UnityEngine.Object.FindObjectsByType<MailTubeOrder>(FindObjectsSortMode.None));
-
-            LookAt(TestGame.Find<Transform>("Lever").position);
-            Assert.Contains("Запустить пневмопочту", Host.Program.Screen());
-            TestGame.Press("e");
-            Assert.True(Machine.IsPowered);
-            Assert.Equal(1, Played(ChurchSound.LeverSwitch));
-            Host.Program.Wait(3.2f);
-
-            MailTubeOrder tube = UnityEngine.Object.FindObjectsByType<MailTubeOrder>(FindObjectsSortMode.None).Single();
-            Assert.True(Machine.TryGetOrderStatus(tube.OrderId, out CandleOrderStatus status));
-            Assert.Equal(CandleOrderStatus.Issued, status);
         }
     }
 }

@@ -62,7 +62,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
         public bool TryReceive(MailTubeOrder tube)
         {
             _documents.RemoveAll(d=>d==null);
-            // Accepts a tube only while its order is still Requested and the desk holds fewer than
+            // Accepts a tube only while its order is still Issued and the desk holds fewer than
             // MaxDocuments live forms; destroyed forms are pruned first so they do not count
             // toward the limit.
             if(Machine==null||tube==null||tube.Machine!=Machine||_documents.Count>=_config.MaxDocuments||!Machine.TryGetOrderStatus(tube.OrderId,out CandleOrderStatus status)||status!=CandleOrderStatus.Issued)return false;

@@ -154,7 +154,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
         private void ReleaseDrag(bool stampOnDrop)
         {
             // The warning appears only for forms in the packing zone whose status is still below
-            // Denied. Forms the machine does not know are dropped silently.
+            // Stamped. Forms the machine does not know are dropped silently.
             if(_dragPaper!=null){_dragPaper.EndDrag();if(_desk.IsPackingZone(_dragPaper.transform.position)&&_desk.Machine.TryGetOrderStatus(_dragPaper.OrderId,out var status)&&status<CandleOrderStatus.Stamped)SetStatus("Упаковываются только выполненные и заверенные бланки.");}
             if(_dragStamp!=null)_dragStamp.EndDrag(stampOnDrop);
             _dragPaper=null;_dragStamp=null;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using _Project.Develop.Runtime.Configs.Gameplay.Days;
 using _Project.Develop.Runtime.Configs.Gameplay.PneumaticMail;
 using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using _Project.Develop.Runtime.Gameplay.Interaction.Core;
 using UnityEngine;
 
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
@@ -9,9 +10,9 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
     /// <summary>
     /// The paper form of one opened order on the mail desk. It is dragged with the mouse, read up
     /// close, and shows the green completion seal once its candle burns and the red certification
-    /// seal once stamped.
+    /// seal once stamped. Looked at from the room, it takes the keeper to the desk to read it.
     /// </summary>
-    public sealed class OrderDocument : MonoBehaviour
+    public sealed class OrderDocument : PneumaticInteractable
     {
         private const float Thickness = 0.002f;
         private static readonly Color InkColor = new Color(0.22f, 0.13f, 0.08f);
@@ -34,6 +35,12 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
         public Sprite CertificationStampSprite => _desk != null ? _desk.Config.CertificationStamp : null;
         public bool HasCompletionStamp { get; private set; }
         public bool HasCertificationStamp { get; private set; }
+        public override string InteractionText => "Читать бланк";
+
+        public override InteractionResult Perform(Hero.Hero hero)
+        {
+            return _desk != null && _desk.TryInspect(hero, this) ? InteractionResult.Success() : InteractionResult.Rejected("Стол сейчас недоступен.");
+        }
 
         public void Initialize(MailDesk desk, int orderId, CandleOrderTypeConfig type)
         {
@@ -50,8 +57,8 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             RequestText = $"Заказ №{orderId}\n\n{type.PickNote()}";
             PriceText = $"Оплата: ${type.Reward}";
 
-            // Layer 2 keeps the hero's scanner off the form; the desk raycasts include it.
-            gameObject.layer = 2;
+            // The interaction layer: the hero's scanner finds the form, and the desk raycasts include it.
+            gameObject.layer = 6;
             BoxCollider collider = gameObject.AddComponent<BoxCollider>();
             collider.size = new Vector3(PaperSize.x, Thickness * 2f, PaperSize.y);
             if (PaperSprite != null)
