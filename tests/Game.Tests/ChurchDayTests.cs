@@ -10,6 +10,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
@@ -21,7 +22,6 @@ namespace Game.Tests
     /// </summary>
     public class ChurchDayTests
     {
-        private static DayCycleController Day => TestGame.Find<DayCycleController>("DayCycle");
         private static ChurchDevelopment Development => ChurchDevelopment.Current;
         private static ChurchRunSave Saved => JsonUtility.FromJson<ChurchRunSave>(PlayerPrefs.GetString(ChurchDevelopment.SaveKey));
         private static string Screen => Host.Program.Screen();

@@ -6,27 +6,12 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
     public class GameplayTests
     {
-        private static Transform Eyes => Camera.main.transform;
-
-        private static void Hold(string key, float seconds)
-        {
-            InputDriver.Press(key);
-            Host.Program.Wait(seconds);
-            InputDriver.Release(key);
-            Host.Program.Wait(0.1f);
-        }
-
-        private static void Look(float dx, float dy)
-        {
-            InputDriver.MoveMouse(new Vector2(dx, dy));
-            Host.Program.Wait(0.1f);
-        }
-
         [Fact]
         public void PlayWithoutASaveStartsANewRunWithTheHeroAndTheWorkdayHud()
         {

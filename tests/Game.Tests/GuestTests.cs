@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using _Project.Develop.Runtime.Configs.Gameplay.Days;
 using _Project.Develop.Runtime.Configs.Gameplay.Guests;
 using _Project.Develop.Runtime.Gameplay.Candles;
@@ -25,6 +24,7 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
@@ -36,13 +36,6 @@ namespace Game.Tests
     public class GuestTests
     {
         private static GameObject _root;
-
-        private static DayCycleController Day => TestGame.Find<DayCycleController>("DayCycle");
-        private static Transform Eyes => Camera.main.transform;
-
-        private const BindingFlags Fields = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance;
-        private static object Field(object target, string name) => target.GetType().GetField(name, Fields).GetValue(target);
-        private static void Set(object target, string name, object value) => target.GetType().GetField(name, Fields).SetValue(target, value);
 
         /// <summary>The guests on their visit, as the spawner keeps them.</summary>
         private static List<Guest> Guests =>
@@ -100,8 +93,8 @@ namespace Game.Tests
                     Product(kind.ToString(), kind);
                 build(config);
                 var development = _root.AddComponent<ChurchDevelopment>();
-                Set(development, "_config", config);
-                Set(development, "_products", _root.GetComponentsInChildren<ChurchUnlock>(true));
+                SetField(development, "_config", config);
+                SetField(development, "_products", _root.GetComponentsInChildren<ChurchUnlock>(true));
             });
             Start("Продолжить");
         }
@@ -127,7 +120,7 @@ namespace Game.Tests
                 Quaternion.Euler(0f, yaw, 0f), _root.transform);
 
         private static GameDayConfig Day1 => Resources.Load<GameDayConfig>("Configs/Gameplay/Days/Day1");
-        private static void Shift(float seconds) => Set(Day1, "_duration", seconds);
+        private static void Shift(float seconds) => SetField(Day1, "_duration", seconds);
 
         private static void OpenDoors()
         {
@@ -142,14 +135,6 @@ namespace Game.Tests
             float yaw = Mathf.DeltaAngle(Mathf.Atan2(from.x, from.z) * Mathf.Rad2Deg, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
             InputDriver.MoveMouse(new Vector2(yaw, (Mathf.Asin(to.y) - Mathf.Asin(from.y)) * Mathf.Rad2Deg) * 10f);
             Host.Program.Wait(0.1f);
-        }
-
-        private static void Hold(string key, float seconds)
-        {
-            InputDriver.Press(key);
-            Host.Program.Wait(seconds);
-            InputDriver.Release(key);
-            Host.Program.Wait(0.2f);
         }
 
         [Fact]
@@ -188,8 +173,8 @@ namespace Game.Tests
 
             Play(() =>
             {
-                Set(Day1, "_maxGuestsPerDay", 1);
-                Set(Day1, "_guestInterval", 1f);
+                SetField(Day1, "_maxGuestsPerDay", 1);
+                SetField(Day1, "_guestInterval", 1f);
                 Add("Chair", -3f, 9f); Add("Chair", 3f, 9f);
             });
             OpenDoors();
@@ -244,7 +229,7 @@ namespace Game.Tests
             PlayExpansion(_ =>
             {
                 wander = Child("Wander", -4f, 11f);
-                Set(_root.GetComponentInChildren<GuestRoute>(), "_wanderPoints", new[] { wander });
+                SetField(_root.GetComponentInChildren<GuestRoute>(), "_wanderPoints", new[] { wander });
             }, ChurchProductKind.Sermon);
             OpenDoors();
             guest = NextGuest();
@@ -295,7 +280,7 @@ namespace Game.Tests
                 Shift(30f);
                 counter = Add("Counter", 0f, 2f).GetComponent<OfferingReception>();
                 Add("Chair", 3f, 8f);
-                Set(Add("Station", 1.7f, -0.35f).GetComponent<AfterHoursStation>(), "_day", Day);
+                SetField(Add("Station", 1.7f, -0.35f).GetComponent<AfterHoursStation>(), "_day", Day);
             });
             OpenDoors();
             Guest guest = NextGuest();
@@ -342,9 +327,9 @@ namespace Game.Tests
                 Add("Counter", 3f, 8f);
                 chair = Add("Chair", -3f, 9f);
                 booth = Add("Booth", 0f, 2f).GetComponent<ConfessionBooth>();
-                Set(booth, "_dialogues", TestGame.Find<YarnDialogueService>("Dialogue"));
+                SetField(booth, "_dialogues", TestGame.Find<YarnDialogueService>("Dialogue"));
                 // This guest comes to confess.
-                Set(Resources.Load<GuestConfig>("Configs/Gameplay/Guests/GuestConfig").OptionalNeeds[0], "_probability", 1f);
+                SetField(Resources.Load<GuestConfig>("Configs/Gameplay/Guests/GuestConfig").OptionalNeeds[0], "_probability", 1f);
             });
             OpenDoors();
             Guest guest = NextGuest();
@@ -410,8 +395,8 @@ namespace Game.Tests
         {
             PlayExpansion(_ =>
             {
-                Set(Add("DonationSpot", 0f, 1.8f).GetComponent<GuestActivity>(), "_stayDuration", 60f);
-                Set(Add("Item", 0.4f, 0.8f, y: 0.1f).AddComponent<DonationStick>(), "_day", Day);
+                SetField(Add("DonationSpot", 0f, 1.8f).GetComponent<GuestActivity>(), "_stayDuration", 60f);
+                SetField(Add("Item", 0.4f, 0.8f, y: 0.1f).AddComponent<DonationStick>(), "_day", Day);
             }, ChurchProductKind.Donation);
             LookAt(TestGame.Find<DonationStick>("Item(Clone)").transform.position);
             TestGame.Press("leftButton");
@@ -457,7 +442,7 @@ namespace Game.Tests
                 left = Add("Candle", -0.3f, 1.2f, y: 1f).GetComponent<Candle>();
                 right = Add("Candle", 0.3f, 1.2f, y: 1f).GetComponent<Candle>();
                 ritual = Child("Statue").gameObject.AddComponent<StatueCandleRitual>();
-                Set(ritual, "_candles", new[] { left, right });
+                SetField(ritual, "_candles", new[] { left, right });
                 Add("Item", 0f, 0.6f, y: 0.1f).AddComponent<Matches>();
             });
 

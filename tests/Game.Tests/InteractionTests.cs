@@ -24,6 +24,7 @@ using _Project.Develop.Runtime.Utilities.Controllers;
 using UnityEngine;
 using UnityEngine.InputSystem;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
@@ -33,7 +34,6 @@ namespace Game.Tests
     /// </summary>
     public class InteractionTests
     {
-        private static Transform Eyes => Camera.main.transform;
         private static Hero Hero => Resolve<MainHeroHolderService>().Hero;
 
         private static float Health() => Hero.CurrentValue.Value;
@@ -41,11 +41,8 @@ namespace Game.Tests
         private static T Resolve<T>()
         {
             var bootstrap = Object.FindObjectsByType<GameplaySceneBootstrap>(FindObjectsSortMode.None).Single();
-            return ((DIContainer)Get(bootstrap, "_container")).Resolve<T>();
+            return ((DIContainer)Field(bootstrap, "_container")).Resolve<T>();
         }
-
-        private static object Get(object target, string field)
-            => target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
 
         private static GameObject Prop(string name) => Resources.Load<GameObject>("Tests/Props").transform.Find(name).gameObject;
 
@@ -59,12 +56,6 @@ namespace Game.Tests
         {
             TestGame.Play();
             Look(0f, -450f);
-        }
-
-        private static void Look(float dx, float dy)
-        {
-            InputDriver.MoveMouse(new Vector2(dx, dy));
-            Host.Program.Wait(0.1f);
         }
 
         private static float OutlineWidth(GameObject target)
@@ -101,7 +92,7 @@ namespace Game.Tests
             Assert.Contains("Log: Свеча зажжена", TestGame.Log);
         }
 
-        private static float Ring() => (float)Get(Resolve<GameplayUIRoot>().HoldProgress, "_progress");
+        private static float Ring() => (float)Field(Resolve<GameplayUIRoot>().HoldProgress, "_progress");
 
         [Fact]
         public void HoldingTheKeyOnADeliveryBoxFillsTheRingAndOpensIt()
@@ -212,7 +203,7 @@ namespace Game.Tests
             TestGame.Play();
             var registry = Resolve<GuestActivityRegistry>();
             // The one the guest spawner chooses from.
-            Assert.Same(registry, Get(Resolve<GuestSpawner>(), "_activities"));
+            Assert.Same(registry, Field(Resolve<GuestSpawner>(), "_activities"));
             GameObject chair = Resolve<ItemFactory>().Create(Prop("Chair"), new Vector3(1f, 0f, 2f), Quaternion.identity);
             GameObject copy = Place("Chair", new Vector3(-1f, 0f, 2f));
             Assert.Empty(registry.GetActivities(GuestActivityType.Rest));
@@ -230,10 +221,10 @@ namespace Game.Tests
         /// </summary>
         private static List<string> Hits()
         {
-            var created = (HeroCreationResult)Get(Object.FindObjectsByType<GameplaySceneBootstrap>(FindObjectsSortMode.None).Single(), "_createdHero");
-            var shooting = ((Controller[])Get(created.Controller, "_controllers")).OfType<HeroShootingController>().Single();
+            var created = (HeroCreationResult)Field(Object.FindObjectsByType<GameplaySceneBootstrap>(FindObjectsSortMode.None).Single(), "_createdHero");
+            var shooting = ((Controller[])Field(created.Controller, "_controllers")).OfType<HeroShootingController>().Single();
             var hits = new List<string>();
-            ((RaycastShooter)Get(shooting, "_shootable")).Hit.Subscribe(hit => hits.Add(hit.collider.name + " " + hit.distance.ToString("0.0")));
+            ((RaycastShooter)Field(shooting, "_shootable")).Hit.Subscribe(hit => hits.Add(hit.collider.name + " " + hit.distance.ToString("0.0")));
             return hits;
         }
 

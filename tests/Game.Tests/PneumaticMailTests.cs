@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using _Project.Develop.Runtime.Gameplay.Carrying;
 using _Project.Develop.Runtime.Gameplay.Days;
 using _Project.Develop.Runtime.Gameplay.Delivery;
@@ -14,14 +13,13 @@ using UnityEngine;
 using UnityEngine.InputSystem;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Game.Tests.TestGame;
 
 namespace Game.Tests
 {
     public class PneumaticMailTests
     {
-        private static DayCycleController Day => TestGame.Find<DayCycleController>("DayCycle");
         private static PneumaticMailController Machine => TestGame.Find<PneumaticMailController>("Machine");
-        private static Transform Eyes => Camera.main.transform;
         private static T[] All<T>() where T : UnityEngine.Object => UnityEngine.Object.FindObjectsByType<T>(FindObjectsSortMode.None);
 
         /// <summary>
@@ -72,7 +70,7 @@ namespace Game.Tests
         private static void Refer(GameplaySceneBootstrap bootstrap, string field, Component value)
         {
             if (value != null)
-                typeof(GameplaySceneBootstrap).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(bootstrap, value);
+                SetField(bootstrap, field, value);
         }
 
         /// <summary>

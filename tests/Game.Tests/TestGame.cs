@@ -2,8 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
+using _Project.Develop.Runtime.Gameplay.Days;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 namespace Game.Tests
 {
@@ -70,6 +73,35 @@ namespace Game.Tests
             Click("Играть");
             WaitUntil(() => Log.Contains("Log: Игровая сцена запущена"));
         }
+
+        public static Transform Eyes => Camera.main.transform;
+
+        public static DayCycleController Day => Find<DayCycleController>("DayCycle");
+
+        public static void Hold(string key, float seconds)
+        {
+            InputDriver.Press(key);
+            Host.Program.Wait(seconds);
+            InputDriver.Release(key);
+            Host.Program.Wait(0.2f);
+        }
+
+        public static void Look(float dx, float dy)
+        {
+            InputDriver.MoveMouse(new Vector2(dx, dy));
+            Host.Program.Wait(0.1f);
+        }
+
+        /// <summary>
+        /// Reads or sets a field the game keeps to itself, where it offers no other way to see or
+        /// link it (as a scene would hold the link).
+        /// </summary>
+        public static object Field(object target, string name) => FieldOf(target, name).GetValue(target);
+
+        public static void SetField(object target, string name, object value) => FieldOf(target, name).SetValue(target, value);
+
+        private static FieldInfo FieldOf(object target, string name)
+            => target.GetType().GetField(name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
 
         public static void Press(string key)
         {
