@@ -107,18 +107,21 @@ namespace Host
 
         private static string Control(string key) => key == "mouse" ? "leftButton" : key;
 
+        /// <summary>
+        /// Clicks a button by its label, a dropdown by its caption or an open dropdown list's item by its label.
+        /// </summary>
         private static void Click(string label)
         {
-            Button button = UnityEngine.Object.FindObjectsByType<Button>(FindObjectsSortMode.None)
-                .FirstOrDefault(b => b.isActiveAndEnabled && b.IsInteractable() && Label(b) == label);
+            Selectable target = UnityEngine.Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None)
+                .FirstOrDefault(s => (s is Button or TMP_Dropdown or Toggle) && s.isActiveAndEnabled && s.IsInteractable() && Label(s) == label);
 
-            if (button == null)
+            if (target == null)
             {
                 Console.WriteLine($"Host: no active button '{label}'.");
                 return;
             }
 
-            PointerDriver.Click(button.gameObject);
+            PointerDriver.Click(target.gameObject);
             Engine.Step(FrameTime);
         }
 
@@ -152,10 +155,10 @@ namespace Host
             _ => null
         };
 
-        private static string Label(Button button)
+        public static string Label(Selectable selectable)
         {
-            TMP_Text text = button.GetComponentInChildren<TMP_Text>();
-            return text != null ? text.text : button.name;
+            TMP_Text text = selectable is TMP_Dropdown dropdown ? dropdown.captionText : selectable.GetComponentInChildren<TMP_Text>();
+            return text != null ? text.text : selectable.name;
         }
 
         private static bool Visible(Transform transform)

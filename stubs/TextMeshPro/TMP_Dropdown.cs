@@ -1,14 +1,16 @@
-// Stand-in for TextMesh Pro (dropdown): TMP_Dropdown options, value and caption; the option list is never shown.
+// Stand-in for TextMesh Pro (dropdown): TMP_Dropdown options, value and caption, and its option list.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 namespace TMPro
 {
-    // The drop-down list is not opened by clicks or submit here; the value is set from code.
-    public class TMP_Dropdown : Selectable
+    // A click or Submit opens the option list: a child "Dropdown List" with one toggle item per option, labelled with
+    // its text (no template, nothing drawn). Choosing an item sets the value and closes the list.
+    public class TMP_Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
     {
         [Serializable]
         public class OptionData
@@ -28,6 +30,7 @@ namespace TMPro
         [SerializeField] private List<OptionData> m_Options = new List<OptionData>();
         [SerializeField] private int m_Value;
         [SerializeField] private DropdownEvent m_OnValueChanged = new DropdownEvent();
+        private GameObject m_Dropdown;
 
         public TMP_Text captionText { get => m_CaptionText; set { m_CaptionText = value; RefreshShownValue(); } }
         public List<OptionData> options { get => m_Options; set { m_Options = value ?? new List<OptionData>(); RefreshShownValue(); } }
@@ -50,6 +53,53 @@ namespace TMPro
         {
             var option = m_Value >= 0 && m_Value < m_Options.Count ? m_Options[m_Value] : null;
             if (m_CaptionText != null) m_CaptionText.text = option?.text ?? "";
+        }
+
+        public virtual void OnPointerClick(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) Show(); }
+        public virtual void OnSubmit(BaseEventData eventData) => Show();
+
+        // Items navigate up and down among themselves; the current option's item is selected.
+        public void Show()
+        {
+            if (!IsActive() || !IsInteractable() || m_Dropdown != null) return;
+            m_Dropdown = new GameObject("Dropdown List");
+            m_Dropdown.transform.SetParent(transform, false);
+            var items = new List<Toggle>();
+            for (int i = 0; i < m_Options.Count; i++)
+            {
+                var item = new GameObject($"Item {i}: {m_Options[i].text}");
+                item.transform.SetParent(m_Dropdown.transform, false);
+                var label = new GameObject("Item Label");
+                label.transform.SetParent(item.transform, false);
+                label.AddComponent<TextMeshProUGUI>().text = m_Options[i].text;
+                var toggle = item.AddComponent<Toggle>();
+                toggle.SetIsOnWithoutNotify(i == m_Value);
+                int index = i;
+                toggle.onValueChanged.AddListener(_ => OnSelectItem(index));
+                items.Add(toggle);
+            }
+            for (int i = 0; i < items.Count; i++)
+                items[i].navigation = new Navigation
+                {
+                    mode = Navigation.Mode.Explicit,
+                    selectOnUp = i > 0 ? items[i - 1] : null,
+                    selectOnDown = i + 1 < items.Count ? items[i + 1] : null,
+                };
+            if (m_Value < items.Count) items[m_Value].Select();
+        }
+
+        public void Hide()
+        {
+            if (m_Dropdown == null) return;
+            Destroy(m_Dropdown);
+            m_Dropdown = null;
+            Select();
+        }
+
+        private void OnSelectItem(int index)
+        {
+            value = index;
+            Hide();
         }
 
         public void AddOptions(List<OptionData> options) { m_Options.AddRange(options); RefreshShownValue(); }

@@ -116,7 +116,8 @@ namespace Game.Tests
             TestGame.Boot();
             TestGame.Click("Настройки");
 
-            TestGame.Find<TMP_Dropdown>("Language").value = 1;
+            TestGame.Click("Русский");
+            TestGame.Click("English");
             TestGame.Click("Применить");
             TestGame.WaitUntil(() => File.Exists(SaveFile));
             TestGame.Click("Close");

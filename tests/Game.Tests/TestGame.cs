@@ -119,9 +119,9 @@ namespace Game.Tests
         /// </summary>
         public static void Click(string label)
         {
-            UnityEngine.UI.Button button = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Button>(FindObjectsSortMode.None)
-                .Single(b => b.GetComponentInChildren<TMPro.TMP_Text>().text == label);
-            UnityEngine.EventSystems.PointerDriver.Click(button.gameObject);
+            UnityEngine.UI.Selectable target = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsSortMode.None)
+                .Single(s => (s is UnityEngine.UI.Button or TMPro.TMP_Dropdown or UnityEngine.UI.Toggle) && Host.Program.Label(s) == label);
+            UnityEngine.EventSystems.PointerDriver.Click(target.gameObject);
             Host.Program.Wait(0.5f);
         }
 
