@@ -272,10 +272,22 @@ namespace Game.Tests
             Use("A", "e");
             Assert.Null(TestGame.Find<CandleSlot>("A").Occupant);
             Assert.True(candle.GetComponent<Carryable>().IsCarried);
-            LookAt(TestGame.Find<Transform>("Bin").position);
-            InputDriver.Press("w");
+            // The scene has no bin of its own: the machine made one beside the table. The hero turns and steps until the
+            // candle hangs over it, then drops it.
+            Transform bin = TestGame.Find<Transform>("Charcoal bin");
+            Vector3 Flat(Vector3 v) => Vector3.ProjectOnPlane(v, Vector3.up);
+            for (int step = 0; step < 40 && Flat(candle.transform.position - bin.position).magnitude > 0.08f; step++)
+            {
+                Vector3 held = Flat(candle.transform.position - Eyes.position), target = Flat(bin.position - Eyes.position);
+                InputDriver.MoveMouse(new Vector2(Vector3.SignedAngle(held, target, Vector3.up) * 10f, 0f));
+                string key = target.magnitude > held.magnitude ? "w" : "s";
+                InputDriver.Press(key);
+                Host.Program.Wait(1f / 60f);
+                InputDriver.Release(key);
+                Host.Program.Wait(0.2f);
+            }
+            TestGame.Press("q");
             TestGame.WaitUntil(() => candle == null);
-            InputDriver.Release("w");
 
             Assert.Equal(1, Played(ChurchSound.TrashDrop));
         }

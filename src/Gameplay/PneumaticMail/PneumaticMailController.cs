@@ -335,10 +335,11 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             properties.SetColor("_Color",new Color(0.13f,0.16f,0.14f));
             bin.GetComponent<Renderer>().SetPropertyBlock(properties);
             _bin=bin.AddComponent<CharcoalBin>();
-            // The extra box sits above the cylinder as a catch area for dropped items.
+            // The extra box is a solid floor near the cylinder's bottom that catches dropped items
+            // inside the discard interior.
             var zone=bin.AddComponent<BoxCollider>();
             zone.size=new Vector3(0.8f,0.1f,0.8f);
-            zone.center=new Vector3(0,0.8f,0);
+            zone.center=new Vector3(0,-0.8f,0);
         }
 
         private void OnDestroy()
