@@ -204,6 +204,11 @@ namespace Game.Tests
             TestGame.WaitUntil(() => guest.IsSeated);
             Assert.True(chair.IsWaitingForSermon);
             Assert.Equal(chair.transform.position + Vector3.up * 0.5f, guest.Position);
+            // Seated, the guest's view turns toward the hero.
+            Host.Program.Wait(1f);
+            Transform view = guest.Character.transform.Find("View");
+            Vector3 toHero = Vector3.ProjectOnPlane(Eyes.position - view.position, Vector3.up);
+            Assert.True(Vector3.Angle(view.forward, toHero) < Vector3.Angle(view.parent.forward, toHero) - 10f);
         }
 
         [Fact]

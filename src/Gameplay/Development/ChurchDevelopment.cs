@@ -92,7 +92,7 @@ public sealed class ChurchDevelopment : MonoBehaviour {
         return result;
     }
     public void Checkpoint() {
-        // Writes only in the Ready phase and outside a transition, so a half-finished day is never
+        // Writes only in the Preparation phase and outside a transition, so a half-finished day is never
         // saved.
         if (!Enabled || _day == null || _day.Phase != DayPhase.Preparation || _day.IsTransitioning) return;
         Save.Day = _day.DayNumber; Save.Budget = _day.ChurchBudget; Save.FailedQuotas = _day.FailedQuotas;
