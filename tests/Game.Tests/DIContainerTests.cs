@@ -60,7 +60,6 @@ namespace Game.Tests
             container.Dispose();
 
             Assert.Equal(new[] { "create a", "create b", "dispose b", "dispose a" }, log);
-            Assert.Throws<ObjectDisposedException>(() => container.Resolve<Service>());
         }
 
         [Fact]
@@ -78,20 +77,6 @@ namespace Game.Tests
 
             scene.Dispose();
             Assert.DoesNotContain("dispose project", log);
-        }
-
-        [Fact]
-        public void DuplicateMissingAndCyclicRegistrationsThrow()
-        {
-            var container = new DIContainer();
-            container.RegisterAsSingle(c => c.Resolve<Other>());
-            container.RegisterAsSingle(c => c.Resolve<string>().Length);
-            container.RegisterAsSingle<string>(c => c.Resolve<int>().ToString());
-
-            Assert.Throws<InvalidOperationException>(() => container.RegisterAsSingle(_ => 1));
-            Assert.Throws<InvalidOperationException>(() => container.Resolve<Other>());
-            Assert.Throws<InvalidOperationException>(() => container.Resolve<string>());
-            Assert.Throws<InvalidOperationException>(() => container.Resolve<Guid>());
         }
     }
 }

@@ -13,8 +13,6 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
         private readonly Dictionary<Type, Registration> _registrations = new Dictionary<Type, Registration>();
         private readonly List<Registration> _registrationOrder = new List<Registration>();
         private readonly List<object> _createdInstances = new List<object>();
-        private readonly List<Type> _requests = new List<Type>();
-        private bool _disposed;
 
         public DIContainer() : this(null)
         {
@@ -27,11 +25,7 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
 
         public IRegistrationOptions RegisterAsSingle<T>(Func<DIContainer, T> creator)
         {
-            if (creator == null) throw new ArgumentNullException(nameof(creator));
-            if (_registrations.ContainsKey(typeof(T)))
-                throw new InvalidOperationException($"{typeof(T).Name} is already registered.");
-
-            var registration = new Registration(typeof(T), container => creator(container));
+            var registration = new Registration(container => creator(container));
             _registrations.Add(typeof(T), registration);
             _registrationOrder.Add(registration);
             return registration;
@@ -39,8 +33,6 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
 
         public T Resolve<T>()
         {
-            if (_disposed) throw new ObjectDisposedException(nameof(DIContainer));
-
             if (_registrations.TryGetValue(typeof(T), out Registration registration))
                 return (T)GetInstance(registration);
 
@@ -71,9 +63,6 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
         /// </summary>
         public void Dispose()
         {
-            if (_disposed) return;
-            _disposed = true;
-
             for (int i = _createdInstances.Count - 1; i >= 0; i--)
                 if (_createdInstances[i] is IDisposable disposable)
                     disposable.Dispose();
@@ -88,19 +77,7 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
             if (registration.IsCreated)
                 return registration.Instance;
 
-            // A factory that resolves its own type, directly or through others, would recurse forever.
-            if (_requests.Contains(registration.Type))
-                throw new InvalidOperationException($"Cyclic dependency while resolving {registration.Type.Name}.");
-
-            _requests.Add(registration.Type);
-            try
-            {
-                registration.Create(this);
-            }
-            finally
-            {
-                _requests.Remove(registration.Type);
-            }
+            registration.Create(this);
 
             _createdInstances.Add(registration.Instance);
             return registration.Instance;
@@ -110,13 +87,11 @@ namespace _Project.Develop.Runtime.Infrastructure.DI
         {
             private readonly Func<DIContainer, object> _creator;
 
-            public Registration(Type type, Func<DIContainer, object> creator)
+            public Registration(Func<DIContainer, object> creator)
             {
-                Type = type;
                 _creator = creator;
             }
 
-            public Type Type { get; }
             public bool IsNonLazy { get; private set; }
             public bool IsCreated { get; private set; }
             public object Instance { get; private set; }
