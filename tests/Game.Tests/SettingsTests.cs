@@ -104,10 +104,14 @@ namespace Game.Tests
             Assert.Equal("Русский", TestGame.Find<TMP_Dropdown>("Language").captionText.text);
             Assert.Equal(5f, TestGame.Find<Slider>("MouseSensitivity").value);
 
-            File.WriteAllText(SaveFile, "{ broken");
-            TestGame.Restart();
-            Assert.Contains(TestGame.Log, line => line.StartsWith("Warning: Saved settings are invalid"));
-            Assert.Equal(0.8f, AudioService.Current.MusicVolume, 3);
+            // Unreadable JSON, then JSON that the settings validator rejects.
+            foreach (string invalid in new[] { "{ broken", "{ \"ResolutionWidth\": 0, \"ResolutionHeight\": 600 }" })
+            {
+                File.WriteAllText(SaveFile, invalid);
+                TestGame.Restart();
+                Assert.Contains(TestGame.Log, line => line.StartsWith("Warning: Saved settings are invalid"));
+                Assert.Equal(0.8f, AudioService.Current.MusicVolume, 3);
+            }
         }
 
         [Fact]
