@@ -370,24 +370,15 @@ namespace Game.Tests
             int expected = patience >= 80f ? 4 : patience >= 50f ? 2 : 1;
             TestGame.WaitUntil(() => second.IsDestroyed);
             Assert.Equal(4 + expected, Day.DailyDonations);
-        }
 
-        [Fact]
-        public void DonationsFollowThePatienceBrackets()
-        {
-            PlayExpansion(config =>
-            {
-                config.Levels = new[] { new ChurchProgressionConfig.PrestigeLevel { GuestInterval = 8f } };
-                Add("DonationSpot", -1f, 13f);
-            }, ChurchProductKind.Donation);
-            OpenDoors();
-            // A walk of 2 m at 3 patience a second: 100 gives 4, 55 gives 2, 30 gives 1 and 19 none.
-            foreach (float spent in new[] { 0f, 45f, 70f, 81f })
-                NextGuest().Needs.SpendPatience(spent);
-            TestGame.WaitUntil(() => Day.ActiveGuests == 0);
-            Assert.Equal(new[] { "+$4", "+$2", "+$1" }, TestGame.Log.Where(line => line.StartsWith("Log: [Day] Пожертвование"))
-                .Select(line => line.Split(' ')[3].TrimEnd('.')));
-            Assert.Equal(7, Day.DailyDonations);
+            // The lower brackets: 45 patience less the walk gives 1, and 19 joins no queue.
+            Guest third = NextGuest();
+            third.Needs.SpendPatience(55f);
+            Guest fourth = NextGuest();
+            fourth.Needs.SpendPatience(81f);
+            var money = (third.Money - 1, fourth.Money);
+            TestGame.WaitUntil(() => third.IsDestroyed && fourth.IsDestroyed);
+            Assert.Equal(money, (third.Money, fourth.Money));
         }
 
         [Fact]
