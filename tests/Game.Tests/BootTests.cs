@@ -35,19 +35,5 @@ namespace Game.Tests
             Assert.True(Cursor.visible);
             Assert.True(Object.FindObjectsByType<InputSystemUIInputModule>(FindObjectsSortMode.None).Single().enabled);
         }
-
-        [Fact]
-        public void MenuButtonsAreWiredToThePresenter()
-        {
-            TestGame.Boot();
-
-            UnityEngine.InputSystem.InputDriver.Tap("s");
-            Host.Program.Wait(0.1f);
-            Assert.Equal("SettingsButton", EventSystem.current.currentSelectedGameObject.name);
-
-            TestGame.Click("Выход");
-            Assert.Contains("Выйти из игры?", Host.Program.Screen());
-            Assert.Equal("CancelButton", EventSystem.current.currentSelectedGameObject.name);
-        }
     }
 }

@@ -30,6 +30,7 @@ namespace Game.Tests
         {
             TestGame.Boot();
             TestGame.Click("Выход");
+            Assert.Equal("CancelButton", EventSystem.current.currentSelectedGameObject.name);
 
             TestGame.Click("Отмена");
 
