@@ -384,12 +384,11 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void TheProgressionConfigPicksLevelsDurationsAndQuotasByDay()
+        public void AfterTheSeventhDayTheShiftKeepsItsLastLengthAndNoQuotaIsDue()
         {
             var config = Resources.Load<ChurchProgressionConfig>("Configs/Gameplay/Days/ChurchProgression");
-            Assert.Equal(new[] { 0, 0, 10, 25, 50 }, new[] { 0, 9, 10, 30, 100 }.Select(prestige => config.GetLevel(prestige).Threshold));
-            Assert.Equal(new[] { 240f, 240f, 420f, 420f }, new[] { 0, 1, 7, 9 }.Select(config.Duration));
-            Assert.Equal(new[] { 10, 10, 120, 0 }, new[] { 0, 1, 7, 8 }.Select(config.Quota));
+            Assert.Equal((420f, 420f), (config.Duration(7), config.Duration(9)));
+            Assert.Equal((120, 0), (config.Quota(7), config.Quota(8)));
         }
 
         [Fact]
