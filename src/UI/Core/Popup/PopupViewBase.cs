@@ -1,4 +1,3 @@
-using _Project.Develop.Runtime.UI.Core;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;
