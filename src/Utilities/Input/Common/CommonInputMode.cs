@@ -8,6 +8,6 @@ namespace _Project.Develop.Runtime.Utilities.Input.Common
         Disabled,
         UI,
         Gameplay,
-        Menu = 3
+        Menu
     }
 }
