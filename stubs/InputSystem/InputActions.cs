@@ -81,7 +81,7 @@ namespace UnityEngine.InputSystem
 
         public string name { get; }
         public InputActionType type { get; }
-        public string expectedControlType { get; set; }
+        public string expectedControlType { get; }
         public bool enabled { get; private set; }
 
         public event Action<CallbackContext> performed;
