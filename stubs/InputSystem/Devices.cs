@@ -151,7 +151,7 @@ namespace UnityEngine.InputSystem
 
         // The keys that the game's bindings and the host's documented commands use, by their control names.
         private static readonly string[] KeyNames =
-            { "w", "a", "s", "d", "e", "q", "r", "f", "space", "enter", "escape", "upArrow", "downArrow", "leftArrow", "rightArrow" };
+            { "w", "a", "s", "d", "e", "q", "r", "f", "space", "enter", "escape", "tab", "upArrow", "downArrow", "leftArrow", "rightArrow" };
 
         private readonly Dictionary<string, ButtonControl> _keys = new Dictionary<string, ButtonControl>(StringComparer.OrdinalIgnoreCase);
 
