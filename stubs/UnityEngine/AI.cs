@@ -8,15 +8,9 @@ namespace UnityEngine.AI
 
     public enum NavMeshObstacleShape { Capsule = 0, Box = 1 }
 
-    public enum ObstacleAvoidanceType { NoObstacleAvoidance = 0, LowQualityObstacleAvoidance = 1, MedQualityObstacleAvoidance = 2, GoodQualityObstacleAvoidance = 3, HighQualityObstacleAvoidance = 4 }
-
     public struct NavMeshHit
     {
         public Vector3 position { get; set; }
-        public Vector3 normal { get; set; }
-        public float distance { get; set; }
-        public int mask { get; set; }
-        public bool hit { get; set; }
     }
 
     public struct NavMeshQueryFilter
@@ -27,27 +21,15 @@ namespace UnityEngine.AI
 
     public sealed class NavMeshPath
     {
-        private Vector3[] _corners = Array.Empty<Vector3>();
-
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
-        public Vector3[] corners => (Vector3[])_corners.Clone();
 
         internal void Set(Vector3 from, Vector3 to)
         {
-            _corners = new[] { from, to };
             status = NavMeshPathStatus.PathComplete;
-        }
-
-        public int GetCornersNonAlloc(Vector3[] results)
-        {
-            int n = Math.Min(results.Length, _corners.Length);
-            Array.Copy(_corners, results, n);
-            return n;
         }
 
         public void ClearCorners()
         {
-            _corners = Array.Empty<Vector3>();
             status = NavMeshPathStatus.PathInvalid;
         }
     }
@@ -60,7 +42,7 @@ namespace UnityEngine.AI
         public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
         {
             bool ok = maxDistance >= 0f;
-            hit = new NavMeshHit { position = ok ? sourcePosition : Vector3.zero, normal = Vector3.up, distance = ok ? 0f : float.PositiveInfinity, mask = ok ? 1 : 0, hit = ok };
+            hit = new NavMeshHit { position = ok ? sourcePosition : Vector3.zero };
             return ok;
         }
 
@@ -83,22 +65,16 @@ namespace UnityEngine.AI
         [SerializeField] private int m_AgentTypeID;
         [SerializeField] private float m_BaseOffset;
         [SerializeField] private float m_Speed = 3.5f;
-        [SerializeField] private float m_AngularSpeed = 120f;
-        [SerializeField] private float m_Acceleration = 8f;
         [SerializeField] private float m_StoppingDistance;
         [SerializeField] private bool m_AutoBraking = true;
         [SerializeField] private bool m_AutoRepath = true;
-        [SerializeField] private bool m_AutoTraverseOffMeshLink = true;
         [SerializeField] private float m_Radius = 0.5f;
         [SerializeField] private float m_Height = 2f;
         [SerializeField] private int m_AreaMask = NavMesh.AllAreas;
-        [SerializeField] private int m_AvoidancePriority = 50;
-        [SerializeField] private ObstacleAvoidanceType m_ObstacleAvoidanceType = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
 
         private bool _hasPath;
         private Vector3 _destination;
         private bool _isStopped;
-        private Vector3 _velocity;
         private Vector3 _nextPosition;
         private bool _nextPositionSet;
         private NavMeshPath _path = new NavMeshPath();
@@ -106,37 +82,26 @@ namespace UnityEngine.AI
         public int agentTypeID { get => m_AgentTypeID; set => m_AgentTypeID = value; }
         public float baseOffset { get => m_BaseOffset; set => m_BaseOffset = value; }
         public float speed { get => m_Speed; set => m_Speed = value; }
-        public float angularSpeed { get => m_AngularSpeed; set => m_AngularSpeed = value; }
-        public float acceleration { get => m_Acceleration; set => m_Acceleration = value; }
         public float stoppingDistance { get => m_StoppingDistance; set => m_StoppingDistance = value; }
         public bool autoBraking { get => m_AutoBraking; set => m_AutoBraking = value; }
         public bool autoRepath { get => m_AutoRepath; set => m_AutoRepath = value; }
-        public bool autoTraverseOffMeshLink { get => m_AutoTraverseOffMeshLink; set => m_AutoTraverseOffMeshLink = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
         public int areaMask { get => m_AreaMask; set => m_AreaMask = value; }
-        public int avoidancePriority { get => m_AvoidancePriority; set => m_AvoidancePriority = value; }
-        public ObstacleAvoidanceType obstacleAvoidanceType { get => m_ObstacleAvoidanceType; set => m_ObstacleAvoidanceType = value; }
 
         public bool updatePosition { get; set; } = true;
         public bool updateRotation { get; set; } = true;
         public bool updateUpAxis { get; set; } = true;
 
         public bool isOnNavMesh => isActiveAndEnabled;
-        public bool isOnOffMeshLink => false;
         public bool pathPending => false;
         public bool hasPath => _hasPath;
-        public bool isPathStale => false;
         public NavMeshPathStatus pathStatus => _hasPath ? NavMeshPathStatus.PathComplete : NavMeshPathStatus.PathInvalid;
-        public Vector3 destination { get => _hasPath ? _destination : Position; set => SetDestination(value); }
-        public Vector3 velocity { get => _velocity; set => _velocity = value; }
-        public Vector3 steeringTarget => _hasPath ? _destination : Position;
-        public NavMeshPath path => _path;
 
         public bool isStopped
         {
             get => _isStopped;
-            set { _isStopped = value; if (value) _velocity = Vector3.zero; }
+            set { _isStopped = value; }
         }
 
         // The agent's simulated position: the transform's when it drives it, else the last value given.
@@ -174,31 +139,11 @@ namespace UnityEngine.AI
             return true;
         }
 
-        public bool SetPath(NavMeshPath path)
-        {
-            Vector3[] corners = path.corners;
-            if (!isOnNavMesh || corners.Length == 0) return false;
-            return SetDestination(corners[corners.Length - 1]);
-        }
-
-        public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(Position, targetPosition, m_AreaMask, path);
-
         public void ResetPath()
         {
             _hasPath = false;
-            _velocity = Vector3.zero;
             _path.ClearCorners();
         }
-
-        public bool Warp(Vector3 newPosition)
-        {
-            transform.position = newPosition;
-            _nextPosition = newPosition;
-            _velocity = Vector3.zero;
-            return true;
-        }
-
-        public void Move(Vector3 offset) => nextPosition = Position + offset;
 
         // Once a frame: walk the transform straight towards the destination at speed.
         internal void Tick(float dt)
@@ -206,7 +151,6 @@ namespace UnityEngine.AI
             if (!isActiveAndEnabled) return;
             if (!updatePosition)
             {
-                _velocity = desiredVelocity;
                 return;
             }
             Vector3 move = Vector3.zero;
@@ -223,7 +167,6 @@ namespace UnityEngine.AI
                         transform.rotation = Quaternion.LookRotation(Flat(move), Vector3.up);
                 }
             }
-            _velocity = dt > 0f ? move / dt : Vector3.zero;
         }
 
         [ModuleInitializer]
@@ -244,18 +187,11 @@ namespace UnityEngine.AI
         [SerializeField] private Vector3 m_Extents = new Vector3(0.5f, 0.5f, 0.5f);
         [SerializeField] private bool m_Carve;
         [SerializeField] private bool m_CarveOnlyStationary = true;
-        [SerializeField] private float m_MoveThreshold = 0.1f;
-        [SerializeField] private float m_TimeToStationary = 0.5f;
 
         public NavMeshObstacleShape shape { get => m_Shape; set => m_Shape = value; }
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public Vector3 size { get => m_Extents * 2f; set => m_Extents = value * 0.5f; }
-        public float radius { get => m_Extents.x; set { m_Extents.x = value; m_Extents.z = value; } }
-        public float height { get => m_Extents.y * 2f; set => m_Extents.y = value * 0.5f; }
         public bool carving { get => m_Carve; set => m_Carve = value; }
         public bool carveOnlyStationary { get => m_CarveOnlyStationary; set => m_CarveOnlyStationary = value; }
-        public float carvingMoveThreshold { get => m_MoveThreshold; set => m_MoveThreshold = value; }
-        public float carvingTimeToStationary { get => m_TimeToStationary; set => m_TimeToStationary = value; }
-        public Vector3 velocity { get; set; }
     }
 }

@@ -26,14 +26,10 @@ namespace UnityEngine
             _floats[id] = dampTime <= 0f ? value : Mathf.Lerp(GetFloat(id), value, 1f - Mathf.Exp(-deltaTime / dampTime));
         public float GetFloat(int id) => _floats.TryGetValue(id, out var v) ? v : 0f;
         public void SetBool(int id, bool value) => _bools[id] = value;
-        public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
-        // A trigger is a bool that stays set until reset (no state machine consumes it here).
-        public void SetTrigger(int id) => _bools[id] = true;
     }
 
     public struct AnimatorClipInfo
     {
-        public AnimatorClipInfo(float weight) { this.weight = weight; }
         public float weight { get; }
     }
 

@@ -128,15 +128,10 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static string GetString(string key) => GetString(key, "");
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out object v) && v is string s ? s : defaultValue;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static int GetInt(string key, int defaultValue = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
-        public static void SetInt(string key, int value) => Values[key] = value;
-        public static float GetFloat(string key, float defaultValue = 0f) => Values.TryGetValue(key, out object v) && v is float f ? f : defaultValue;
-        public static void SetFloat(string key, float value) => Values[key] = value;
 
         public static void Save()
         {
@@ -172,7 +167,6 @@ namespace UnityEngine
     public static class Screen
     {
         private static int s_Width = 1920, s_Height = 1080;
-        private static FullScreenMode s_Mode = FullScreenMode.FullScreenWindow;
 
         public static int width => s_Width;
         public static int height => s_Height;
@@ -183,28 +177,21 @@ namespace UnityEngine
             new Resolution { width = 1920, height = 1080 }
         };
         public static Rect safeArea => new Rect(0f, 0f, s_Width, s_Height);
-        public static FullScreenMode fullScreenMode { get => s_Mode; set => s_Mode = value; }
-        public static bool fullScreen { get => s_Mode != FullScreenMode.Windowed; set => s_Mode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; }
 
         public static void SetResolution(int width, int height, FullScreenMode fullscreenMode)
         {
             s_Width = width;
             s_Height = height;
-            s_Mode = fullscreenMode;
         }
-        public static void SetResolution(int width, int height, bool fullscreen) =>
-            SetResolution(width, height, fullscreen ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed);
 
-        internal static void ResetState() { s_Width = 1920; s_Height = 1080; s_Mode = FullScreenMode.FullScreenWindow; }
+        internal static void ResetState() { s_Width = 1920; s_Height = 1080; }
     }
 
     public static class QualitySettings
     {
-        private static int s_Level = 2;
         public static string[] names => new[] { "Low", "Medium", "High" };
         public static int vSyncCount { get; set; } = 1;
-        public static int GetQualityLevel() => s_Level;
-        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) => s_Level = Mathf.Clamp(index, 0, names.Length - 1);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges = true) { }
     }
 
     // Over serialized fields (public or [SerializeField], not [NonSerialized]), as Unity's JsonUtility.

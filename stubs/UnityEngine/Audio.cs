@@ -28,11 +28,6 @@ namespace UnityEngine
         private bool _playing;
         private float _endTime; // Time.time at which a non-looping clip ends
 
-        // Stand-in only: the last PlayOneShot clip and volume scale, and how many one-shots were played.
-        public AudioClip LastOneShot { get; private set; }
-        public float LastOneShotVolume { get; private set; }
-        public int OneShotCount { get; private set; }
-
         // Playing until clip.length / pitch seconds of scaled time have passed, or for ever while looping.
         public bool isPlaying => _playing && isActiveAndEnabled && (loop || Time.time < _endTime);
 
@@ -44,15 +39,11 @@ namespace UnityEngine
             _endTime = rate > 0f ? Time.time + (clip != null ? clip.length : 0f) / rate : float.PositiveInfinity;
         }
         public void Stop() => _playing = false;
-        public void Pause() => _playing = false;
 
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale)
         {
             if (clip == null || !isActiveAndEnabled) return;
-            LastOneShot = clip;
-            LastOneShotVolume = volumeScale;
-            OneShotCount++;
         }
 
         private void OnEnable() { if (playOnAwake && clip != null) Play(); }
@@ -64,7 +55,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixer : Object
@@ -92,7 +82,7 @@ namespace UnityEngine.Audio
             {
                 if (!string.IsNullOrEmpty(subPath) && path.IndexOf(subPath, StringComparison.OrdinalIgnoreCase) < 0) continue;
                 if (!_groups.TryGetValue(path, out var group) || group == null)
-                    _groups[path] = group = new AudioMixerGroup { name = path.Substring(path.LastIndexOf('/') + 1), audioMixer = this };
+                    _groups[path] = group = new AudioMixerGroup { name = path.Substring(path.LastIndexOf('/') + 1) };
                 found.Add(group);
             }
             return found.ToArray();

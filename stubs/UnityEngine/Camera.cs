@@ -36,13 +36,9 @@ namespace UnityEngine
 
         public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = Mathf.Clamp(value, 1e-5f, 179f); }
         public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
-        public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
         public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
-        public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
         public int cullingMask { get => m_CullingMask; set => m_CullingMask = value; }
         public float depth { get => m_Depth; set => m_Depth = value; }
-        public CameraClearFlags clearFlags { get => m_ClearFlags; set => m_ClearFlags = value; }
-        public Color backgroundColor { get => m_BackgroundColor; set => m_BackgroundColor = value; }
 
         public float aspect
         {
@@ -50,24 +46,8 @@ namespace UnityEngine
             set => _aspect = value;
         }
 
-        public void ResetAspect() => _aspect = -1f;
-
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
-        public Rect pixelRect => new Rect(0f, 0f, pixelWidth, pixelHeight);
-
-        public Matrix4x4 worldToCameraMatrix
-        {
-            get
-            {
-                // Unity's view space looks down -Z, hence the Z flip.
-                return Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
-            }
-        }
-
-        public Matrix4x4 projectionMatrix => m_Orthographic
-            ? Matrix4x4.Ortho(-m_OrthographicSize * aspect, m_OrthographicSize * aspect, -m_OrthographicSize, m_OrthographicSize, m_NearClipPlane, m_FarClipPlane)
-            : Matrix4x4.Perspective(m_FieldOfView, aspect, m_NearClipPlane, m_FarClipPlane);
 
         // Copies the settings, the pose and the layer of another camera, as Unity's CopyFrom.
         public void CopyFrom(Camera other)
@@ -109,20 +89,6 @@ namespace UnityEngine
             }
             return new Vector3(0.5f + 0.5f * sx / half.x, 0.5f + 0.5f * sy / half.y, local.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position) => ViewportToScreenPoint(WorldToViewportPoint(position));
-
-        public Vector3 ViewportToWorldPoint(Vector3 position)
-        {
-            Vector2 half = HalfExtent();
-            float nx = (position.x - 0.5f) * 2f * half.x, ny = (position.y - 0.5f) * 2f * half.y;
-            Vector3 local = m_Orthographic ? new Vector3(nx, ny, position.z) : new Vector3(nx * position.z, ny * position.z, position.z);
-            return transform.position + transform.rotation * local;
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-
-        public Vector3 ViewportToScreenPoint(Vector3 position) => new Vector3(position.x * pixelWidth, position.y * pixelHeight, position.z);
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
             => new Vector3(pixelWidth > 0 ? position.x / pixelWidth : 0f, pixelHeight > 0 ? position.y / pixelHeight : 0f, position.z);

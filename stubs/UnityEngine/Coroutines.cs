@@ -13,17 +13,10 @@ namespace UnityEngine
         internal IEnumerator m_Root;
         internal readonly Stack<IEnumerator> m_Stack = new Stack<IEnumerator>();
         internal bool m_Done;
-        internal float m_WaitUntil = float.NegativeInfinity; // scaled time
         internal AsyncOperation m_WaitOp;
         internal Coroutine m_WaitCoroutine;
         internal int m_LastFrame = -1;
         internal Coroutine() { }
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float m_Seconds;
-        public WaitForSeconds(float seconds) { m_Seconds = seconds; }
     }
 
     public abstract class CustomYieldInstruction : IEnumerator
@@ -32,23 +25,6 @@ namespace UnityEngine
         public object Current => null;
         public bool MoveNext() => keepWaiting;
         public virtual void Reset() { }
-    }
-
-    public class WaitForSecondsRealtime : CustomYieldInstruction
-    {
-        private float m_End = -1f;
-        public float waitTime { get; set; }
-        public WaitForSecondsRealtime(float time) { waitTime = time; }
-        public override bool keepWaiting
-        {
-            get
-            {
-                if (m_End < 0f) m_End = Time.realtimeSinceStartup + waitTime;
-                if (Time.realtimeSinceStartup < m_End) return true;
-                m_End = -1f;
-                return false;
-            }
-        }
     }
 
     public sealed class WaitUntil : CustomYieldInstruction
@@ -68,23 +44,12 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         private bool m_IsDone;
-        private Action<AsyncOperation> m_Completed;
         public bool isDone => m_IsDone;
-        public float progress { get; internal set; }
-
-        public event Action<AsyncOperation> completed
-        {
-            add { if (m_IsDone) value?.Invoke(this); else m_Completed += value; }
-            remove => m_Completed -= value;
-        }
 
         internal void Complete()
         {
             if (m_IsDone) return;
             m_IsDone = true;
-            progress = 1f;
-            try { m_Completed?.Invoke(this); }
-            catch (Exception e) { Debug.LogException(e); }
         }
     }
 
@@ -125,7 +90,6 @@ namespace UnityEngine
             {
                 if (c.m_Done || c.m_LastFrame == Time.frameCount) continue;
                 if (c.m_Owner.m_Destroyed || !c.m_Owner.gameObject.IsLive) { Finish(c); continue; }
-                if (Time.time < c.m_WaitUntil) continue;
                 if (c.m_WaitOp != null && !c.m_WaitOp.isDone) continue;
                 if (c.m_WaitCoroutine != null && !c.m_WaitCoroutine.m_Done) continue;
                 Advance(c);
@@ -136,7 +100,6 @@ namespace UnityEngine
         private static void Advance(Coroutine co)
         {
             co.m_LastFrame = Time.frameCount;
-            co.m_WaitUntil = float.NegativeInfinity;
             co.m_WaitOp = null;
             co.m_WaitCoroutine = null;
             while (!co.m_Done)
@@ -156,7 +119,6 @@ namespace UnityEngine
                 switch (top.Current)
                 {
                     case null: return;
-                    case WaitForSeconds w: co.m_WaitUntil = Time.time + w.m_Seconds; return;
                     case AsyncOperation op: if (op.isDone) continue; co.m_WaitOp = op; return;
                     case Coroutine c: if (c.m_Done) continue; co.m_WaitCoroutine = c; return;
                     case IEnumerator nested: co.m_Stack.Push(nested); continue; // incl. CustomYieldInstruction

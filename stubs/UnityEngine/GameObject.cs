@@ -59,7 +59,6 @@ namespace UnityEngine
         }
 
         public Transform transform => m_Transform;
-        public GameObject gameObject => this;
 
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
@@ -75,7 +74,6 @@ namespace UnityEngine
 
         public int layer { get => m_Layer; set => m_Layer = value; }
         public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public Scene scene => new Scene(m_Scene);
 
@@ -149,9 +147,7 @@ namespace UnityEngine
             return component != null;
         }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-        public Component[] GetComponents(Type type) => m_Components.Where(c => !c.m_Destroyed && type.IsInstanceOfType(c)).ToArray();
 
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive)
         {
             foreach (GameObject go in Walk(includeInactive))
@@ -160,15 +156,6 @@ namespace UnityEngine
                 if (c != null) return c;
             }
             return default;
-        }
-        public Component GetComponentInChildren(Type type, bool includeInactive = false)
-        {
-            foreach (GameObject go in Walk(includeInactive))
-            {
-                Component c = go.GetComponent(type);
-                if (c != null) return c;
-            }
-            return null;
         }
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
@@ -181,7 +168,6 @@ namespace UnityEngine
             return list.ToArray();
         }
 
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (Transform t = m_Transform; t != null; t = t.m_Parent)
@@ -208,13 +194,6 @@ namespace UnityEngine
                 for (int i = ch.Count - 1; i >= 0; i--)
                     if (includeInactive || ch[i].gameObject.m_ActiveSelf) stack.Push(ch[i].gameObject);
             }
-        }
-
-        // Calls every method of that name (no or one parameter) on the object's MonoBehaviours, disabled ones too.
-        public void SendMessage(string methodName, object value = null)
-        {
-            foreach (Component c in m_Components.ToArray())
-                if (c is MonoBehaviour && !c.m_Destroyed) Messages.Send(c, methodName, value);
         }
 
         public static GameObject CreatePrimitive(PrimitiveType type)

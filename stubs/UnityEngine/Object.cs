@@ -17,7 +17,6 @@ namespace UnityEngine
 
         internal readonly int m_InstanceID;
         internal bool m_Destroyed;
-        internal bool m_DestroyPending;
         private string m_Name = "";
 
         public Object() { m_InstanceID = ++s_NextId; }
@@ -27,8 +26,6 @@ namespace UnityEngine
         internal virtual void SetName(string value) => m_Name = value ?? "";
 
         public HideFlags hideFlags { get; set; }
-
-        public int GetInstanceID() => m_InstanceID;
 
         public override string ToString() => m_Destroyed ? "null" : $"{name} ({GetType().FullName})";
         public override bool Equals(object other) => other is Object o ? this == o : other == null && !IsAlive(this);
@@ -76,11 +73,6 @@ namespace UnityEngine
         }
 
         // ---- Instantiate ----
-        public static Object Instantiate(Object original) => CloneObject(original, null, false, null, null);
-        public static Object Instantiate(Object original, Transform parent) => CloneObject(original, parent, false, null, null);
-        public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => CloneObject(original, parent, instantiateInWorldSpace, null, null);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => CloneObject(original, null, true, position, rotation);
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => CloneObject(original, parent, true, position, rotation);
 
         public static T Instantiate<T>(T original) where T : Object => (T)CloneObject(original, null, false, null, null);
         public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)CloneObject(original, parent, false, null, null);

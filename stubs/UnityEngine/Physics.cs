@@ -106,14 +106,6 @@ namespace UnityEngine
             return new Bounds(c, e * 2f);
         }
 
-        public Vector3 ClosestPoint(Vector3 position) => bounds.ClosestPoint(position);
-
-        public bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
-        {
-            hitInfo = default;
-            return IsLive && Physics.RayBounds(this, ray, maxDistance, out hitInfo);
-        }
-
         // Enabled, on an active object in a scene, and not switched off through its rigidbody.
         internal bool IsLive
         {
@@ -143,9 +135,6 @@ namespace UnityEngine
         [SerializeField] private Vector3 m_Center = Vector3.zero;
         [SerializeField] private float m_Radius = 0.5f;
 
-        public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float radius { get => m_Radius; set => m_Radius = value; }
-
         internal override Vector3 LocalBoxCenter => m_Center;
         internal override Vector3 LocalBoxSize => Vector3.one * (2f * m_Radius);
 
@@ -167,7 +156,6 @@ namespace UnityEngine
         public Vector3 center { get => m_Center; set => m_Center = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public float height { get => m_Height; set => m_Height = value; }
-        public int direction { get => m_Direction; set => m_Direction = value; }
 
         internal override Vector3 LocalBoxCenter => m_Center;
         internal override Vector3 LocalBoxSize
@@ -202,7 +190,6 @@ namespace UnityEngine
 
         public float mass { get => m_Mass; set => m_Mass = Math.Max(1e-7f, value); }
         public float linearDamping { get => m_LinearDamping; set => m_LinearDamping = value; }
-        public float angularDamping { get => m_AngularDamping; set => m_AngularDamping = value; }
         public bool useGravity { get => m_UseGravity; set => m_UseGravity = value; }
         public bool isKinematic { get => m_IsKinematic; set => m_IsKinematic = value; }
         public RigidbodyInterpolation interpolation { get => m_Interpolate; set => m_Interpolate = value; }
@@ -232,9 +219,6 @@ namespace UnityEngine
             }
         }
 
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rotation) => transform.rotation = rotation;
-
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force)
         {
             switch (mode)
@@ -246,8 +230,6 @@ namespace UnityEngine
             }
             _sleeping = false;
         }
-
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
 
         // Unit inertia per unit mass: torques act like forces on a unit sphere.
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force)
@@ -264,7 +246,6 @@ namespace UnityEngine
 
         public void WakeUp() => _sleeping = false;
         public void Sleep() { _sleeping = true; _linearVelocity = Vector3.zero; _angularVelocity = Vector3.zero; }
-        public bool IsSleeping() => _sleeping;
 
         // One fixed step: gravity and forces into velocity, velocity into pose, stopped by other colliders.
         internal void Step(float dt, List<Collider> world)
@@ -349,26 +330,17 @@ namespace UnityEngine
         [SerializeField] private float m_Height = 2f;
         [SerializeField] private float m_Radius = 0.5f;
         [SerializeField] private Vector3 m_Center = Vector3.zero;
-        [SerializeField] private float m_SlopeLimit = 45f;
         [SerializeField] private float m_StepOffset = 0.3f;
-        [SerializeField] private float m_SkinWidth = 0.08f;
-        [SerializeField] private float m_MinMoveDistance = 0.001f;
 
         private bool _isGrounded;
         private Vector3 _velocity;
-        private CollisionFlags _collisionFlags;
 
         public float height { get => m_Height; set => m_Height = value; }
         public float radius { get => m_Radius; set => m_Radius = value; }
         public Vector3 center { get => m_Center; set => m_Center = value; }
-        public float slopeLimit { get => m_SlopeLimit; set => m_SlopeLimit = value; }
-        public float stepOffset { get => m_StepOffset; set => m_StepOffset = value; }
-        public float skinWidth { get => m_SkinWidth; set => m_SkinWidth = value; }
-        public float minMoveDistance { get => m_MinMoveDistance; set => m_MinMoveDistance = value; }
 
         public bool isGrounded => _isGrounded;
         public Vector3 velocity => _velocity;
-        public CollisionFlags collisionFlags => _collisionFlags;
 
         // An upright capsule whatever the rotation; scaled like Unity's (radius by the larger horizontal scale).
         internal override Bounds ComputeWorldBounds()
@@ -388,17 +360,10 @@ namespace UnityEngine
             CollisionFlags flags = Physics.SweepBox(bounds, ref motion, self, Physics.LiveColliders(),
                 c => !c.transform.IsChildOf(root), m_StepOffset);
             transform.position += motion;
-            _collisionFlags = flags;
             _isGrounded = (flags & CollisionFlags.Below) != 0;
             float dt = Time.deltaTime;
             _velocity = dt > 0f ? motion / dt : Vector3.zero;
             return flags;
-        }
-
-        public bool SimpleMove(Vector3 speed)
-        {
-            Move((speed + Physics.gravity) * Time.deltaTime);
-            return _isGrounded;
         }
     }
 
@@ -411,7 +376,6 @@ namespace UnityEngine
         private static readonly Vector3 DefaultGravity = new Vector3(0f, -9.81f, 0f);
         public static Vector3 gravity { get; set; } = DefaultGravity;
         public static bool queriesHitTriggers { get; set; } = true;
-        public static bool autoSyncTransforms { get; set; }
 
         // Transforms are read live, so there is nothing to sync.
         public static void SyncTransforms() { }
@@ -610,14 +574,8 @@ namespace UnityEngine
             return hits.Count > 0;
         }
 
-        public static bool Raycast(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(ray, out _, maxDistance, layerMask, queryTriggerInteraction);
-
         public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Raycast(new Ray(origin, direction), out hitInfo, maxDistance, layerMask, queryTriggerInteraction);
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => Raycast(new Ray(origin, direction), out _, maxDistance, layerMask, queryTriggerInteraction);
 
         public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => CastAll(ray, maxDistance, layerMask, queryTriggerInteraction).ToArray();
@@ -634,9 +592,6 @@ namespace UnityEngine
             return n;
         }
 
-        public static int RaycastNonAlloc(Vector3 origin, Vector3 direction, RaycastHit[] results, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => RaycastNonAlloc(new Ray(origin, direction), results, maxDistance, layerMask, queryTriggerInteraction);
-
         // ---- overlaps ----
         private static List<Collider> OverlapWhere(int layerMask, QueryTriggerInteraction q, Func<Bounds, bool> test)
         {
@@ -648,26 +603,14 @@ namespace UnityEngine
 
         private static bool SphereTouches(Bounds b, Vector3 center, float radius) => b.SqrDistance(center) <= radius * radius;
 
-        public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapWhere(layerMask, queryTriggerInteraction, b => SphereTouches(b, position, radius)).ToArray();
-
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapWhere(layerMask, queryTriggerInteraction, b => SphereTouches(b, position, radius)), results);
-
-        public static bool CheckSphere(Vector3 position, float radius, int layerMask = DefaultRaycastLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
-            => OverlapWhere(layerMask, queryTriggerInteraction, b => SphereTouches(b, position, radius)).Count > 0;
 
         public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents, Quaternion orientation, int layerMask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => OverlapWhere(layerMask, queryTriggerInteraction, b => BoxTouches(b, center, halfExtents, orientation)).ToArray();
 
-        public static Collider[] OverlapBox(Vector3 center, Vector3 halfExtents)
-            => OverlapBox(center, halfExtents, Quaternion.identity);
-
         public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results, Quaternion orientation, int mask = AllLayers, QueryTriggerInteraction queryTriggerInteraction = QueryTriggerInteraction.UseGlobal)
             => Fill(OverlapWhere(mask, queryTriggerInteraction, b => BoxTouches(b, center, halfExtents, orientation)), results);
-
-        public static int OverlapBoxNonAlloc(Vector3 center, Vector3 halfExtents, Collider[] results)
-            => OverlapBoxNonAlloc(center, halfExtents, results, Quaternion.identity);
 
         private static int Fill(List<Collider> found, Collider[] results)
         {

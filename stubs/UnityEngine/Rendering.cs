@@ -37,7 +37,6 @@ namespace UnityEngine
         [SerializeField] private Material[] m_Materials = new Material[0];
         [SerializeField] private bool m_HasLocalBounds;
         [SerializeField] private Bounds m_LocalBounds;
-        private bool _instanced;
         private readonly MaterialPropertyBlock _block = new MaterialPropertyBlock();
 
         public Material sharedMaterial
@@ -46,16 +45,6 @@ namespace UnityEngine
             set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; }
         }
         public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = value == null ? new Material[0] : (Material[])value.Clone(); }
-        // .material/.materials give this renderer its own copies on first use, as in Unity.
-        public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; _instanced = true; } }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; _instanced = true; } }
-        private void Instance()
-        {
-            if (_instanced) return;
-            _instanced = true;
-            for (int i = 0; i < m_Materials.Length; i++)
-                if (m_Materials[i] != null) m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" };
-        }
 
         public void GetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyFrom(_block);
         public void SetPropertyBlock(MaterialPropertyBlock properties) { if (properties == null) _block.Clear(); else _block.CopyFrom(properties); }
@@ -140,13 +129,7 @@ namespace UnityEngine
             get => m_SubMeshes.Length;
             set { var s = new SubMesh[Math.Max(0, value)]; for (int i = 0; i < s.Length; i++) s[i] = i < m_SubMeshes.Length ? m_SubMeshes[i] : new SubMesh(); m_SubMeshes = s; }
         }
-        public int[] triangles
-        {
-            get { var all = new List<int>(); foreach (var s in m_SubMeshes) all.AddRange(s.triangles); return all.ToArray(); }
-            set { m_SubMeshes = new[] { new SubMesh { triangles = value == null ? new int[0] : (int[])value.Clone() } }; }
-        }
         public int[] GetTriangles(int submesh) => (int[])m_SubMeshes[submesh].triangles.Clone();
-        public void SetTriangles(int[] triangles, int submesh, bool calculateBounds = true) => SetTriangles((IEnumerable<int>)triangles, submesh, calculateBounds);
         public void SetTriangles(List<int> triangles, int submesh, bool calculateBounds = true) => SetTriangles((IEnumerable<int>)triangles, submesh, calculateBounds);
         private void SetTriangles(IEnumerable<int> triangles, int submesh, bool calculateBounds)
         {
@@ -214,10 +197,6 @@ namespace UnityEngine
         }
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
-        // "_Color" and "_BaseColor" are the main colour, as `color`.
-        public void SetColor(string name, Color value) { if (name == "_Color" || name == "_BaseColor") color = value; else _colors[name] = value; }
-        public Color GetColor(string name) => name == "_Color" || name == "_BaseColor" ? color : _colors.TryGetValue(name, out var c) ? c : default;
     }
 
     public class MaterialPropertyBlock
@@ -226,9 +205,7 @@ namespace UnityEngine
         private readonly Dictionary<string, Color> _colors = new Dictionary<string, Color>();
 
         public void SetFloat(string name, float value) => _floats[name] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(name, out var v) ? v : 0f;
         public void SetColor(string name, Color value) => _colors[name] = value;
-        public Color GetColor(string name) => _colors.TryGetValue(name, out var c) ? c : default;
         public void Clear() { _floats.Clear(); _colors.Clear(); }
         internal void CopyFrom(MaterialPropertyBlock other)
         {
@@ -249,7 +226,6 @@ namespace UnityEngine
 
     public class Sprite : Object
     {
-        [field: SerializeField] public Texture2D texture { get; private set; }
         [field: SerializeField] public Rect rect { get; private set; } = new Rect(0, 0, 100, 100);
         [field: SerializeField] public Vector2 pivot { get; private set; } = new Vector2(50, 50); // in pixels, from the rect's corner
         [field: SerializeField] public float pixelsPerUnit { get; private set; } = 100f;
@@ -260,7 +236,7 @@ namespace UnityEngine
             new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
+            new Sprite { rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit };
     }
 
     public class Font : Object

@@ -36,7 +36,6 @@ namespace UnityEngine
 
         internal static string Root => Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type systemTypeInstance) => Pick(LoadAsset(path), systemTypeInstance);
 
@@ -53,13 +52,6 @@ namespace UnityEngine
             }
             foreach (Object a in Object.s_Assets) if (type.IsInstanceOfType(a)) result.Add(a);
             return result.ToArray();
-        }
-
-        public static AsyncOperation UnloadUnusedAssets()
-        {
-            var op = new AsyncOperation();
-            op.Complete();
-            return op;
         }
 
         // The asset as the requested type: itself, or a prefab root's component.

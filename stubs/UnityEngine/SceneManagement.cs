@@ -13,7 +13,6 @@ namespace UnityEngine.SceneManagement
         public string name;
         public bool loaded;
         public bool building; // objects created while the scene builds get Awake/OnEnable once it is built, as scene objects do
-        public int buildIndex = -1;
         public readonly List<GameObject> roots = new List<GameObject>();
     }
 
@@ -26,8 +25,6 @@ namespace UnityEngine.SceneManagement
         public int handle => m_Data?.handle ?? 0;
         public string name => m_Data?.name;
         public bool isLoaded => m_Data != null && m_Data.loaded;
-        public int buildIndex => m_Data?.buildIndex ?? -1;
-        public int rootCount => m_Data?.roots.Count ?? 0;
         public bool IsValid() => m_Data != null && (m_Data.loaded || SceneManager.IsKnown(m_Data));
         public GameObject[] GetRootGameObjects() => m_Data == null ? Array.Empty<GameObject>() : m_Data.roots.Where(g => !g.m_Destroyed).ToArray();
 
@@ -60,19 +57,12 @@ namespace UnityEngine.SceneManagement
             if (!s_Builders.ContainsKey(name)) s_BuildOrder.Add(name);
             s_Builders[name] = build;
         }
-        public static void ClearRegisteredScenes() { s_Builders.Clear(); s_BuildOrder.Clear(); }
         internal static bool IsRegistered(string name) => name != null && s_Builders.ContainsKey(name);
 
         // ---- Unity API ----
         public static int sceneCount => s_Scenes.Count;
 
         public static Scene GetActiveScene() => new Scene(s_Active ?? DefaultScene());
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.isLoaded || scene.Data == s_DontDestroy) return false;
-            s_Active = scene.Data;
-            return true;
-        }
 
         public static Scene GetSceneByName(string name)
         {
@@ -80,7 +70,6 @@ namespace UnityEngine.SceneManagement
             return new Scene(d);
         }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode)
         {
             if (!IsRegistered(sceneName))
@@ -149,7 +138,7 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
                 foreach (SceneData s in s_Scenes.ToList()) Unload(s);
-            var d = new SceneData { handle = s_NextHandle++, name = name, buildIndex = s_BuildOrder.IndexOf(name) };
+            var d = new SceneData { handle = s_NextHandle++, name = name };
             s_Scenes.Add(d);
             if (mode == LoadSceneMode.Single || s_Active == null) s_Active = d;
             SceneData prevLoading = s_Loading;

@@ -16,7 +16,6 @@ namespace UnityEngine
         public static float unscaledDeltaTime => s_UnscaledDeltaTime;
         public static int frameCount => s_FrameCount;
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = Mathf.Max(0.0001f, value); }
-        public static float fixedTime => s_FixedTime;
         // The accumulated unscaled time, so runs are reproducible.
         public static float realtimeSinceStartup => s_UnscaledTime;
 

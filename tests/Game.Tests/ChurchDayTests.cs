@@ -241,9 +241,9 @@ namespace Game.Tests
             save.Explained.Clear();
             save.QuotaWarningPending = true;
             StartChurch(save);
-            AudioSource ring = TestGame.Find<TutorialPhone>("Phone").GetComponent<AudioSource>();
-            Host.Program.Wait(6f);
-            Assert.Equal(2, ring.OneShotCount);
+            TutorialPhone phone = TestGame.Find<TutorialPhone>("Phone");
+            float seen = 0f; // the next-ring time before the first ring
+            Assert.Equal(2, Rings(phone, 6f, ref seen));
 
             Use("Phone");
             Assert.Contains("Диспетчер: Вчерашний взнос не сдан.", Screen);
@@ -268,8 +268,27 @@ namespace Game.Tests
             Assert.False(saved.QuotaWarningPending);
             Assert.True(saved.IntroExplained && saved.ExpansionExplained);
             Assert.Equal(new[] { "sermon" }, saved.Explained);
-            Host.Program.Wait(6f);
-            Assert.Equal(2, ring.OneShotCount);
+            Assert.Equal(0, Rings(phone, 6f, ref seen));
+        }
+
+        /// <summary>
+        /// Waits, counting the phone's rings since the next-ring time last seen: each ring sets a new one.
+        /// </summary>
+        private static int Rings(TutorialPhone phone, float seconds, ref float seen)
+        {
+            int rings = 0;
+            for (int i = 0; i <= Mathf.RoundToInt(seconds * 10f); i++)
+            {
+                if (i > 0)
+                    Host.Program.Wait(0.1f);
+                float next = (float)Field(phone, "_nextRing");
+                if (next != seen)
+                {
+                    rings++;
+                    seen = next;
+                }
+            }
+            return rings;
         }
 
         [Fact]

@@ -132,8 +132,8 @@ namespace Game.Tests
         private static void LookAt(Vector3 point)
         {
             Vector3 from = Eyes.forward, to = (point - Eyes.position).normalized;
-            float yaw = Mathf.DeltaAngle(Mathf.Atan2(from.x, from.z) * Mathf.Rad2Deg, Mathf.Atan2(to.x, to.z) * Mathf.Rad2Deg);
-            InputDriver.MoveMouse(new Vector2(yaw, (Mathf.Asin(to.y) - Mathf.Asin(from.y)) * Mathf.Rad2Deg) * 10f);
+            float yaw = Mathf.DeltaAngle(MathF.Atan2(from.x, from.z) * Mathf.Rad2Deg, MathF.Atan2(to.x, to.z) * Mathf.Rad2Deg);
+            InputDriver.MoveMouse(new Vector2(yaw, (MathF.Asin(to.y) - MathF.Asin(from.y)) * Mathf.Rad2Deg) * 10f);
             Host.Program.Wait(0.1f);
         }
 
@@ -229,7 +229,7 @@ namespace Game.Tests
             PlayExpansion(_ =>
             {
                 wander = Child("Wander", -4f, 11f);
-                SetField(_root.GetComponentInChildren<GuestRoute>(), "_wanderPoints", new[] { wander });
+                SetField(_root.GetComponentInChildren<GuestRoute>(false), "_wanderPoints", new[] { wander });
             }, ChurchProductKind.Sermon);
             OpenDoors();
             guest = NextGuest();

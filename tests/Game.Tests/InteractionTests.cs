@@ -62,7 +62,7 @@ namespace Game.Tests
         {
             var block = new MaterialPropertyBlock();
             target.GetComponent<Renderer>().GetPropertyBlock(block);
-            return block.GetFloat("_OutlineWidth");
+            return ((Dictionary<string, float>)Field(block, "_floats")).TryGetValue("_OutlineWidth", out float width) ? width : 0f;
         }
 
         [Fact]
@@ -334,7 +334,7 @@ namespace Game.Tests
             Assert.Contains("Log: Дверь открыта", TestGame.Log);
 
             // A switched-off requirement leaves the door unavailable, without the rejected actions.
-            door.GetComponentInChildren<ObjectActiveRequirement>().enabled = false;
+            door.GetComponentInChildren<ObjectActiveRequirement>(false).enabled = false;
             TestGame.Log.Clear();
             Assert.Equal(InteractionStatus.Unavailable, TestGame.Await(interactable.InteractAsync(Hero, default)).Status);
             Assert.DoesNotContain("Log: Стук в дверь", TestGame.Log);
@@ -371,7 +371,7 @@ namespace Game.Tests
             PlayLookingDown();
             GameObject chair = Resolve<ItemFactory>().Create(Prop("Chair"), new Vector3(0f, 0f, 1.6f), Quaternion.identity);
             chair.GetComponent<Placeable>().TryPlace(new Vector3(0f, 0f, 1.6f), Quaternion.identity);
-            var seat = chair.GetComponentInChildren<GuestPoint>();
+            var seat = chair.GetComponentInChildren<GuestPoint>(false);
             var config = Resources.Load<GuestConfig>("Configs/Gameplay/Guests/GuestConfig");
             var guest = new Guest(Resolve<CharacterFactory>().Create(config.CharacterConfig, config.GravityConfig, new Vector3(3f, 0f, 3f)), new GuestState(false));
             Assert.True(seat.TryReserve(guest));

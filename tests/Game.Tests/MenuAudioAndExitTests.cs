@@ -60,7 +60,7 @@ namespace Game.Tests
             Assert.Contains(AudioService.Current.GetComponents<AudioSource>(), voice => voice.clip == click);
 
             SceneManager.RegisterScene("GameplayScene", () => { });
-            SceneManager.LoadSceneAsync("GameplayScene");
+            SceneManager.LoadSceneAsync("GameplayScene", LoadSceneMode.Single);
             Host.Program.Wait(1f);
             Assert.Same(music.GameplayTrack, source.clip);
             Assert.Equal(music.GameplayVolume, source.volume, 3);

@@ -59,8 +59,8 @@ namespace Game.Tests
                 {
                     GameObject root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Tests/" + part));
                     root.name = part;
-                    Refer(bootstrap, "_pneumaticMail", root.GetComponentInChildren<PneumaticMailController>());
-                    Refer(bootstrap, "_shopTerminal", root.GetComponentInChildren<ShopTerminal>());
+                    Refer(bootstrap, "_pneumaticMail", root.GetComponentInChildren<PneumaticMailController>(false));
+                    Refer(bootstrap, "_shopTerminal", root.GetComponentInChildren<ShopTerminal>(false));
                 }
             });
             TestGame.Click("Играть");
@@ -82,7 +82,7 @@ namespace Game.Tests
             {
                 Vector3 to = point - Eyes.position;
                 float yaw = Vector3.SignedAngle(Vector3.ProjectOnPlane(Eyes.forward, Vector3.up), Vector3.ProjectOnPlane(to, Vector3.up), Vector3.up);
-                float pitch = Mathf.Asin(to.normalized.y) * Mathf.Rad2Deg - Mathf.Asin(Eyes.forward.y) * Mathf.Rad2Deg;
+                float pitch = MathF.Asin(to.normalized.y) * Mathf.Rad2Deg - MathF.Asin(Eyes.forward.y) * Mathf.Rad2Deg;
                 InputDriver.MoveMouse(new Vector2(yaw, pitch) * 10f);
                 Host.Program.Wait(0.2f);
             }
@@ -99,7 +99,9 @@ namespace Game.Tests
         /// </summary>
         private static void PointAt(Vector3 point)
         {
-            InputDriver.SetMousePosition(Camera.main.WorldToScreenPoint(point));
+            Camera camera = Camera.main;
+            Vector3 viewport = camera.WorldToViewportPoint(point);
+            InputDriver.SetMousePosition(new Vector2(viewport.x * camera.pixelWidth, viewport.y * camera.pixelHeight));
             Host.Program.Wait(0.1f);
         }
 
@@ -249,8 +251,8 @@ namespace Game.Tests
             Assert.True(form.HasCertificationStamp);
 
             // The stamp stays on the form; the form is taken by its free edge, into the outgoing lane.
-            Vector3 edge = form.transform.position + Vector3.back * 0.14f;
-            Drag(edge, edge + Vector3.back * 1.5f);
+            Vector3 edge = form.transform.position - Vector3.forward * 0.14f;
+            Drag(edge, edge - Vector3.forward * 1.5f);
             TestGame.WaitUntil(() => Day.ChurchBudget == 5);
             Assert.True(form == null);
             Assert.True(Machine.TryGetOrderStatus(form.OrderId, out status));
@@ -385,9 +387,9 @@ namespace Game.Tests
             Assert.False(Machine.IsPowered);
             Use("Desk", "e");
             Host.Program.Wait(0.5f);
-            Vector3 edge = form.transform.position + Vector3.back * 0.14f;
+            Vector3 edge = form.transform.position - Vector3.forward * 0.14f;
             Drag(stamp.position + Vector3.up * 0.1f, form.transform.position);
-            Drag(edge, edge + Vector3.back * 1.5f);
+            Drag(edge, edge - Vector3.forward * 1.5f);
             TestGame.WaitUntil(() => Day.ChurchBudget == 5);
         }
 

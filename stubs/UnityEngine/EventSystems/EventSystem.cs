@@ -20,7 +20,6 @@ namespace UnityEngine.EventSystems
         private static EventSystem s_Current;
 
         [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
         private GameObject m_CurrentSelected;
         private bool m_SelectionGuard;
 
@@ -28,8 +27,6 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get => s_Current; set => s_Current = value; }
         public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
-        public bool sendNavigationEvents { get => m_sendNavigationEvents; set => m_sendNavigationEvents = value; }
-        public bool alreadySelecting => m_SelectionGuard;
         public BaseInputModule currentInputModule
         {
             get
@@ -63,7 +60,6 @@ namespace UnityEngine.EventSystems
 
         // There is no raycasting: the pointer counts as over a UI object during the frame of a PointerDriver.Click on it.
         public bool IsPointerOverGameObject() => PointerDriver.IsOverUI;
-        public bool IsPointerOverGameObject(int pointerId) => PointerDriver.IsOverUI;
 
         protected override void OnEnable()
         {
@@ -106,24 +102,19 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseInputModule : UIBehaviour
     {
-        protected EventSystem eventSystem => GetComponent<EventSystem>();
         // Called by the current EventSystem's Update, once a frame.
         public virtual void Process() { }
     }
 
     public abstract class AbstractEventData
     {
-        protected bool m_Used;
-        public virtual bool used => m_Used;
-        public virtual void Use() => m_Used = true;
-        public virtual void Reset() => m_Used = false;
+        public virtual void Reset() { }
     }
 
     public class BaseEventData : AbstractEventData
     {
         private readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule => m_EventSystem != null ? m_EventSystem.currentInputModule : null;
         public GameObject selectedObject
         {
             get { var es = System(); return es != null ? es.currentSelectedGameObject : null; }
@@ -137,15 +128,7 @@ namespace UnityEngine.EventSystems
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
         public InputButton button { get; set; }
-        public int pointerId { get; set; } = -1;
-        public Vector2 position { get; set; }
-        public Vector2 delta { get; set; }
-        public int clickCount { get; set; }
-        public float clickTime { get; set; }
-        public bool eligibleForClick { get; set; }
-        public GameObject pointerEnter { get; set; }
         public GameObject pointerPress { get; set; }
-        public GameObject rawPointerPress { get; set; }
     }
 
     public enum MoveDirection { Left, Up, Right, Down, None }
@@ -246,24 +229,20 @@ namespace UnityEngine.EventSystems
         {
             if (target == null || !target.activeInHierarchy || !CanvasGroup.Allows(target.transform, g => g.blocksRaycasts)) return false;
             var es = EventSystem.current;
-            var data = new PointerEventData(es) { button = PointerEventData.InputButton.Left, pointerId = -1, clickCount = 1, clickTime = Time.unscaledTime };
+            var data = new PointerEventData(es) { button = PointerEventData.InputButton.Left };
 
             if (s_Hovered != null && s_Hovered != target) ExecuteEvents.ExecuteHierarchy(s_Hovered, data, ExecuteEvents.pointerExitHandler);
             if (s_Hovered != target) ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerEnterHandler);
             s_Hovered = target;
             s_ClickFrame = Time.frameCount;
-            data.pointerEnter = target;
 
             if (es != null && ExecuteEvents.GetEventHandler<ISelectHandler>(target) != es.currentSelectedGameObject)
                 es.SetSelectedGameObject(null, data);
-            data.eligibleForClick = true;
-            data.rawPointerPress = target;
             data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler)
                 ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
             if (data.pointerPress != null) ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
             if (data.pointerPress != null && data.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(target))
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
-            data.eligibleForClick = false;
             data.pointerPress = null;
             return true;
         }

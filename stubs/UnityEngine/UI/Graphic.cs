@@ -14,13 +14,10 @@ namespace UnityEngine.UI
 
         [SerializeField] private Color m_Color = Color.white;
         [SerializeField] private bool m_RaycastTarget = true;
-        [SerializeField] private Material m_Material;
 
         public virtual Color color { get => m_Color; set { m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
-        public virtual Material material { get => m_Material; set { m_Material = value; SetMaterialDirty(); } }
         public RectTransform rectTransform => transform as RectTransform ?? gameObject.AddComponent<RectTransform>();
-        public Canvas canvas => GetComponentInParent<Canvas>();
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); SetMaterialDirty(); }
         public virtual void SetLayoutDirty() { }
@@ -70,8 +67,6 @@ namespace UnityEngine.UI
 
     public abstract class MaskableGraphic : Graphic
     {
-        [SerializeField] private bool m_Maskable = true;
-        public bool maskable { get => m_Maskable; set => m_Maskable = value; }
     }
 
     public class Image : MaskableGraphic
@@ -81,7 +76,6 @@ namespace UnityEngine.UI
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private Type m_Type = Type.Simple;
         [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private float m_FillAmount = 1f;
         private Sprite m_OverrideSprite;
 
         public Sprite sprite { get => m_Sprite; set { m_Sprite = value; SetAllDirty(); } }
@@ -89,22 +83,15 @@ namespace UnityEngine.UI
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set { m_OverrideSprite = value; SetAllDirty(); } }
         public Type type { get => m_Type; set { m_Type = value; SetVerticesDirty(); } }
         public bool preserveAspect { get => m_PreserveAspect; set { m_PreserveAspect = value; SetVerticesDirty(); } }
-        public float fillAmount { get => m_FillAmount; set { m_FillAmount = Mathf.Clamp01(value); SetVerticesDirty(); } }
     }
 
     public class Text : MaskableGraphic
     {
-        [SerializeField] private string m_Text = "";
         [SerializeField] private Font m_Font;
         [SerializeField] private FontStyle m_FontStyle = FontStyle.Normal;
-        [SerializeField] private int m_FontSize = 14;
-        [SerializeField] private TextAnchor m_Alignment = TextAnchor.UpperLeft;
 
-        public virtual string text { get => m_Text; set { m_Text = value ?? ""; SetVerticesDirty(); } }
         public Font font { get => m_Font; set { m_Font = value; SetAllDirty(); } }
         public FontStyle fontStyle { get => m_FontStyle; set { m_FontStyle = value; SetVerticesDirty(); } }
-        public int fontSize { get => m_FontSize; set { m_FontSize = value; SetVerticesDirty(); } }
-        public TextAnchor alignment { get => m_Alignment; set { m_Alignment = value; SetVerticesDirty(); } }
     }
 
     // Collects the vertices and triangles that a graphic's OnPopulateMesh adds.
@@ -116,7 +103,6 @@ namespace UnityEngine.UI
         private readonly List<int> m_Indices = new List<int>();
 
         public int currentVertCount => m_Positions.Count;
-        public int currentIndexCount => m_Indices.Count;
 
         public void Clear() { m_Positions.Clear(); m_Colors.Clear(); m_Uv0.Clear(); m_Indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) { m_Positions.Add(position); m_Colors.Add(color); m_Uv0.Add(uv0); }
@@ -126,18 +112,13 @@ namespace UnityEngine.UI
 
     public class Shadow : UIBehaviour
     {
-        [SerializeField] private Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
         [SerializeField] private Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] private bool m_UseGraphicAlpha = true;
 
-        public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
         public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
     }
 
     // Clips children to its rect in Unity; here only marks the object.
     public class RectMask2D : UIBehaviour
     {
-        public RectTransform rectTransform => transform as RectTransform;
     }
 }
