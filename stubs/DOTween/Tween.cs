@@ -1,15 +1,10 @@
 // Stand-in for DOTween (core): tweens, tweeners and sequences that advance on the frame loop.
 using System;
 using System.Collections.Generic;
-using System.Threading.Tasks;
 using UnityEngine;
 
 namespace DG.Tweening
 {
-    public delegate void TweenCallback();
-
-    public enum LoopType { Restart, Yoyo, Incremental }
-
     public enum Ease
     {
         Unset, Linear, InSine, OutSine, InOutSine, InQuad, OutQuad, InOutQuad,
@@ -18,18 +13,11 @@ namespace DG.Tweening
 
     public abstract class Tween
     {
-        internal float delay;
-        internal int loops = 1;                 // -1: forever
-        internal LoopType loopType;
-        internal bool independentUpdate;
         internal Ease ease;
         internal bool active = true;            // false once killed
-        internal bool playing = true;
         internal bool completed;
         internal Sequence parent;
-        internal float position;                // elapsed time of a root tween, delay included
-        internal TweenCallback onComplete, onKill;
-        internal TaskCompletionSource<bool> finished;
+        internal float position;                // elapsed time of a root tween
 
         internal Tween(Ease defaultEase)
         {
@@ -38,36 +26,19 @@ namespace DG.Tweening
         }
 
         internal abstract float Duration { get; }
-        internal float FullDuration => loops < 0 ? float.PositiveInfinity : delay + Duration * loops;
         internal abstract void Render(float localTime);
         internal virtual bool Dead => false;    // a tweener whose target was destroyed
 
-        // Shows the tween at time t (its own clock, delay included). Returns true once at or past its end.
+        // Shows the tween at time t (its own clock). Returns true once at or past its end.
         internal bool Goto(float t)
         {
-            if (t < delay || Dead)
+            if (t < 0f || Dead)
                 return false;
-            float inner = t - delay, d = Duration;
-            bool end = loops >= 0 && inner >= d * loops;
-            float local;
+            float d = Duration;
+            bool end = t >= d;
+            Render(end ? d : t);
             if (end)
-                local = loopType == LoopType.Yoyo && loops % 2 == 0 ? 0f : d;
-            else if (d <= 0f)
-                local = d;
-            else
-            {
-                int n = (int)(inner / d);
-                local = inner - n * d;
-                if (loopType == LoopType.Yoyo && n % 2 == 1)
-                    local = d - local;
-            }
-            Render(local);
-            if (end && !completed)
-            {
                 completed = true;
-                DOTween.Invoke(onComplete);
-                finished?.TrySetResult(true);
-            }
             return end;
         }
 
@@ -79,8 +50,6 @@ namespace DG.Tweening
             if (this is Sequence s)
                 s.KillChildren();
             DOTween.Unregister(this);
-            DOTween.Invoke(onKill);
-            finished?.TrySetResult(true);
         }
     }
 
@@ -92,7 +61,6 @@ namespace DG.Tweening
 
         internal override bool Dead => target is UnityEngine.Object o && o == null;
         internal abstract void SetFrom(float value);
-        internal abstract void SetFromCurrent();
     }
 
     // A tweener over one value of type T, read and written through the target's property.
@@ -138,15 +106,6 @@ namespace DG.Tweening
             if (!Dead)
                 _set(_start);
         }
-
-        internal override void SetFromCurrent()
-        {
-            _start = _end;
-            _end = _get();
-            _started = true;
-            if (!Dead)
-                _set(_start);
-        }
     }
 
     public sealed class Sequence : Tween
@@ -155,8 +114,6 @@ namespace DG.Tweening
         {
             public float At;
             public Tween Tween;
-            public TweenCallback Callback;
-            public bool Fired;
         }
 
         private readonly List<Item> _items = new List<Item>();
@@ -174,49 +131,28 @@ namespace DG.Tweening
             tween.position = 0f;
             _items.Add(new Item { At = at, Tween = tween });
             _lastStart = at;
-            float full = tween.loops < 0 ? tween.delay + tween.Duration : tween.FullDuration;
-            _duration = Mathf.Max(_duration, at + full);
+            _duration = Mathf.Max(_duration, at + tween.Duration);
         }
 
-        internal void AddCallback(float at, TweenCallback callback)
-        {
-            _items.Add(new Item { At = at, Callback = callback });
-            _duration = Mathf.Max(_duration, at);
-        }
-
-        internal void AddInterval(float interval) => _duration += interval;
         internal float LastStart => _lastStart;
 
         internal override void Render(float localTime)
         {
             if (ease != Ease.Linear && ease != Ease.Unset && _duration > 0f)
                 localTime = Easing.Evaluate(ease, localTime / _duration) * _duration;
-            for (int i = 0; i < _items.Count; i++)
-            {
-                var item = _items[i];
-                if (item.Callback != null)
-                {
-                    if (!item.Fired && localTime >= item.At)
-                    {
-                        item.Fired = true;
-                        _items[i] = item;
-                        DOTween.Invoke(item.Callback);
-                    }
-                }
-                else if (item.Tween.active)
+            foreach (var item in _items)
+                if (item.Tween.active)
                     item.Tween.Goto(localTime - item.At);
-            }
         }
 
         internal void KillChildren()
         {
             foreach (var item in _items)
-                if (item.Tween != null)
-                {
-                    if (item.Tween is Sequence s)
-                        s.KillChildren();
-                    item.Tween.active = false;
-                }
+            {
+                if (item.Tween is Sequence s)
+                    s.KillChildren();
+                item.Tween.active = false;
+            }
         }
     }
 
