@@ -23,9 +23,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status { get; }
         public Exception OperationException { get; }
         public bool IsDone => Status != AsyncOperationStatus.None;
-        public float PercentComplete => IsDone ? 1f : 0f;
-        public bool IsValid() => IsDone;
-        public TObject WaitForCompletion() => Result;
 
         public event Action<AsyncOperationHandle<TObject>> Completed
         {

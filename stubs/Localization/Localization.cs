@@ -27,7 +27,6 @@ namespace UnityEngine.Localization
         public override int GetHashCode() => (Code ?? "").ToLowerInvariant().GetHashCode();
         public static bool operator ==(LocaleIdentifier a, LocaleIdentifier b) => a.Equals(b);
         public static bool operator !=(LocaleIdentifier a, LocaleIdentifier b) => !a.Equals(b);
-        public static implicit operator LocaleIdentifier(string code) => new LocaleIdentifier(code);
         public override string ToString() => Code ?? "";
     }
 
@@ -45,7 +44,6 @@ namespace UnityEngine.Localization
             return locale;
         }
 
-        public static Locale CreateLocale(string code) => CreateLocale(new LocaleIdentifier(code));
         public override string ToString() => name;
     }
 
@@ -59,14 +57,7 @@ namespace UnityEngine.Localization
         [NonSerialized] private ChangeHandler _handlers;
 
         public LocalizedString() { }
-        public LocalizedString(TableReference tableReference, TableEntryReference entryReference)
-        {
-            table = tableReference.TableCollectionName;
-            entry = entryReference.Key;
-        }
 
-        public TableReference TableReference { get => table; set => table = value.TableCollectionName; }
-        public TableEntryReference TableEntryReference { get => entry; set => entry = value.Key; }
         public bool IsEmpty => string.IsNullOrEmpty(table) || string.IsNullOrEmpty(entry);
 
         // Subscribing raises the handler at once with the current text; all handlers are raised again on a locale change.
@@ -185,7 +176,7 @@ namespace UnityEngine.Localization.Settings
             try
             {
                 var path = Path.Combine(LocalizationSettings.DataRoot, name ?? "", locale.Identifier.Code + ".json");
-                var table = new TTable { TableCollectionName = name, LocaleIdentifier = locale.Identifier };
+                var table = new TTable();
                 var entries = JsonConvert.DeserializeObject<Dictionary<string, string>>(File.ReadAllText(path));
                 if (entries != null) foreach (var pair in entries) table.AddEntry(pair.Key, pair.Value);
                 return _tables[key] = (table, null);
@@ -220,28 +211,21 @@ namespace UnityEngine.Localization.Tables
 
     public class TableEntry
     {
-        public string Key { get; internal set; }
-        public LocalizationTable Table { get; internal set; }
     }
 
     public abstract class LocalizationTable
     {
-        public string TableCollectionName { get; set; }
-        public LocaleIdentifier LocaleIdentifier { get; set; }
     }
 
     public abstract class DetailedLocalizationTable<TEntry> : LocalizationTable where TEntry : TableEntry
     {
         private readonly Dictionary<string, TEntry> _entries = new Dictionary<string, TEntry>();
-        public IReadOnlyCollection<TEntry> Values => _entries.Values;
         public TEntry GetEntry(string key) => key != null && _entries.TryGetValue(key, out var e) ? e : null;
         protected abstract TEntry CreateEntry(string key, string localized);
 
         public TEntry AddEntry(string key, string localized)
         {
             var entry = CreateEntry(key, localized);
-            entry.Key = key;
-            entry.Table = this;
             return _entries[key] = entry;
         }
     }
@@ -254,6 +238,5 @@ namespace UnityEngine.Localization.Tables
     public class StringTableEntry : TableEntry
     {
         public string Value { get; set; }
-        public string GetLocalizedString() => Value;
     }
 }

@@ -15,27 +15,23 @@ namespace TMPro
     {
         public char character;
         public int index;        // position in the raw text (tags included)
-        public bool isVisible;   // false for white space
         public int lineNumber;
         public int pageNumber;
     }
 
     public struct TMP_PageInfo
     {
-        public int firstCharacterIndex;
         public int lastCharacterIndex;
     }
 
     public class TMP_TextInfo
     {
-        public TMP_Text textComponent;
         public int characterCount;
-        public int lineCount;
         public int pageCount = 1;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
-        public TMP_PageInfo[] pageInfo = { new TMP_PageInfo { firstCharacterIndex = 0, lastCharacterIndex = -1 } };
+        public TMP_PageInfo[] pageInfo = { new TMP_PageInfo { lastCharacterIndex = -1 } };
         public TMP_TextInfo() { }
-        public TMP_TextInfo(TMP_Text textComponent) { this.textComponent = textComponent; }
+        public TMP_TextInfo(TMP_Text textComponent) { }
     }
 
     // Nothing is drawn; the text is parsed into textInfo (on ForceMeshUpdate, when textInfo is read after a change, and
@@ -83,7 +79,6 @@ namespace TMPro
         public int maxVisibleCharacters { get => m_maxVisibleCharacters; set { m_maxVisibleCharacters = value; SetVerticesDirty(); } }
         public bool richText { get => m_isRichText; set { m_isRichText = value; Changed(); } }
         public bool havePropertiesChanged { get; set; }
-        public float alpha { get => color.a; set { var c = color; c.a = value; color = c; } }
 
         public TMP_TextInfo textInfo { get { if (!m_parsed) Parse(); return m_textInfo; } }
 
@@ -131,7 +126,7 @@ namespace TMPro
                     int reopen = raw.IndexOf('<', i + 1);
                     if (close > i + 1 && (reopen < 0 || reopen > close) && !char.IsWhiteSpace(raw[i + 1])) { i = close; continue; }
                 }
-                result.Add(new TMP_CharacterInfo { character = c, index = i, isVisible = !char.IsWhiteSpace(c) });
+                result.Add(new TMP_CharacterInfo { character = c, index = i });
             }
             return result;
         }
@@ -160,7 +155,6 @@ namespace TMPro
             var info = m_textInfo ??= new TMP_TextInfo(this);
             var chars = Visible();
             var r = rectTransform.rect;
-            info.lineCount = LayOut(chars, r.width);
 
             bool byLines = r.width > 0f && r.height > 0f;
             int linesPerPage = byLines ? Math.Max(1, (int)Math.Floor(r.height / Math.Max(0.001f, m_fontSize * LineHeight))) : 0;
@@ -170,12 +164,12 @@ namespace TMPro
                 var c = chars[i];
                 c.pageNumber = m_overflowMode != TextOverflowModes.Page ? 0 : byLines ? c.lineNumber / linesPerPage : i / CharactersPerPage;
                 chars[i] = c;
-                while (pages.Count <= c.pageNumber) pages.Add(new TMP_PageInfo { firstCharacterIndex = i, lastCharacterIndex = i });
+                while (pages.Count <= c.pageNumber) pages.Add(new TMP_PageInfo { lastCharacterIndex = i });
                 var page = pages[c.pageNumber];
                 page.lastCharacterIndex = i;
                 pages[c.pageNumber] = page;
             }
-            if (pages.Count == 0) pages.Add(new TMP_PageInfo { firstCharacterIndex = 0, lastCharacterIndex = -1 });
+            if (pages.Count == 0) pages.Add(new TMP_PageInfo { lastCharacterIndex = -1 });
 
             info.characterCount = chars.Count;
             info.characterInfo = chars.ToArray();
