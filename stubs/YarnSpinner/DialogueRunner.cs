@@ -11,18 +11,15 @@ namespace Yarn.Unity
 {
     public class LocalizedLine
     {
-        public string TextID;
-        public string RawText;
         public MarkupParseResult Text;                      // the whole line, `Name: ` included
         public MarkupParseResult TextWithoutCharacterName;
         public string CharacterName;                        // null when the line has no `Name: ` prefix
-        public string[] Metadata = Array.Empty<string>();
 
         private static readonly Regex NamePrefix = new Regex(@"^([^:\[\]\\]+):\s*");
 
         internal static LocalizedLine Build(string id, string raw)
         {
-            var line = new LocalizedLine { TextID = id, RawText = raw, Text = MarkupParseResult.Parse(raw) };
+            var line = new LocalizedLine { Text = MarkupParseResult.Parse(raw) };
             var match = NamePrefix.Match(raw);
             if (match.Success && match.Groups[1].Value.Trim().Length > 0)
             {
@@ -46,7 +43,6 @@ namespace Yarn.Unity
         public CancellationToken NextContentToken;  // the line is done: move on
 
         public bool IsHurryUpRequested => HurryUpToken.IsCancellationRequested;
-        public bool IsNextContentRequested => NextContentToken.IsCancellationRequested;
     }
 
     public abstract class DialoguePresenterBase : MonoBehaviour
@@ -62,7 +58,6 @@ namespace Yarn.Unity
         public abstract void SetValue(string variableName, float floatValue);
         public abstract void SetValue(string variableName, bool boolValue);
         public abstract bool TryGetValue<T>(string variableName, out T result);
-        public abstract void Clear();
     }
 
     public class InMemoryVariableStorage : VariableStorageBehaviour
@@ -72,7 +67,6 @@ namespace Yarn.Unity
         public override void SetValue(string variableName, string stringValue) => _values[variableName] = stringValue;
         public override void SetValue(string variableName, float floatValue) => _values[variableName] = floatValue;
         public override void SetValue(string variableName, bool boolValue) => _values[variableName] = boolValue;
-        public override void Clear() => _values.Clear();
 
         public override bool TryGetValue<T>(string variableName, out T result)
         {

@@ -20,7 +20,6 @@ namespace Yarn.Unity
     // Advancing by input is done by whoever calls DialogueRunner.RequestNextLine; this component holds no logic here.
     public class LineAdvancer : MonoBehaviour
     {
-        public DialogueRunner runner;
     }
 
     public class LinePresenter : DialoguePresenterBase

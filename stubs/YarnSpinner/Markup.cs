@@ -9,10 +9,7 @@ namespace Yarn.Markup
 
     public struct MarkupValue
     {
-        public int IntegerValue { get; internal set; }
-        public float FloatValue { get; internal set; }
         public string StringValue { get; internal set; }
-        public bool BoolValue { get; internal set; }
         public MarkupValueType Type { get; internal set; }
 
         internal static MarkupValue Parse(string text, bool quoted)
@@ -20,11 +17,11 @@ namespace Yarn.Markup
             if (!quoted)
             {
                 if (int.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out var i))
-                    return new MarkupValue { Type = MarkupValueType.Integer, IntegerValue = i, FloatValue = i, StringValue = text };
+                    return new MarkupValue { Type = MarkupValueType.Integer, StringValue = text };
                 if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var f))
-                    return new MarkupValue { Type = MarkupValueType.Float, FloatValue = f, StringValue = text };
+                    return new MarkupValue { Type = MarkupValueType.Float, StringValue = text };
                 if (text == "true" || text == "false")
-                    return new MarkupValue { Type = MarkupValueType.Bool, BoolValue = text == "true", StringValue = text };
+                    return new MarkupValue { Type = MarkupValueType.Bool, StringValue = text };
             }
             return new MarkupValue { Type = MarkupValueType.String, StringValue = text };
         }

@@ -7,33 +7,15 @@ using UnityEngine;
 
 namespace Yarn.Unity
 {
-    // The nodes come from every *.yarn file under <AppContext.BaseDirectory>/Resources/Dialogues (recursively), plus any
-    // script text given to AddSource. Only this subset of the Yarn language is read: `title:` headers, `---` / `===`
+    // The nodes come from every *.yarn file under <AppContext.BaseDirectory>/Resources/Dialogues (recursively).
+    // Only this subset of the Yarn language is read: `title:` headers, `---` / `===`
     // node bodies, lines (with an optional `Name: ` prefix, markup and trailing `#tags`), `<<set $v to value>>`,
     // `<<declare ...>>` (accepted, no effect) and `//` comments. Other commands are kept and warned about when reached.
     public class YarnProject : ScriptableObject
     {
         public static string ScriptsFolder => Path.Combine(AppContext.BaseDirectory, "Resources", "Dialogues");
 
-        private readonly List<(string Name, string Text)> _extraSources = new List<(string, string)>();
         private Dictionary<string, YarnNode> _nodes;
-
-        public string[] NodeNames
-        {
-            get
-            {
-                var names = new string[Nodes.Count];
-                Nodes.Keys.CopyTo(names, 0);
-                return names;
-            }
-        }
-
-        // Stand-in only: adds script text (e.g. from a test) to the project.
-        public void AddSource(string yarnText, string name = "<source>")
-        {
-            _extraSources.Add((name, yarnText));
-            _nodes = null;
-        }
 
         internal YarnNode FindNode(string name) => name != null && Nodes.TryGetValue(name, out var node) ? node : null;
 
@@ -51,8 +33,6 @@ namespace Yarn.Unity
                     foreach (var file in files)
                         YarnScript.Parse(File.ReadAllText(file), file, _nodes);
                 }
-                foreach (var (name, text) in _extraSources)
-                    YarnScript.Parse(text, name, _nodes);
                 return _nodes;
             }
         }

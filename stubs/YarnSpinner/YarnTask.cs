@@ -18,7 +18,6 @@ namespace Yarn.Unity
         public static YarnTask CompletedTask => default;
 
         public Task AsTask() => _task ?? Task.CompletedTask;
-        public bool IsCompleted => AsTask().IsCompleted;
         public TaskAwaiter GetAwaiter() => AsTask().GetAwaiter();
 
         // Completes after the given milliseconds of unscaled game time (counted by frames); throws OperationCanceledException when cancelled.
@@ -40,8 +39,6 @@ namespace Yarn.Unity
                 return true;
             }
         }
-
-        public static implicit operator YarnTask(Task task) => new YarnTask(task);
     }
 
     public readonly struct YarnTask<T>
