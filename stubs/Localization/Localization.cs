@@ -79,8 +79,7 @@ namespace UnityEngine.Localization
         }
 
         public string GetLocalizedString() => IsEmpty ? "" : LocalizationSettings.StringDatabase.GetLocalizedString(table, entry);
-        public bool RefreshString() { if (_handlers == null) return false; _handlers(GetLocalizedString()); return true; }
-        private void OnLocaleChanged(Locale locale) => RefreshString();
+        private void OnLocaleChanged(Locale locale) => _handlers?.Invoke(GetLocalizedString());
         public override string ToString() => $"{table}/{entry}";
     }
 }
