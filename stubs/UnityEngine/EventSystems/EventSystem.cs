@@ -27,6 +27,7 @@ namespace UnityEngine.EventSystems
         public static EventSystem current { get => s_Current; set => s_Current = value; }
         public GameObject firstSelectedGameObject { get => m_FirstSelected; set => m_FirstSelected = value; }
         public GameObject currentSelectedGameObject => m_CurrentSelected;
+        public bool alreadySelecting => m_SelectionGuard;
         public BaseInputModule currentInputModule
         {
             get
