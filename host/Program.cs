@@ -113,7 +113,7 @@ namespace Host
         private static void Click(string label)
         {
             Selectable target = UnityEngine.Object.FindObjectsByType<Selectable>(FindObjectsSortMode.None)
-                .FirstOrDefault(s => (s is Button or TMP_Dropdown or Toggle) && s.isActiveAndEnabled && s.IsInteractable() && Label(s) == label);
+                .FirstOrDefault(s => s.isActiveAndEnabled && s.IsInteractable() && HasLabel(s, label));
 
             if (target == null)
             {
@@ -155,7 +155,13 @@ namespace Host
             _ => null
         };
 
-        public static string Label(Selectable selectable)
+        /// <summary>
+        /// A button or toggle shown with this label, or a dropdown showing it as its caption.
+        /// </summary>
+        public static bool HasLabel(Selectable selectable, string label) =>
+            (selectable is Button or TMP_Dropdown or Toggle) && Label(selectable) == label;
+
+        private static string Label(Selectable selectable)
         {
             TMP_Text text = selectable is TMP_Dropdown dropdown ? dropdown.captionText : selectable.GetComponentInChildren<TMP_Text>();
             return text != null ? text.text : selectable.name;

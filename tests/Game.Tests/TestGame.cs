@@ -120,7 +120,7 @@ namespace Game.Tests
         public static void Click(string label)
         {
             UnityEngine.UI.Selectable target = UnityEngine.Object.FindObjectsByType<UnityEngine.UI.Selectable>(FindObjectsSortMode.None)
-                .Single(s => (s is UnityEngine.UI.Button or TMPro.TMP_Dropdown or UnityEngine.UI.Toggle) && Host.Program.Label(s) == label);
+                .Single(s => Host.Program.HasLabel(s, label));
             UnityEngine.EventSystems.PointerDriver.Click(target.gameObject);
             Host.Program.Wait(0.5f);
         }
