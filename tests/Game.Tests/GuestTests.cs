@@ -384,6 +384,14 @@ namespace Game.Tests
             var money = (third.Money - 1, fourth.Money);
             TestGame.WaitUntil(() => third.IsDestroyed && fourth.IsDestroyed);
             Assert.Equal(money, (third.Money, fourth.Money));
+
+            // Out of patience on its way to the spot, a guest gives the spot up as it leaves.
+            Guest fifth = NextGuest();
+            TestGame.WaitUntil(() => spot.Point.IsReservedBy(fifth));
+            fifth.Needs.SpendPatience(100f);
+            TestGame.WaitUntil(() => fifth.Needs.IsDissatisfied);
+            Assert.False(fifth.IsDestroyed);
+            Assert.True(spot.Point.IsFree);
         }
 
         [Fact]

@@ -59,6 +59,9 @@ namespace Game.Tests
             TestGame.Click("Звук");
             AudioClip click = Resources.Load<ChurchSoundBank>("Audio/ChurchSoundBank").Find(ChurchSound.UIClick).Clips[0];
             Assert.Contains(AudioService.Current.GetComponents<AudioSource>(), voice => voice.clip == click);
+            // A shot at a random pitch keeps that pitch while it sounds.
+            AudioService.Current.SoundPlay(click, 1.4f, 1.6f);
+            Assert.Contains(AudioService.Current.GetComponents<AudioSource>(), voice => voice.clip == click && voice.pitch >= 1.4f);
 
             SceneManager.RegisterScene("GameplayScene", () => { });
             SceneManager.LoadSceneAsync("GameplayScene", LoadSceneMode.Single);

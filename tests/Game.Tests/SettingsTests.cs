@@ -1,5 +1,9 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using _Project.Develop.Runtime.UI.CommonViews;
 using _Project.Develop.Runtime.UI.Settings;
+using _Project.Develop.Runtime.Utilities.Foundation.Text;
 using _Project.Develop.Runtime.Utilities.AudioManagement;
 using TMPro;
 using UnityEngine;
@@ -129,6 +133,43 @@ namespace Game.Tests
             Assert.Contains("[Play]\n[Settings]\n[Exit]", Host.Program.Screen());
             TestGame.Click("Exit");
             Assert.Contains("Quit the game?", Host.Program.Screen());
+        }
+
+        /// <summary>Gives a source as "language:area.source", in the language the test switches to.</summary>
+        private sealed class TaggingLocalizer : ITextLocalizer
+        {
+            private string _language = "ru";
+
+            public event System.Action Changed;
+
+            public string Get(string area, string source) => $"{_language}:{area}.{source}";
+
+            public void Switch(string language)
+            {
+                _language = language;
+                Changed?.Invoke();
+            }
+        }
+
+        [Fact]
+        public void APanelBoundTwiceStillTranslatesItsTextsAndOptionsFromTheirSources()
+        {
+            TestGame.Reset();
+            var localizer = new TaggingLocalizer();
+            var panel = new GameObject("Panel");
+            TMP_Text title = new GameObject("Title").AddComponent<TextMeshProUGUI>();
+            title.transform.SetParent(panel.transform);
+            title.text = "Settings.Title";
+            var quality = new GameObject("Quality").AddComponent<TMP_Dropdown>();
+            quality.transform.SetParent(panel.transform);
+            quality.AddOptions(new List<string> { "Low", "High" });
+
+            LocalizedViewText.Bind(panel, localizer);
+            LocalizedViewText.Bind(panel, localizer);
+            localizer.Switch("en");
+
+            Assert.Equal("en:UI.Settings.Title", title.text);
+            Assert.Equal(new[] { "en:UI.Low", "en:UI.High" }, quality.options.Select(option => option.text));
         }
     }
 }

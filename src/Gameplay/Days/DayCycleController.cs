@@ -300,6 +300,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             _cycle.TryStartNextDay(nextDay.Duration);
             _dayStarted.Invoke();
             DayStarted?.Invoke(nextDay);
+            DonationsChanged?.Invoke();
             reason = string.Empty;
             return true;
         }

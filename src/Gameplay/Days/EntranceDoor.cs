@@ -31,6 +31,7 @@ namespace _Project.Develop.Runtime.Gameplay.Days
             _collisionStates = new bool[_hinges.Length][];
             for (int i = 0; i < _hinges.Length; i++)
             {
+                if (_hinges[i] == null) continue;
                 // Closed poses are read from the scene pose in Awake; open angles are relative to
                 // them.
                 _closed[i] = _hinges[i].localRotation;

@@ -74,7 +74,7 @@ namespace _Project.Develop.Runtime.Infrastructure.EntryPoint
                 .RegisterAsSingle(CreateAudioService);
 
             container
-                .RegisterAsSingle<ISaveLoadService>(CreateSaveLoadService);
+                .RegisterAsSingle<ISaveLoadService>(b => CreateSaveLoadService(b, saveDirectory));
 
             container
                 .RegisterAsSingle(CreateSettingsDataProvider);
@@ -168,15 +168,15 @@ namespace _Project.Develop.Runtime.Infrastructure.EntryPoint
             return new CommonInputReader();
         }
 
-        private static SaveLoadService CreateSaveLoadService(DIContainer container)
+        private static SaveLoadService CreateSaveLoadService(DIContainer container, string saveDirectory)
         {
-            // In the editor, saves go under Application.dataPath, the project's Assets folder. In
-            // a player build they go under Application.persistentDataPath. "json" is the
-            // repository's second argument.
+            // Saves go to the directory given to Process; without one, in the editor, under
+            // Application.dataPath, the project's Assets folder, and in a player build under
+            // Application.persistentDataPath. "json" is the repository's second argument.
             JsonSerializer serializer = new JsonSerializer();
             IDataKeysStorage keysStorage = new MapDataKeysStorage();
             IDataRepository repository = new LocalFileDataRepository(
-                Application.isEditor ? Application.dataPath : Application.persistentDataPath, "json");
+                saveDirectory ?? (Application.isEditor ? Application.dataPath : Application.persistentDataPath), "json");
 
             return new SaveLoadService(serializer, keysStorage, repository);
         }

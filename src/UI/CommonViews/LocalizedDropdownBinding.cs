@@ -19,11 +19,13 @@ namespace _Project.Develop.Runtime.UI.CommonViews
             if (_localizer != null)
                 _localizer.Changed -= Refresh;
 
+            // The dropdown's option texts are captured once, when it is first bound, as the
+            // untranslated keys; every later refresh translates from these, never from what is shown.
+            if (_dropdown != dropdown)
+                _sources = dropdown.options.Select(option => option.text).ToList();
+
             _dropdown = dropdown;
             _localizer = localizer;
-            // The dropdown's current option texts are captured once as the untranslated keys;
-            // every later refresh translates from these, never from what is shown.
-            _sources = dropdown.options.Select(option => option.text).ToList();
             localizer.Changed += Refresh;
             Refresh();
         }

@@ -17,11 +17,16 @@ namespace _Project.Develop.Runtime.UI.CommonViews
             // Unsubscribes from any earlier localizer so repeated Initialize calls leave one
             // handler.
             Release();
+            // Whatever text the label holds when first bound becomes the lookup key in area "UI";
+            // binding the same label again keeps its key, since the label now shows a translation.
+            if (_text != text)
+            {
+                _source = text.text;
+                _area = "UI";
+            }
+
             _text = text;
             _localizer = localizer;
-            // Whatever text the label holds at binding time becomes the lookup key in area "UI".
-            _source = text.text;
-            _area = "UI";
             localizer.Changed += Refresh;
             Refresh();
         }

@@ -194,11 +194,9 @@ namespace _Project.Develop.Runtime.Utilities.AudioManagement
             if (audioClip == null)
                 return;
 
-            // The pitch is restored right after, so PlayOneShot captures it for this shot only.
-            _soundsSource.pitch = Random.Range(minimumPitch, maximumPitch);
-            _soundsSource.PlayOneShot(audioClip);
-
-            _soundsSource.pitch = 1f;
+            // A one-shot follows its source's pitch for as long as it sounds, so the random pitch
+            // goes to a voice of its own, at the sounds source's volume.
+            SoundPlayConfigured(audioClip, _soundsSource.volume, Random.Range(minimumPitch, maximumPitch));
         }
 
         public void SoundPlayAtPoint(AudioClip audioClip, Vector3 position, float volume = 1, float pitch = 1)

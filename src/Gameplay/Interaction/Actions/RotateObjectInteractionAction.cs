@@ -73,11 +73,10 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                 float progress =
                     Mathf.Clamp01(elapsedTime / _duration);
 
+                // The offset is scaled rather than slerped, so a turn past 180° goes the whole way
+                // round instead of taking the shortest arc.
                 _target.localRotation =
-                    Quaternion.Slerp(
-                        startRotation,
-                        endRotation,
-                        progress);
+                    startRotation * Quaternion.Euler(_rotationOffset * progress);
 
                 await Task.Yield();
             }
@@ -87,7 +86,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
             if (_target == null)
                 throw new OperationCanceledException(cancellationToken);
 
-            // The end rotation is set exactly, because the last Slerp step might fall short of it.
+            // The end rotation is set exactly, because the last step might fall short of it.
             _target.localRotation = endRotation;
 
             return InteractionResult.Success();

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 namespace _Project.Develop.Runtime.Utilities.Foundation.Reactive
 {
     /// <summary>
-    /// New subscribers join, and disposed ones leave, only at the start of the next Invoke. This
-    /// way the list never changes while it is being walked.
+    /// New subscribers join, and disposed ones leave, only at the start of the next Invoke, and
+    /// each Invoke walks a copy, so a nested Invoke that applies them cannot break an outer walk.
     /// </summary>
     public class ReactiveEvent<T> : IReadOnlyEvent<T>
     {
@@ -49,7 +49,7 @@ namespace _Project.Develop.Runtime.Utilities.Foundation.Reactive
                 _toRemove.Clear();
             }
 
-            foreach (Subscriber<T> subscriber in _subscribers)
+            foreach (Subscriber<T> subscriber in _subscribers.ToArray())
             {
                 subscriber.Invoke(arg);
             }
@@ -95,7 +95,7 @@ namespace _Project.Develop.Runtime.Utilities.Foundation.Reactive
                 _toRemove.Clear();
             }
 
-            foreach (Subscriber subscriber in _subscribers)
+            foreach (Subscriber subscriber in _subscribers.ToArray())
             {
                 subscriber.Invoke();
             }

@@ -83,7 +83,7 @@ namespace _Project.Develop.Runtime.Utilities.Foundation.Reactive
                 _toRemove.Clear();
             }
 
-            foreach (Subscriber<T, T> subscriber in _subscribers)
+            foreach (Subscriber<T, T> subscriber in _subscribers.ToArray())
             {
                 subscriber.Invoke(oldValue, newValue);
             }
