@@ -142,7 +142,9 @@ namespace Game.Tests
             Host.Program.Wait(0.5f);
             LookAt(tube.transform.position);
             TestGame.Press("leftButton");
-            LookAt(TestGame.Find<Transform>("Desk").position);
+            // The tube is held over the desk, in its intake, as it hangs below and beside the view.
+            LookAt(TestGame.Find<Transform>("Incoming tube receiver").position);
+            TestGame.WaitUntil(() => All<OrderDocument>().Length > 0);
             return All<OrderDocument>().Single();
         }
 
