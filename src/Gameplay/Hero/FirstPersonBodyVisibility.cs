@@ -201,7 +201,7 @@ namespace _Project.Develop.Runtime.Gameplay.Hero
             /// A hidden child renderer keeps the original full mesh as a shadows-only caster, so
             /// the shadow still has a head in first person.
             /// </summary>
-            public Part(SkinnedMeshRenderer renderer, Mesh bodyMesh) : this((Renderer)renderer)
+            public Part(SkinnedMeshRenderer renderer, Mesh bodyMesh) : this(renderer)
             {
                 _skin = renderer;
                 _originalMesh = renderer.sharedMesh;

@@ -103,7 +103,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
 
                 // The whole group is reported unavailable as soon as one child is inactive or
                 // disabled.
-                if (!((Behaviour)component).isActiveAndEnabled)
+                if (!component.isActiveAndEnabled)
                 {
                     return InteractionResult.Unavailable(
                         "Компонент параллельного действия отключён.");
