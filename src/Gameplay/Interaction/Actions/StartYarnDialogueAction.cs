@@ -48,10 +48,9 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                 cancellationToken,
                 destroyCancellationToken);
 
-            InteractionResult result = await _dialogues.PlayAsync(
+            return await _dialogues.PlayAsync(
                 _startNode,
                 operation.Token);
-            return result;
         }
     }
 }

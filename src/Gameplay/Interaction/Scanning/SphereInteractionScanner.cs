@@ -95,11 +95,8 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Scanning
 
                 // Ties on angle go to the nearer candidate; distance here is squared, which keeps
                 // the same order.
-                int isBetter = angle < bestAngle
-                    || (angle == bestAngle && distance < bestDistance)
-                    ? 1 : 0;
-
-                if (isBetter == 1)
+                if (angle < bestAngle
+                    || (angle == bestAngle && distance < bestDistance))
                 {
                     best = candidate;
                     bestAngle = angle;
