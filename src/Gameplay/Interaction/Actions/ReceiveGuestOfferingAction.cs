@@ -87,7 +87,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                     previousTime = now;
                     // Patience drains at a rate argument of 3.0 per second of scaled time while
                     // the counter stays occupied.
-                    guest.SpendPatienceOverTime(3.0f, deltaTime);
+                    guest.SpendPatienceOverTime(GuestVisitNeeds.WaitPatiencePerSecond, deltaTime);
 
                     if (!guest.Needs.HasPatience)
                     {

@@ -144,7 +144,7 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                     // pauses the drain.
                     if (_sermonSession == null)
                     {
-                        guest.SpendPatienceOverTime(3f, deltaTime);
+                        guest.SpendPatienceOverTime(GuestVisitNeeds.WaitPatiencePerSecond, deltaTime);
                         if (!guest.Needs.HasPatience)
                         {
                             timedOut = true;
