@@ -60,7 +60,7 @@ namespace _Project.Develop.Runtime.Gameplay.Carrying.Controllers
 
             // Ignores layer 2 and trigger colliders. The held item and the owner's own colliders
             // are skipped, so the nearest remaining hit becomes the target.
-            RaycastHit[] hits = Physics.RaycastAll(ray, 50f, ~(1 << 2), QueryTriggerInteraction.Ignore);
+            RaycastHit[] hits = Physics.RaycastAll(ray, 50f, Physics.DefaultRaycastLayers, QueryTriggerInteraction.Ignore);
             foreach (RaycastHit hit in hits)
             {
                 if (hit.rigidbody == _carrier.CarriedItem.Body)
