@@ -142,9 +142,9 @@ namespace _Project.Develop.Runtime.Gameplay.Guests.Controllers
             {
                 _guest.SpendPatienceOverTime(_phase switch
                 {
-                    Phase.ChoosingActivity when _waitingForActivity => 3f,
-                    Phase.Moving => 1f,
-                    Phase.Wandering => 3f,
+                    Phase.ChoosingActivity when _waitingForActivity => GuestVisitNeeds.WaitPatiencePerSecond,
+                    Phase.Moving => GuestVisitNeeds.TravelPatiencePerSecond,
+                    Phase.Wandering => GuestVisitNeeds.WaitPatiencePerSecond,
                     _ => 0f
                 }, deltaTime);
 
@@ -165,7 +165,7 @@ namespace _Project.Develop.Runtime.Gameplay.Guests.Controllers
             // was walking to is released before it leaves, so the next guest in the queue can take it.
             if (_part == VisitPart.Donation && (_phase == Phase.WaitingInDonationQueue || _phase == Phase.Moving))
             {
-                _guest.SpendPatienceOverTime(3f, deltaTime);
+                _guest.SpendPatienceOverTime(GuestVisitNeeds.WaitPatiencePerSecond, deltaTime);
 
                 if (!_needs.HasPatience)
                 {
