@@ -84,9 +84,9 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             _heroController = _createdHero.Controller;
 
             Character character = _hero.Character;
-            // Layer 8 is fixed in code; changing the project's layer setup requires updating this
-            // line.
-            character.gameObject.layer = 8;
+            // Layer 8 is fixed in code; changing the project's layer setup requires updating
+            // PlayerBodyLayer.
+            character.gameObject.layer = PlayerOnlyBarrier.PlayerBodyLayer;
             if (TryGetComponent<ChurchAudio>(out var audio))
                 audio.Initialize(_container.Resolve<AudioService>());
             _container.Resolve<SceneUnityObjects>().Own(character);
