@@ -136,10 +136,10 @@ namespace _Project.Develop.Runtime.Gameplay.Delivery
             bool initialized = false;
             // The root's inverse transform cancels wherever the object happens to be placed, so
             // the bounds end up in root-local space.
-            Matrix4x4 rootToWorld = prefab.transform.worldToLocalMatrix;
+            Matrix4x4 worldToRoot = prefab.transform.worldToLocalMatrix;
             if (includeRootScale)
             {
-                rootToWorld = Matrix4x4.Scale(prefab.transform.localScale) * rootToWorld;
+                worldToRoot = Matrix4x4.Scale(prefab.transform.localScale) * worldToRoot;
             }
 
             foreach (Renderer renderer in renderers)
@@ -162,7 +162,7 @@ namespace _Project.Develop.Runtime.Gameplay.Delivery
                     continue;
                 }
 
-                Matrix4x4 matrix = rootToWorld * renderer.transform.localToWorldMatrix;
+                Matrix4x4 matrix = worldToRoot * renderer.transform.localToWorldMatrix;
                 // Each of the eight bits-chosen corners is transformed separately, so rotated
                 // children still give a correct axis-aligned box.
                 for (int corner = 0; corner < 8; corner++)
@@ -171,15 +171,15 @@ namespace _Project.Develop.Runtime.Gameplay.Delivery
                         (corner & 1) == 0 ? localBounds.min.x : localBounds.max.x,
                         (corner & 2) == 0 ? localBounds.min.y : localBounds.max.y,
                         (corner & 4) == 0 ? localBounds.min.z : localBounds.max.z);
-                    Vector3 world = matrix.MultiplyPoint3x4(local);
+                    Vector3 rootPoint = matrix.MultiplyPoint3x4(local);
                     if (!initialized)
                     {
-                        bounds = new Bounds(world, Vector3.zero);
+                        bounds = new Bounds(rootPoint, Vector3.zero);
                         initialized = true;
                     }
                     else
                     {
-                        bounds.Encapsulate(world);
+                        bounds.Encapsulate(rootPoint);
                     }
                 }
             }
