@@ -96,8 +96,8 @@ namespace _Project.Develop.Runtime.Gameplay.Guests
 
             // The drain is scaled by the candle multiplier of this guest's scene; for example, a
             // rate of 3 over 2 s with a multiplier of 0.5 costs 3 patience.
-            float patientLoss = Candle.GetPatienceDrainMultiplier(Character.gameObject.scene);
-            Needs.SpendPatience(ratePerSecond * elapsed * patientLoss);
+            float drainMultiplier = Candle.GetPatienceDrainMultiplier(Character.gameObject.scene);
+            Needs.SpendPatience(ratePerSecond * elapsed * drainMultiplier);
         }
 
         public int ResolveVoluntaryDonation(int requestedAmount)

@@ -27,7 +27,7 @@ namespace _Project.Develop.Runtime.Gameplay.Guests
         private DayCycleController _day;
         private GuestFactory _factory;
         private GuestRoute _route;
-        private MainHeroHolderService _hero;
+        private MainHeroHolderService _heroHolder;
 
         private Visitor _observer;
         private Visitor _dancer;
@@ -51,12 +51,12 @@ namespace _Project.Develop.Runtime.Gameplay.Guests
             DayCycleController day,
             GuestFactory factory,
             GuestRoute route,
-            MainHeroHolderService hero)
+            MainHeroHolderService heroHolder)
         {
             _day = day;
             _factory = factory;
             _route = route;
-            _hero = hero;
+            _heroHolder = heroHolder;
 
             if (_config == null)
                 _config = Resources.Load<SpecialGuestConfig>(
@@ -365,7 +365,7 @@ namespace _Project.Develop.Runtime.Gameplay.Guests
 
                 // While idle, both kinds of visitor turn to face the hero on the horizontal plane;
                 // the 0.01 threshold avoids normalizing a near-zero vector.
-                Hero.Hero hero = _owner._hero.Hero;
+                Hero.Hero hero = _owner._heroHolder.Hero;
 
                 if (hero != null && hero.Character != null)
                 {
