@@ -18,8 +18,8 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
         private DialogueRunner _runner;
         private LinePresenter[] _lines;
         private string _text;
-        private TMP_Text _active;
-        private float _held;
+        private TMP_Text _activeLabel;
+        private float _heldTime;
         private YarnDialogueService _service;
         private bool _skipping;
         private bool _armed;
@@ -94,10 +94,10 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
             // time.
             if (_runner == null || !_runner.IsDialogueRunning)
             {
-                _held = 0f;
+                _heldTime = 0f;
                 _skipping = false;
                 _armed = false;
-                _active = null;
+                _activeLabel = null;
                 _text = null;
                 return;
             }
@@ -113,17 +113,17 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
             if (!keyboard.eKey.isPressed)
             {
                 _armed = true;
-                _held = 0f;
+                _heldTime = 0f;
                 _skipping = false;
             }
 
             if (_armed && keyboard.eKey.isPressed)
             {
-                _held += Time.unscaledDeltaTime;
+                _heldTime += Time.unscaledDeltaTime;
 
                 // Holding E for 0.65 s skips once. _skipping blocks taps until E is released or the
                 // dialogue ends.
-                if (_held >= .65f && !_skipping)
+                if (_heldTime >= .65f && !_skipping)
                 {
                     _skipping = true;
                     _service.SkipToEnd();
@@ -141,9 +141,9 @@ namespace _Project.Develop.Runtime.Gameplay.Dialogues
 
             // When a new line of text arrives, the page goes back to 1 and the mesh is rebuilt, so
             // page data matches the new text.
-            if (_active != label || _text != label.text)
+            if (_activeLabel != label || _text != label.text)
             {
-                _active = label;
+                _activeLabel = label;
                 _text = label.text;
                 label.pageToDisplay = 1;
                 label.ForceMeshUpdate();
