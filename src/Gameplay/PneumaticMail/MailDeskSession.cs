@@ -13,7 +13,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
 {
     public sealed class MailDeskSession : MonoBehaviour
     {
-        private MailDesk _desk; private Hero.Hero _hero; private AppStateService _app; private ICommonInput _input; private Camera _playerCamera, _deskCamera; private Transform _popupLayer; private GameObject _hud; private TextMeshProUGUI _message; private SessionPhase _phase; private float _transition; private Vector3 _fromPosition; private Quaternion _fromRotation; private float _fromFieldOfView; private CursorLockMode _previousLock; private bool _previousCursor, _previousCameraEnabled; private OrderDocument _dragPaper; private DeskStamp _dragStamp; private Vector3 _dragOffset, _approachDirection;
+        private MailDesk _desk; private Hero.Hero _hero; private AppStateService _app; private ICommonInput _input; private Camera _playerCamera, _deskCamera; private Transform _popupLayer; private GameObject _hud; private TextMeshProUGUI _message; private SessionPhase _phase; private float _transition; private Vector3 _fromPosition; private Quaternion _fromRotation; private float _fromFieldOfView; private CursorLockMode _previousLock; private bool _previousCursorVisible, _previousCameraEnabled; private OrderDocument _dragPaper; private DeskStamp _dragStamp; private Vector3 _dragOffset, _approachDirection;
         private string _status = "Принесите тубу в левую зону стола.";
         private GameObject _reading; private InputHintView _hints;
         public Camera ActiveCamera => _deskCamera;
@@ -26,7 +26,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             if (_phase != SessionPhase.None || hero != _hero || _hero.LifeCycle.IsDead.Value || _app.Current != AppState.Gameplay || _input.CurrentMode != CommonInputMode.Gameplay || _playerCamera == null) return false;
             // Captured before anything changes, so ExitImmediately can restore the cursor and the
             // player camera exactly.
-            _previousLock = Cursor.lockState; _previousCursor = Cursor.visible; _previousCameraEnabled = _playerCamera.enabled;
+            _previousLock = Cursor.lockState; _previousCursorVisible = Cursor.visible; _previousCameraEnabled = _playerCamera.enabled;
             // Fixed once on entry so the framing target does not drift if the desk transform
             // changes during the session.
             _approachDirection = -_desk.Surface.forward;
@@ -200,7 +200,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
             if(_hud!=null)Destroy(_hud);_reading=null;_hints=null;_hud=null;_message=null;
             // Input and cursor are restored only when still in gameplay UI mode. If another system
             // has already switched mode or app state, its setting is left alone.
-            if(_app.Current==AppState.Gameplay&&_input.CurrentMode==CommonInputMode.UI){_input.SetMode(CommonInputMode.Gameplay);Cursor.lockState=_previousLock;Cursor.visible=_previousCursor;}
+            if(_app.Current==AppState.Gameplay&&_input.CurrentMode==CommonInputMode.UI){_input.SetMode(CommonInputMode.Gameplay);Cursor.lockState=_previousLock;Cursor.visible=_previousCursorVisible;}
         }
         private void OnInputModeChanged(){if(_input.CurrentMode!=CommonInputMode.UI)ExitImmediately();}
         private void OnAppChanged(AppState state){if(state!=AppState.Gameplay)ExitImmediately();}

@@ -65,9 +65,9 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail
                 desk.CreateSprite(transform, "Paper", PaperSprite, Vector3.zero, PaperSize, 0);
             else
                 desk.CreateVisual(transform, "Paper", PrimitiveType.Cube, Vector3.zero, new Vector3(PaperSize.x, Thickness, PaperSize.y), desk.PaperMaterial);
-            Vector2 text = TextArea.center - Vector2.one * 0.5f;
+            Vector2 textOffset = TextArea.center - Vector2.one * 0.5f;
             Label("Order number", new Vector3(0f, Thickness, PaperSize.y * 0.4f), $"№{orderId}", 0.012f);
-            Label("Order candle", new Vector3(PaperSize.x * text.x, Thickness, PaperSize.y * text.y), type.DisplayName, 0.016f);
+            Label("Order candle", new Vector3(PaperSize.x * textOffset.x, Thickness, PaperSize.y * textOffset.y), type.DisplayName, 0.016f);
             Label("Order price", new Vector3(0f, Thickness, -PaperSize.y * 0.42f), PriceText, 0.011f);
             _completionSeal = Seal("Completion seal", CompletionStampSprite, -0.2f, new Color(0.12f, 0.38f, 0.18f));
             _certificationSeal = Seal("Certification seal", CertificationStampSprite, 0.2f, new Color(0.58f, 0.08f, 0.07f));
