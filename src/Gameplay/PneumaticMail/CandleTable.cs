@@ -12,7 +12,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
   /// 4 small and 8 large slots, going down keeps only the first 4, and candles in slots 5 to 8 stay
   /// where they are.
   /// </summary>
-  public void SetCapacity(int capacity){_capacity=Mathf.Max(1,capacity);if(_smallSlots!=null){var source=_capacity>4?_largeSlots:_smallSlots;if(_slots!=source&&_slots!=null){for(int i=0;i<_slots.Length&&i<source.Length;i++)if(_slots[i].Occupant!=null)_slots[i].Occupant.PlaceAt(source[i]);}_slots=source;foreach(var s in _smallSlots)s.gameObject.SetActive(_slots==_smallSlots);foreach(var s in _largeSlots)s.gameObject.SetActive(_slots==_largeSlots);return;}if(_slots==null)return;Initialize();for(int i=0;i<_slots.Length;i++)_slots[i].gameObject.SetActive(i<_capacity);}
+  public void SetCapacity(int capacity){_capacity=Mathf.Max(1,capacity);if(_smallSlots!=null){var layout=_capacity>4?_largeSlots:_smallSlots;if(_slots!=layout&&_slots!=null){for(int i=0;i<_slots.Length&&i<layout.Length;i++)if(_slots[i].Occupant!=null)_slots[i].Occupant.PlaceAt(layout[i]);}_slots=layout;foreach(var s in _smallSlots)s.gameObject.SetActive(_slots==_smallSlots);foreach(var s in _largeSlots)s.gameObject.SetActive(_slots==_largeSlots);return;}if(_slots==null)return;Initialize();for(int i=0;i<_slots.Length;i++)_slots[i].gameObject.SetActive(i<_capacity);}
   /// <summary>
   /// Both independent layouts are used only with exactly 4 small and 8 large points; any other
   /// count falls back to one generated row of slots sized by capacity.

@@ -11,7 +11,7 @@ namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
   /// This is a spring toward the target with gain 320 and damping 32, clamped to an acceleration of
   /// 140, so far targets do not fling the stamp.
   /// </summary>
-  void FixedUpdate(){if(!_held)return;var target=_target;bool pressing=Time.time<_pressUntil;target.y=_desk.Surface.position.y+(pressing?.012f:_desk.Config.StampLift);var velocity=(target-_body.position)*320-_body.linearVelocity*32;_body.AddForce(Vector3.ClampMagnitude(velocity,140),ForceMode.Acceleration);if(pressing&&_pressPending&&Mathf.Abs(_body.position.y-target.y)<.045f){_pressPending=false;_desk.CertifyAt(_body.position);}}
+  void FixedUpdate(){if(!_held)return;var target=_target;bool pressing=Time.time<_pressUntil;target.y=_desk.Surface.position.y+(pressing?.012f:_desk.Config.StampLift);var acceleration=(target-_body.position)*320-_body.linearVelocity*32;_body.AddForce(Vector3.ClampMagnitude(acceleration,140),ForceMode.Acceleration);if(pressing&&_pressPending&&Mathf.Abs(_body.position.y-target.y)<.045f){_pressPending=false;_desk.CertifyAt(_body.position);}}
   /// <summary>
   /// A release within the dock radius of the stand, measured in the horizontal plane, docks the
   /// stamp instead of stamping.
