@@ -44,7 +44,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
                 StartAmbience(ChurchSound.StreetAmbience, _streetEmitter, 1f);
         }
 
-        private void StartAmbience(ChurchSound sound, Transform parent, float spatialBlend)
+        private void StartAmbience(ChurchSound sound, Transform emitter, float spatialBlend)
         {
             ChurchSoundBank.Cue cue = _bank?.Find(sound);
             AudioClip clip = cue?.PickClip();
@@ -55,7 +55,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             // Parented to this object but placed at the emitter's position, so the loop does not
             // follow the emitter afterwards.
             owner.transform.SetParent(transform, false);
-            owner.transform.position = parent.position;
+            owner.transform.position = emitter.position;
             AudioSource source = _audio.AddSfxSource(owner, spatialBlend);
             source.clip = clip;
             source.loop = true;
