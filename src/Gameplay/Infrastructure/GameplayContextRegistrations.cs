@@ -46,7 +46,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             // The same CameraFactory, CharacterFactory and ControllersUpdateService instances are
             // shared by the hero factory, the guest factory and the guest spawner.
             container.RegisterAsSingle(CreateCameraFactory);
-            container.RegisterAsSingle(CreatePlayerFactory);
+            container.RegisterAsSingle(CreateHeroFactory);
             container.RegisterAsSingle(CreateCharacterFactory);
             container.RegisterAsSingle(CreateCharacterControllerFactory);
             container.RegisterAsSingle(CreateMainHeroHolderService);
@@ -77,7 +77,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
         /// Resolving this pulls in the interaction factory, and through it the UI root, so the hero
         /// cannot be built before GameplayUIRoot can load.
         /// </summary>
-        private static HeroFactory CreatePlayerFactory(DIContainer container)
+        private static HeroFactory CreateHeroFactory(DIContainer container)
         {
             var cameraFactory = container.Resolve<CameraFactory>();
             var characterFactory = container.Resolve<CharacterFactory>();
