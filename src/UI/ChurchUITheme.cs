@@ -85,7 +85,7 @@ namespace _Project.Develop.Runtime.UI
             if (image == null) return;
             button.targetGraphic = image;
             image.raycastTarget = true;
-            Surface(image, 2);
+            Surface(image, ChurchSprite.ButtonNormal);
             // Clears any override so the themed sprite is the one shown.
             image.overrideSprite = null;
             button.transition = Selectable.Transition.ColorTint;

@@ -32,7 +32,7 @@ namespace _Project.Develop.Runtime.UI.Gameplay
     /// </summary>
     public PausePopupPresenter OpenPause(System.Action closed = null)
     {
-      var view = ViewsFactory.Create<PausePopupView>("PausePopup", PopupLayer);
+      var view = ViewsFactory.Create<PausePopupView>(ViewIDs.PausePopup, PopupLayer);
       var presenter = _gameplayPresentersFactory.CreatePausePopupPresenter(view);
       OnPopupCreated(presenter, view, closed);
       return presenter;

@@ -103,13 +103,13 @@ namespace _Project.Develop.Runtime.UI.MainScene
         {
             PlayerPrefs.DeleteKey(_Project.Develop.Runtime.Gameplay.Development.ChurchDevelopment.SaveKey);
             PlayerPrefs.Save();
-            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo("GameplayScene"));
+            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo(Scenes.Gameplay));
         }
 
         private void OnContinueClicked()
         {
             if (_disposed || _popupOpen || _appState.Current != AppState.MainMenu) return;
-            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo("GameplayScene"));
+            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo(Scenes.Gameplay));
         }
 
         private void OnExitClicked()
