@@ -89,9 +89,9 @@ namespace _Project.Develop.Runtime.UI
             // focus.
             _keyboardNavigation = false;
 
-            bool playable = _button != null && _button.IsInteractable();
-            Focus(playable ? this : null);
-            if (playable == false) return;
+            bool interactable = _button != null && _button.IsInteractable();
+            Focus(interactable ? this : null);
+            if (interactable == false) return;
             EventSystem.current?.SetSelectedGameObject(gameObject);
             ChurchAudio.PlayCue(ChurchSound.UIHover);
         }

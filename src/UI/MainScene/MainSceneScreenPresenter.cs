@@ -89,10 +89,10 @@ namespace _Project.Develop.Runtime.UI.MainScene
             }
             _popupOpen = true;
             _view.SetInteractable(false);
-            ConfirmPopupPresenter p = _popupService.OpenConfirmation("Exit.Title", "Exit.Message", StartNewGame, OnConfirmationClosed);
-            p.Configure("Начать заново?", "Текущий прогресс церкви будет заменён новым прохождением.",
+            ConfirmPopupPresenter popup = _popupService.OpenConfirmation("Exit.Title", "Exit.Message", StartNewGame, OnConfirmationClosed);
+            popup.Configure("Начать заново?", "Текущий прогресс церкви будет заменён новым прохождением.",
                 "Начать", "Отмена", StartNewGame);
-            EventSystem.current?.SetSelectedGameObject(p.FirstSelected);
+            EventSystem.current?.SetSelectedGameObject(popup.FirstSelected);
         }
 
         /// <summary>

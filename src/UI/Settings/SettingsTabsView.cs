@@ -71,8 +71,8 @@ namespace _Project.Develop.Runtime.UI.Settings
             Tab tab = _tabs[_currentIndex];
             List<Selectable> controls = GetAvailable(tab.Controls), footer = GetAvailable(_footerControls);
             // With no available footer, the tab button becomes the fallback target.
-            Selectable left = footer.Count > 0 ? footer[0] : tab.Button;
-            Selectable firstControl = controls.Count > 0 ? controls[0] : left;
+            Selectable afterControls = footer.Count > 0 ? footer[0] : tab.Button;
+            Selectable firstControl = controls.Count > 0 ? controls[0] : afterControls;
             Selectable lastControl = controls.Count > 0 ? controls[controls.Count - 1] : tab.Button;
 
             for (int i = 0; i < _tabs.Length; i++)
@@ -90,7 +90,7 @@ namespace _Project.Develop.Runtime.UI.Settings
                 Navigation n = controls[i].navigation;
                 n.mode = Navigation.Mode.Explicit;
                 n.selectOnUp = i > 0 ? controls[i - 1] : tab.Button;
-                n.selectOnDown = i < controls.Count - 1 ? controls[i + 1] : left;
+                n.selectOnDown = i < controls.Count - 1 ? controls[i + 1] : afterControls;
                 n.selectOnLeft = tab.Button;
                 controls[i].navigation = n;
             }
