@@ -9,6 +9,6 @@ namespace _Project.Develop.Runtime.Utilities.ConfigsManagement
     /// </summary>
     public interface IConfigsLoader
     {
-        IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConficgLoaded);
+        IEnumerator LoadAsync(Action<Dictionary<Type, object>> onConfigsLoaded);
     }
 }
