@@ -42,8 +42,8 @@ namespace _Project.Develop.Runtime.Infrastructure.EntryPoint
                 .NonLazy();
 
             container
-                .RegisterAsSingle(b =>
-                    new AppStateService(b.Resolve<ICommonInput>()));
+                .RegisterAsSingle(c =>
+                    new AppStateService(c.Resolve<ICommonInput>()));
 
             container
                 .RegisterAsSingle<ITextLocalizer>(_ => new GameTextLocalizer())
@@ -74,7 +74,7 @@ namespace _Project.Develop.Runtime.Infrastructure.EntryPoint
                 .RegisterAsSingle(CreateAudioService);
 
             container
-                .RegisterAsSingle<ISaveLoadService>(b => CreateSaveLoadService(b, saveDirectory));
+                .RegisterAsSingle<ISaveLoadService>(c => CreateSaveLoadService(c, saveDirectory));
 
             container
                 .RegisterAsSingle(CreateSettingsDataProvider);
