@@ -234,9 +234,9 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                 _popup.GetComponent<Image>().color = ChurchUITheme.Dim;
                 var panel = AddRect(root, "Panel", new Vector2(1320, 820), 0);
                 ChurchUITheme.Surface(panel.gameObject.AddComponent<Image>());
-                var f = ChurchUITheme.Current.BodyTMP;
+                var font = ChurchUITheme.Current.BodyTMP;
                 AddLabel(panel, ChurchUITheme.Current.HeadingTMP, "Лавка церкви", 43, 330).rectTransform.anchoredPosition=new Vector2(-205,330);
-                AddLabel(panel, f, "Служение, убранство и расширение", 22, 285).rectTransform.anchoredPosition=new Vector2(-205,282);
+                AddLabel(panel, font, "Служение, убранство и расширение", 22, 285).rectTransform.anchoredPosition=new Vector2(-205,282);
                 ChurchUITheme.Art(panel, "Ждун", 30, new Vector2(105, 105), new Vector2(-475, 306));
                 _budget = AddLabel(panel, ChurchUITheme.Current.HeadingTMP,"",28,330);_budget.fontStyle=FontStyles.Bold;_budget.rectTransform.anchoredPosition=new Vector2(410,330);_budget.rectTransform.sizeDelta=new Vector2(390,60);
                 var tabs = new[]{"Всё","Служение","Убранство","Мебель"};
@@ -270,12 +270,12 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                 products.Sort((a,b)=>{int order=ShopOrder(a.Kind).CompareTo(ShopOrder(b.Kind));return order==0?a.ShopPrice.CompareTo(b.ShopPrice):order;});
                 int row=0;
                 foreach(var product in products){
-                    var button = AddButton(content, f, product.Title, -45 - row++ * ProductRowHeight);
+                    var button = AddButton(content, font, product.Title, -45 - row++ * ProductRowHeight);
                     var buttonRect=(RectTransform)button.transform;buttonRect.anchorMax=buttonRect.anchorMin=new Vector2(.5f,1);buttonRect.sizeDelta=new Vector2(744,104);
                     var buttonLabel=button.GetComponentInChildren<TextMeshProUGUI>();buttonLabel.rectTransform.sizeDelta=new Vector2(614,34);buttonLabel.rectTransform.anchoredPosition=new Vector2(39,15);buttonLabel.font=ChurchUITheme.Current.HeadingTMP;buttonLabel.fontSize=23;buttonLabel.alignment=TextAlignmentOptions.Left;buttonLabel.enableAutoSizing=true;buttonLabel.fontSizeMin=18;buttonLabel.fontSizeMax=23;
                     // Each product gets exactly one detail label. Because this uses Add on a
                     // dictionary, a product listed twice would throw here.
-                    var buttonDetail=ChurchUITheme.Label(buttonRect,"Сведения о товаре","",19,new Vector2(614,28),new Vector2(39,-18),false);buttonDetail.font=f;buttonDetail.alignment=TextAlignmentOptions.Left;_rowDetails.Add(product,buttonDetail);
+                    var buttonDetail=ChurchUITheme.Label(buttonRect,"Сведения о товаре","",19,new Vector2(614,28),new Vector2(39,-18),false);buttonDetail.font=font;buttonDetail.alignment=TextAlignmentOptions.Left;_rowDetails.Add(product,buttonDetail);
                     ChurchUITheme.Art(buttonRect,"Товар",ProductIcon(product.Kind),new Vector2(58,58),new Vector2(-300,0));
                     _unlockButtons.Add((product, button, buttonLabel));
                     // Clicking a row only selects it. Buying goes through the separate buy button.
@@ -298,8 +298,8 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                     ShowMessage(result);
                     ChurchAudio.PlayCue(bought ? ChurchSound.ShopPurchase : ChurchSound.UiUnavailable);
                 });
-                _message=AddLabel(panel,f,"",20,-278);_message.rectTransform.sizeDelta=new Vector2(1000,26);
-                var close = AddButton(panel, f, "Назад", -325);
+                _message=AddLabel(panel,font,"",20,-278);_message.rectTransform.sizeDelta=new Vector2(1000,26);
+                var close = AddButton(panel, font, "Назад", -325);
                 close.GetComponent<RectTransform>().sizeDelta = new Vector2(330, 64);
                 close.onClick.AddListener(Close);_closeButton=close.gameObject;
                 // Filtering once at build time positions the rows, sizes the content and selects
@@ -350,14 +350,14 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
                 _detailTitle.text = "Пока пусто"; _detailDescription.text = "В этой категории нет товаров."; _price.text = "";
                 _buyButton.interactable = false; return;
             }
-            var p=_selectedProduct; bool owned=_development.Owns(p.Id);
-            bool available=string.IsNullOrEmpty(p.RequiresId)||_development.Owns(p.RequiresId);
-            _detailTitle.text=p.Title;_detailIcon.sprite=ChurchUITheme.Sprite(ProductIcon(p.Kind));
-            _detailDescription.text=p.Kind switch{ChurchProductKind.Sermon=>"Откройте службу проповеди и принимайте слушателей у кафедры.",ChurchProductKind.Donation=>"Дайте гостям возможность поддержать церковь пожертвованием.",ChurchProductKind.Offering=>"Принимайте подношения прихожан. После смены их можно продать.",ChurchProductKind.CandleTable=>"Больше места для свечей и новых заказов.",ChurchProductKind.Chair=>"Место для отдыха гостей вашей церкви.",ChurchProductKind.Decoration=>"Украсьте церковь и повысьте её престиж.",ChurchProductKind.Door=>"Откройте доступ к дальней комнате. После покупки дверь можно открывать и закрывать вручную.",_=>"Полезное приобретение для церкви."};
+            var product=_selectedProduct; bool owned=_development.Owns(product.Id);
+            bool available=string.IsNullOrEmpty(product.RequiresId)||_development.Owns(product.RequiresId);
+            _detailTitle.text=product.Title;_detailIcon.sprite=ChurchUITheme.Sprite(ProductIcon(product.Kind));
+            _detailDescription.text=product.Kind switch{ChurchProductKind.Sermon=>"Откройте службу проповеди и принимайте слушателей у кафедры.",ChurchProductKind.Donation=>"Дайте гостям возможность поддержать церковь пожертвованием.",ChurchProductKind.Offering=>"Принимайте подношения прихожан. После смены их можно продать.",ChurchProductKind.CandleTable=>"Больше места для свечей и новых заказов.",ChurchProductKind.Chair=>"Место для отдыха гостей вашей церкви.",ChurchProductKind.Decoration=>"Украсьте церковь и повысьте её престиж.",ChurchProductKind.Door=>"Откройте доступ к дальней комнате. После покупки дверь можно открывать и закрывать вручную.",_=>"Полезное приобретение для церкви."};
             if(!available&&!owned)_detailDescription.text+="\nСначала приобретите кафедру.";
             // Buying needs all three: not owned, the prerequisite owned, and a budget of at least
             // the discounted price.
-            _price.text=owned?"Приобретено":$"${p.ShopPrice}";_buyButton.interactable=!owned&&available&&!(_day.ChurchBudget<p.ShopPrice);
+            _price.text=owned?"Приобретено":$"${product.ShopPrice}";_buyButton.interactable=!owned&&available&&!(_day.ChurchBudget<product.ShopPrice);
         }
 
         /// <summary>
@@ -423,22 +423,22 @@ namespace _Project.Develop.Runtime.Gameplay.Interaction.Actions
             var height = 280 + _products.Length * 64;
             var panelRect = AddRect(root, "Panel", new Vector2(640, height), 0);
             ChurchUITheme.Surface(panelRect.gameObject.AddComponent<Image>());
-            var f = ChurchUITheme.Current.BodyTMP;
-            AddLabel(panelRect, f, "МАГАЗИН ЦЕРКВИ", 36, height * .5f - 42);
-            _budget = AddLabel(panelRect, f, string.Empty, 27, height * .5f - 96);
+            var font = ChurchUITheme.Current.BodyTMP;
+            AddLabel(panelRect, font, "МАГАЗИН ЦЕРКВИ", 36, height * .5f - 42);
+            _budget = AddLabel(panelRect, font, string.Empty, 27, height * .5f - 96);
             for (int i = 0; i < _products.Length; i++)
             {
                 // Empty array slots are skipped but still use up their 64-unit slot, so later
                 // buttons keep their positions.
                 var product = _products[i]; if (product == null) continue;
-                var button = AddButton(panelRect, f,
+                var button = AddButton(panelRect, font,
                     $"{product.Name}   ·   ${product.ShopPrice}", height * .5f - 158 - i * 64);
                 // product is a fresh local on each pass, so each button buys its own product.
                 button.onClick.AddListener(() => Buy(product));
                 if (_firstButton == null) _firstButton = button.gameObject;
             }
-            _message = AddLabel(panelRect, f, string.Empty, 21, -height * .5f + 108);
-            var close = AddButton(panelRect, f, "Закрыть", -height * .5f + 48);
+            _message = AddLabel(panelRect, font, string.Empty, 21, -height * .5f + 108);
+            var close = AddButton(panelRect, font, "Закрыть", -height * .5f + 48);
             close.onClick.AddListener(Close);
             // With no valid products, focus falls back to the close button.
             if (_firstButton == null) _firstButton = close.gameObject;
