@@ -224,7 +224,7 @@ namespace Game.Tests
             var created = (HeroCreationResult)Field(Object.FindObjectsByType<GameplaySceneBootstrap>(FindObjectsSortMode.None).Single(), "_createdHero");
             var shooting = ((Controller[])Field(created.Controller, "_controllers")).OfType<HeroShootingController>().Single();
             var hits = new List<string>();
-            ((RaycastShooter)Field(shooting, "_shootable")).Hit.Subscribe(hit => hits.Add(hit.collider.name + " " + hit.distance.ToString("0.0")));
+            ((RaycastShooter)Field(shooting, "_shooter")).Hit.Subscribe(hit => hits.Add(hit.collider.name + " " + hit.distance.ToString("0.0")));
             return hits;
         }
 

@@ -10,19 +10,19 @@ namespace _Project.Develop.Runtime.Gameplay.Combat.Controllers
     /// </summary>
     public class HeroShootingController : Controller
     {
-        private readonly IShooter _shootable;
+        private readonly IShooter _shooter;
         private readonly ICombatInput _input;
 
-        public HeroShootingController(IShooter shootable, ICombatInput input)
+        public HeroShootingController(IShooter shooter, ICombatInput input)
         {
-            _shootable = shootable ?? throw new ArgumentNullException(nameof(shootable));
+            _shooter = shooter ?? throw new ArgumentNullException(nameof(shooter));
             _input = input ?? throw new ArgumentNullException(nameof(input));
         }
         
         protected override void UpdateLogic(float deltaTime)
         {
             if (_input.FirePressed)
-                _shootable.TryShoot();
+                _shooter.TryShoot();
         }
     }
 }
