@@ -141,7 +141,7 @@ namespace _Project.Develop.Runtime.Gameplay.Infrastructure
             _leaving = true;
             _pause.SetInteractable(false);
             Select(null);
-            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo("MainScene", null));
+            _coroutines.StartPerform(_sceneSwitcher.ProcessSwitchTo(Scenes.MainScene, null));
         }
 
         private void UnsubscribeFromPause()

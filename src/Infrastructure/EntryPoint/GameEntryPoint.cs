@@ -47,7 +47,7 @@ namespace _Project.Develop.Runtime.Infrastructure.EntryPoint
             Debug.Log("Завершается инициализация сервисов");
             loadingScreen.Hide();
 
-            yield return sceneSwitcherService.ProcessSwitchTo("MainScene");
+            yield return sceneSwitcherService.ProcessSwitchTo(Scenes.MainScene);
         }
 
         private IEnumerator SetupAppSettings()

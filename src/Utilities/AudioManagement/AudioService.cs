@@ -1,4 +1,5 @@
 using System.Collections;
+using _Project.Develop.Runtime.Utilities.SceneManagement;
 using UnityEngine;
 using UnityEngine.Audio;
 
@@ -96,12 +97,12 @@ namespace _Project.Develop.Runtime.Utilities.AudioManagement
 
             AudioClip clip;
             float volume;
-            if (scene.name == "MainScene")
+            if (scene.name == Scenes.MainScene)
             {
                 clip = _backgroundMusic.MenuTrack;
                 volume = _backgroundMusic.MenuVolume;
             }
-            else if (scene.name == "GameplayScene")
+            else if (scene.name == Scenes.Gameplay)
             {
                 clip = _backgroundMusic.GameplayTrack;
                 volume = _backgroundMusic.GameplayVolume;
