@@ -1,5 +1,4 @@
-using System; using System.Text; using DG.Tweening; using UnityEngine;
-using _Project.Develop.Runtime.Gameplay.Hero; using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using System; using UnityEngine;
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
  public sealed class CandleTable:MonoBehaviour{[SerializeField,HideInInspector]Transform[] _places=Array.Empty<Transform>();
   private CandleSlot[] _slots,_smallSlots,_largeSlots;

@@ -1,5 +1,5 @@
-using System; using System.Text; using DG.Tweening; using UnityEngine;
-using _Project.Develop.Runtime.Gameplay.Hero; using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using UnityEngine;
+using _Project.Develop.Runtime.Gameplay.Infrastructure;
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
  public sealed class CharcoalBin:MonoBehaviour{[SerializeField]BoxCollider _interior;Hero.Hero _hero;public void Initialize(Hero.Hero hero){_hero=hero;if(_interior!=null){_interior.enabled=true;_interior.isTrigger=true;return;}_interior=gameObject.AddComponent<BoxCollider>();_interior.isTrigger=true;_interior.size=new(.75f,1.4f,.75f);}
   void OnTriggerEnter(Collider other)=>TryDiscard(other);

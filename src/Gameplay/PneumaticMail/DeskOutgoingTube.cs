@@ -1,5 +1,5 @@
-using System; using System.Text; using DG.Tweening; using UnityEngine;
-using _Project.Develop.Runtime.Gameplay.Hero; using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using UnityEngine;
+using _Project.Develop.Runtime.Gameplay.Infrastructure;
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
  public sealed class DeskOutgoingTube:MonoBehaviour{MailDesk _desk;int _id;Rigidbody _body;Vector3 _basePosition;Quaternion _baseRotation;float _elapsed,_flightTime;bool _sent;
   public void Initialize(MailDesk desk,int id){_desk=desk;_id=id;_body=GetComponent<Rigidbody>();_body.isKinematic=true;_basePosition=transform.position;_baseRotation=transform.rotation;}

@@ -1,5 +1,4 @@
-using System; using System.Text; using DG.Tweening; using UnityEngine;
-using _Project.Develop.Runtime.Gameplay.Hero; using _Project.Develop.Runtime.Gameplay.Infrastructure;
+using UnityEngine;
 namespace _Project.Develop.Runtime.Gameplay.PneumaticMail{
  public sealed class DeskStamp:MonoBehaviour{[SerializeField]Vector3 _colliderCenter=new(0,.095f,0),_colliderSize=new(.13f,.21f,.1f);[SerializeField]Transform _model;MailDesk _desk;Rigidbody _body;Vector3 _target;bool _held;float _pressUntil;bool _pressPending;public bool IsDocked{get;private set;}=true;
   public void Initialize(MailDesk desk){_desk=desk;gameObject.layer=2;if(_model==null){desk.CreateVisual(transform,"Stamp base",PrimitiveType.Cube,new(0,.018f,0),new(.13f,.035f,.1f),desk.ToolMaterial);desk.CreateVisual(transform,"Stamp handle",PrimitiveType.Cylinder,new(0,.09f,0),new(.055f,.06f,.055f),desk.ToolMaterial);desk.CreateVisual(transform,"Stamp grip",PrimitiveType.Sphere,new(0,.17f,0),Vector3.one*.09f,desk.ToolMaterial);} 
